@@ -1,0 +1,466 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using System.Data;
+using System.Data.OleDb;
+using Oracle.ManagedDataAccess.Client;
+using System.Reflection;
+using Microsoft.VisualBasic;
+
+namespace Ekyc
+{
+    public class Ekyc
+    {
+        public string Updateotp(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, string tcFormcode, int tcSendotp, int tcSendEmailotp, bool lbClearotp = false)
+        {
+            string lcrun = string.Empty;
+            OracleTransaction poTrans = null;
+            if (loLdcommon.gcConn.State != ConnectionState.Open)
+            {
+                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1);
+                return null;
+            }
+            if (Environment.Is64BitOperatingSystem)
+            {
+                if (Environment.Is64BitProcess == false)
+                {
+                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(205);
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+            }
+            try
+            {
+                string lcErrorMessages = string.Empty;
+                if (string.IsNullOrWhiteSpace(tcFormcode))
+                {
+                    lcErrorMessages += global::App.Crypto.StringTable.Decode(7553);
+                }
+                if (lbClearotp == false)
+                {
+                    if (string.IsNullOrWhiteSpace(tcSendotp.ToString()))
+                    {
+                        lcErrorMessages += global::App.Crypto.StringTable.Decode(36016);
+                    }
+                }
+                if (!string.IsNullOrWhiteSpace(lcErrorMessages))
+                {
+                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(4323) +
+                        lcErrorMessages.TrimStart('~');
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+                OracleCommand loCmd = loLdcommon.gcConn.CreateCommand();
+                poTrans = loLdcommon.gcConn.BeginTransaction();
+                loCmd.Transaction = poTrans;
+                if (tnAngleselection == 2)
+                {
+                    if (lbClearotp == true)
+                    {
+                        lcrun = global::App.Crypto.StringTable.Decode(36063);
+                        lcrun += global::App.Crypto.StringTable.Decode(36158);
+                        lcrun += global::App.Crypto.StringTable.Decode(36213);
+                        lcrun += global::App.Crypto.StringTable.Decode(36264);
+                        lcrun += global::App.Crypto.StringTable.Decode(36321);
+                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36521) + tcFormcode +
+                            global::App.Crypto.StringTable.Decode(2207);
+                    }
+                    else
+                    {
+                        lcrun = global::App.Crypto.StringTable.Decode(36562) + tcSendotp.ToString() +
+                            global::App.Crypto.StringTable.Decode(36649);
+                        lcrun += global::App.Crypto.StringTable.Decode(36654);
+                        lcrun += global::App.Crypto.StringTable.Decode(36213);
+                        lcrun += global::App.Crypto.StringTable.Decode(36264);
+                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36715) + tcSendEmailotp.ToString() +
+                            global::App.Crypto.StringTable.Decode(36754);
+                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36521) + tcFormcode +
+                           global::App.Crypto.StringTable.Decode(2207);
+                    }
+                }
+                loCmd.CommandText = lcrun;
+                loCmd.CommandType = CommandType.Text;
+                loCmd.BindByName = true;
+                loCmd.ArrayBindCount = 0;
+                int lngetrow = loCmd.ExecuteNonQuery();
+                poTrans.Commit();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return global::App.Crypto.StringTable.Decode(1697);
+            }
+            catch (Exception loError)
+            {
+                Int32 lnLine = 0;
+                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)))
+                {
+                    if (System.Text.RegularExpressions.Regex.Match(
+                        loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)).Index > 0)
+                    {
+                        lnLine = Convert.ToInt32(loError.StackTrace.Substring(
+                            loError.StackTrace.IndexOf(global::App.Crypto.StringTable.Decode(1715), 0) + 6));
+                    }
+                }
+                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1728) + loError.Message +
+                    Environment.NewLine + global::App.Crypto.StringTable.Decode(1775) +
+                    System.Reflection.MethodBase.GetCurrentMethod().Name + global::App.Crypto.StringTable.Decode(36914) + lnLine.ToString();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                if (poTrans != null)
+                {
+                    if (poTrans.Connection != null)
+                    {
+                        poTrans.Rollback();
+                    }
+                }
+                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage,
+                   loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcrun);
+                return null;
+            }
+        }
+
+        public string Confirmotp(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, string tcFormcode, int tcConfirmotp, int tcConfirmEmailotp)
+        {
+            string lcrun = string.Empty;
+            OracleTransaction poTrans = null;
+            if (loLdcommon.gcConn.State != ConnectionState.Open)
+            {
+                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1);
+                return null;
+            }
+            if (Environment.Is64BitOperatingSystem)
+            {
+                if (Environment.Is64BitProcess == false)
+                {
+                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(205);
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+            }
+            try
+            {
+                string lcErrorMessages = string.Empty;
+                string otptime = string.Empty;
+                DataTable loDtotptime = new DataTable();
+                string ststime = string.Empty;
+                if (string.IsNullOrWhiteSpace(tcFormcode))
+                {
+                    lcErrorMessages += global::App.Crypto.StringTable.Decode(7553);
+                }
+                if (string.IsNullOrWhiteSpace(tcConfirmotp.ToString()))
+                {
+                    lcErrorMessages += global::App.Crypto.StringTable.Decode(36929);
+                }
+                if (string.IsNullOrWhiteSpace(tcConfirmEmailotp.ToString()))
+                {
+                    lcErrorMessages += global::App.Crypto.StringTable.Decode(36992);
+                }
+                if (!string.IsNullOrWhiteSpace(lcErrorMessages))
+                {
+                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(4323) + lcErrorMessages.TrimStart('~');
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+                lcrun = global::App.Crypto.StringTable.Decode(37067) + tcFormcode + global::App.Crypto.StringTable.Decode(2207);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcrun, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.Fill(loDtotptime);
+                if (loDtotptime.Rows.Count > 0)
+                {
+                    if (Convert.ToString(loDtotptime.Rows[0][global::App.Crypto.StringTable.Decode(37297)]).Trim() != Convert.ToString(tcConfirmotp).Trim())
+                    {
+                        lcErrorMessages += global::App.Crypto.StringTable.Decode(37314);
+                    }
+                    if (Convert.ToString(tcConfirmEmailotp).Trim() != Convert.ToString(loDtotptime.Rows[0][global::App.Crypto.StringTable.Decode(37359)]).Trim())
+                    {
+                        lcErrorMessages += global::App.Crypto.StringTable.Decode(37386);
+                    }
+                }
+                if (!string.IsNullOrWhiteSpace(lcErrorMessages))
+                {
+                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(4323) +
+                        lcErrorMessages.TrimStart('~');
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+                OracleCommand loCmd = loLdcommon.gcConn.CreateCommand();
+                poTrans = loLdcommon.gcConn.BeginTransaction();
+                loCmd.Transaction = poTrans;
+                if (tnAngleselection == 2)
+                {
+                    lcrun = global::App.Crypto.StringTable.Decode(37429) + tcConfirmotp.ToString() + global::App.Crypto.StringTable.Decode(37524);
+                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(37579) + tcConfirmEmailotp.ToString() + global::App.Crypto.StringTable.Decode(37636) + tcFormcode + global::App.Crypto.StringTable.Decode(2207);
+                    loCmd.CommandText = lcrun;
+                    loCmd.CommandType = CommandType.Text;
+                    loCmd.BindByName = true;
+                    loCmd.ArrayBindCount = 0;
+                    int lngetrow = loCmd.ExecuteNonQuery();
+                }
+                poTrans.Commit();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return global::App.Crypto.StringTable.Decode(1697);
+            }
+            catch (Exception loError)
+            {
+                Int32 lnLine = 0;
+                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)))
+                {
+                    if (System.Text.RegularExpressions.Regex.Match(
+                        loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)).Index > 0)
+                    {
+                        lnLine = Convert.ToInt32(loError.StackTrace.Substring(
+                            loError.StackTrace.IndexOf(global::App.Crypto.StringTable.Decode(1715), 0) + 6));
+                    }
+                }
+                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1728) + loError.Message +
+                    Environment.NewLine + global::App.Crypto.StringTable.Decode(1775) +
+                    System.Reflection.MethodBase.GetCurrentMethod().Name + global::App.Crypto.StringTable.Decode(36914) + lnLine.ToString();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                if (poTrans != null)
+                {
+                    if (poTrans.Connection != null)
+                    {
+                        poTrans.Rollback();
+                    }
+                }
+                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage,
+                   loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcrun);
+                return null;
+            }
+        }
+
+        public string checkspecialchar(string lcValue, string lcPattern = "")
+        {
+            string lcSplChar = string.Empty;
+            if (string.IsNullOrEmpty(lcPattern))
+            {
+                lcSplChar = global::App.Crypto.StringTable.Decode(37743);
+            }
+            else
+            {
+                lcSplChar = lcPattern;
+            }
+            char[] delimiterChars = lcSplChar.ToCharArray();
+            string word = string.Empty;
+            for (int j = 0; j < delimiterChars.Length; j++)
+            {
+                if (lcValue.Contains(delimiterChars[j]))
+                {
+                    word += delimiterChars[j].ToString();
+                }
+            }
+            return word;
+        }
+
+        public bool IsValidEmail(string lcEmail)
+        {
+            try
+            {
+                var clsAddr = new System.Net.Mail.MailAddress(lcEmail);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public DataTable getEkycloginDetails(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, int tnoption, string tcUserid, string tcClientstatus,
+            string tcFormcode,string tdStartequestdate, string tdEndrequestdate,string tcpendingtoacopen, string tcCurrentstage,string tcFirmnumber="")
+        {
+            string lcrun = string.Empty;
+            DataTable loDT = new DataTable();
+            if (loLdcommon.gcConn.State != ConnectionState.Open)
+            {
+                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1);
+                return null;
+            }
+            try
+            {
+                if (tnAngleselection == 2)
+                {
+                    switch(tnoption)
+                    {
+                        case 1:
+                            lcrun = global::App.Crypto.StringTable.Decode(37782);
+                            lcrun += global::App.Crypto.StringTable.Decode(37861);
+                            lcrun += global::App.Crypto.StringTable.Decode(37944);
+                            lcrun += global::App.Crypto.StringTable.Decode(38031);
+                            lcrun += global::App.Crypto.StringTable.Decode(38108);
+                            lcrun += global::App.Crypto.StringTable.Decode(38187);
+                            lcrun += global::App.Crypto.StringTable.Decode(38268);
+                            lcrun += global::App.Crypto.StringTable.Decode(38349);
+                            lcrun += global::App.Crypto.StringTable.Decode(38541);
+                            lcrun += global::App.Crypto.StringTable.Decode(38745);
+                            lcrun += global::App.Crypto.StringTable.Decode(38965);
+                            lcrun += global::App.Crypto.StringTable.Decode(39201);
+                            lcrun += global::App.Crypto.StringTable.Decode(39421);
+                            lcrun += global::App.Crypto.StringTable.Decode(39645);
+                            lcrun += global::App.Crypto.StringTable.Decode(39865);
+                            lcrun += global::App.Crypto.StringTable.Decode(39952);
+                            lcrun += global::App.Crypto.StringTable.Decode(40039);
+                            lcrun += global::App.Crypto.StringTable.Decode(40098);
+                            lcrun += global::App.Crypto.StringTable.Decode(40151);
+                            lcrun += global::App.Crypto.StringTable.Decode(40230);
+                            lcrun += global::App.Crypto.StringTable.Decode(40331);
+                            lcrun += global::App.Crypto.StringTable.Decode(40469);
+                            lcrun += global::App.Crypto.StringTable.Decode(40677);
+                            lcrun += global::App.Crypto.StringTable.Decode(40813);
+                            lcrun += global::App.Crypto.StringTable.Decode(40918);
+                            lcrun += global::App.Crypto.StringTable.Decode(41025);
+                            lcrun += global::App.Crypto.StringTable.Decode(40813);
+                            lcrun += global::App.Crypto.StringTable.Decode(41163);
+                            lcrun += global::App.Crypto.StringTable.Decode(41335);
+                            lcrun += global::App.Crypto.StringTable.Decode(41418);
+                            lcrun += global::App.Crypto.StringTable.Decode(41523);
+                            lcrun += global::App.Crypto.StringTable.Decode(41646);
+                            lcrun += global::App.Crypto.StringTable.Decode(41769);
+                            lcrun += global::App.Crypto.StringTable.Decode(41913);
+                            if (!string.IsNullOrEmpty(tcFormcode))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42020) + tcFormcode + global::App.Crypto.StringTable.Decode(2207);
+                            }
+                            if (!string.IsNullOrEmpty(tcUserid))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095) + tcUserid + global::App.Crypto.StringTable.Decode(2207);
+                            }
+                            if (!string.IsNullOrEmpty(tcCurrentstage))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42178) + tcCurrentstage;
+                            }
+                            if (!string.IsNullOrEmpty(tcClientstatus))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42259) + tcClientstatus.Replace(global::App.Crypto.StringTable.Decode(32872), global::App.Crypto.StringTable.Decode(7447)) +
+                                    global::App.Crypto.StringTable.Decode(7501);
+                            }
+                            if (!string.IsNullOrEmpty(tdStartequestdate))
+                            {
+                                if (!string.IsNullOrEmpty(tdEndrequestdate))
+                                {
+                                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(42350) + tdStartequestdate.ToString().Trim() + global::App.Crypto.StringTable.Decode(42540);
+                                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(42573) + tdEndrequestdate.ToString().Trim() + global::App.Crypto.StringTable.Decode(42540);
+                                }
+                            }
+                            if (tcpendingtoacopen.ToString().Trim() == global::App.Crypto.StringTable.Decode(8363))
+                            {
+                                lcrun += global::App.Crypto.StringTable.Decode(42763);
+                                lcrun += global::App.Crypto.StringTable.Decode(42866);
+                            }
+                            if (!string.IsNullOrEmpty(tcFirmnumber))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985) + tcFirmnumber + global::App.Crypto.StringTable.Decode(2207);
+                            }
+                            break;
+                        case 2:
+                            lcrun = global::App.Crypto.StringTable.Decode(43064);
+                            lcrun += global::App.Crypto.StringTable.Decode(43129);
+                            lcrun += global::App.Crypto.StringTable.Decode(43186);
+                            if (!string.IsNullOrEmpty(tcUserid))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095) + tcUserid + global::App.Crypto.StringTable.Decode(2207);
+                            }
+                            if (!string.IsNullOrEmpty(tcClientstatus))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265) + tcClientstatus + global::App.Crypto.StringTable.Decode(2207);
+                            }
+                            if (tcpendingtoacopen.ToString().Trim() == global::App.Crypto.StringTable.Decode(8363))
+                            {
+                                lcrun += global::App.Crypto.StringTable.Decode(42763);
+                                lcrun += global::App.Crypto.StringTable.Decode(42866);
+                            }
+                            if (!string.IsNullOrEmpty(tcFirmnumber))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985) + tcFirmnumber + global::App.Crypto.StringTable.Decode(2207);
+                            }
+                            break;
+                        case 3:
+                            lcrun = global::App.Crypto.StringTable.Decode(43348);
+                            lcrun += global::App.Crypto.StringTable.Decode(43129);
+                            lcrun += global::App.Crypto.StringTable.Decode(43186);
+                            if (!string.IsNullOrEmpty(tcUserid))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095) + tcUserid + global::App.Crypto.StringTable.Decode(2207);
+                            }
+                            if (!string.IsNullOrEmpty(tcClientstatus))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265) + tcClientstatus + global::App.Crypto.StringTable.Decode(2207);
+                            }
+                            if (tcpendingtoacopen.ToString().Trim() == global::App.Crypto.StringTable.Decode(8363))
+                            {
+                                lcrun += global::App.Crypto.StringTable.Decode(42763);
+                                lcrun += global::App.Crypto.StringTable.Decode(42866);
+                            }
+                            if (!string.IsNullOrEmpty(tcFirmnumber))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985) + tcFirmnumber + global::App.Crypto.StringTable.Decode(2207);
+                            }
+                            if (!string.IsNullOrEmpty(tcCurrentstage))
+                            {
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42178) + tcCurrentstage;
+                            }
+                            lcrun += global::App.Crypto.StringTable.Decode(43546);
+                            break;                
+                        default:
+                            break;
+                    }              
+                }
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcrun, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.Fill(loDT);
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return loDT;
+            }
+            catch (Exception loError)
+            {
+                Int32 lnLine = 0;
+                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)))
+                {
+                    if (System.Text.RegularExpressions.Regex.Match(
+                        loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)).Index > 0)
+                    {
+                        lnLine = Convert.ToInt32(loError.StackTrace.Substring(
+                            loError.StackTrace.IndexOf(global::App.Crypto.StringTable.Decode(1715), 0) + 6));
+                    }
+                }
+                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1728) + loError.Message +
+                    Environment.NewLine + global::App.Crypto.StringTable.Decode(1775) +
+                    System.Reflection.MethodBase.GetCurrentMethod().Name + global::App.Crypto.StringTable.Decode(36914) + lnLine.ToString();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage,
+                   loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcrun);
+                return null;
+            }
+        }
+    }
+}

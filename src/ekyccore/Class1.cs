@@ -1,0 +1,269 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using App.Crypto;
+using Ldcommon;
+using Oracle.ManagedDataAccess.Client;
+namespace Ekyc
+{
+    public partial class Ekyc
+    {
+        public string getStampPDFDownload(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, string tcClientcode, string tcDocumentID, long tnEkycDocumentno, string tcFilepath, bool tbCalledfromccm = false)
+        {
+            string oldcString = string.Empty;
+            if (loLdcommon.gcConn.State != ConnectionState.Open)
+            {
+                loLdcommon.gcErrormessage = StringTable.Decode(1);
+                return null;
+            }
+            if (Environment.Is64BitOperatingSystem)
+            {
+                if (!Environment.Is64BitProcess)
+                {
+                    loLdcommon.gcErrormessage = StringTable.Decode(205);
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        loLdcommon.gcConn.Close();
+                    return null;
+                }
+            }
+
+            string tccResult = string.Empty;
+
+            try
+            {
+                DataTable moBarcodeinfo = new DataTable();
+                string tccsignerreqid = string.Empty;
+                byte[] bytes = null;
+                string RESTUrl = string.Empty;
+                #region
+                oldcString = StringTable.Decode(151615);
+                oldcString += StringTable.Decode(151694);
+                oldcString += StringTable.Decode(154007);
+                oldcString += StringTable.Decode(151937);
+                #endregion
+                loLdcommon.moDataadapter = new OracleDataAdapter(oldcString, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.Fill(moBarcodeinfo);
+                if (loLdcommon.gcErrormessage.Substring(0, 2) == StringTable.Decode(12803))
+                {
+                    if (moBarcodeinfo.Rows.Count > 0)
+                    {
+                        RESTUrl = Convert.ToString(moBarcodeinfo.Rows[0][StringTable.Decode(151988)]);
+                        tccsignerreqid = Convert.ToString(moBarcodeinfo.Rows[0][StringTable.Decode(152013)]);
+                    }
+                    else
+                    {
+                        loLdcommon.gcErrormessage = StringTable.Decode(105725);
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                            loLdcommon.gcConn.Close();
+                        return null;
+                    }
+                }
+                else
+                {
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        loLdcommon.gcConn.Close();
+                    return null;
+                }
+                #region
+                //****------ Get URL Response -----****
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
+                var RESTWeb = (HttpWebRequest)WebRequest.Create(RESTUrl + StringTable.Decode(154084) + tcDocumentID);
+                RESTWeb.ContentType = StringTable.Decode(81435);
+                RESTWeb.Headers.Add(StringTable.Decode(152967), tccsignerreqid);
+                RESTWeb.Method = StringTable.Decode(105241);
+                RESTWeb.Accept = StringTable.Decode(81435);
+                RESTWeb.KeepAlive = true;
+                string RESTWebResponse = new StreamReader(((HttpWebResponse)RESTWeb.GetResponse()).GetResponseStream(), System.Text.Encoding.UTF8).ReadToEnd().ToString();
+                DataTable JSONdt = JsonStringToDataTable(RESTWebResponse, false);
+                string tsProvidertype = string.Empty;
+                #endregion
+                string filename = tcClientcode + StringTable.Decode(154109) + tnEkycDocumentno.ToString() + StringTable.Decode(154112);
+                string sSourceFolder = string.Empty;
+                string sFilename = string.Empty;
+                string sDataPath = string.Empty;
+                if (JSONdt.Rows.Count > 0)
+                {
+                    tsProvidertype = Convert.ToString(JSONdt.Rows[0][StringTable.Decode(152992)]).Trim();
+                    sDataPath = Convert.ToString(JSONdt.Rows[0][StringTable.Decode(154121)]).Trim();
+                    sSourceFolder = Convert.ToString(JSONdt.Rows[0][StringTable.Decode(154130)]).Trim();
+                    sFilename = Convert.ToString(JSONdt.Rows[0][StringTable.Decode(154141)]).Replace(StringTable.Decode(154156), "").Trim();
+
+
+
+                    using (FileStream fs = File.Create(tcFilepath + StringTable.Decode(154177) + filename))
+                    {
+                        bytes = Convert.FromBase64String(Convert.ToString(JSONdt.Rows[0][StringTable.Decode(154180)]));
+                        fs.Write(bytes, 0, bytes.Length);
+                    }
+                }
+                File.WriteAllBytes(tcFilepath + StringTable.Decode(154177) + filename, bytes);
+
+                #region Data Push For eSign Image Apply
+                DataTable dtTaskKey = new DataTable();
+                string gcFirmnumber = loLdcommon.gcFirmnumber;
+                if (gcFirmnumber == string.Empty)
+                {
+                    oldcString = StringTable.Decode(71632);
+                    loLdcommon.moDataadapter = new OracleDataAdapter(oldcString, loLdcommon.gcConn);
+                    loLdcommon.moDataadapter.Fill(dtTaskKey);
+                    if (dtTaskKey.Rows.Count > 0)
+                    {
+                        gcFirmnumber = Convert.ToString(dtTaskKey.Rows[0][StringTable.Decode(31053)]);
+                    }
+                }
+
+                OracleParameter oParafile = new OracleParameter(StringTable.Decode(32787), OracleDbType.Blob, ParameterDirection.Input);
+                OracleTransaction oTrans = loLdcommon.gcConn.BeginTransaction();
+                OracleCommand cmd = loLdcommon.gcConn.CreateCommand();
+                cmd.Transaction = oTrans;
+                const int iModule_Type = 99;
+                oldcString = StringTable.Decode(154191);
+                oldcString = oldcString + StringTable.Decode(154262) + gcFirmnumber + StringTable.Decode(154295) + tcClientcode + StringTable.Decode(154334) + tnEkycDocumentno.ToString() + StringTable.Decode(154369) + iModule_Type.ToString() + StringTable.Decode(154410) + filename + StringTable.Decode(154505);
+                oldcString += StringTable.Decode(154576);
+                oldcString += StringTable.Decode(154886);
+                oldcString += StringTable.Decode(154931);
+                oldcString += StringTable.Decode(154968);
+                oldcString += StringTable.Decode(26820);
+                oldcString += StringTable.Decode(155093);
+                oldcString += StringTable.Decode(155120);
+                oldcString += StringTable.Decode(155316);
+                oldcString += StringTable.Decode(155341);
+                #endregion
+
+                cmd.CommandType = CommandType.Text;
+                cmd.CommandText = oldcString;
+                cmd.BindByName = true;
+                cmd.ArrayBindCount = 0; //For script execution
+                cmd.Parameters.Clear();
+                oParafile.Value = bytes;
+                cmd.Parameters.Add(oParafile);
+                cmd.ExecuteNonQuery();
+
+                oldcString = StringTable.Decode(153028);
+                oldcString = oldcString + StringTable.Decode(25716) + tcClientcode + StringTable.Decode(155565) + tnEkycDocumentno.ToString() + StringTable.Decode(155596) + tcDocumentID + StringTable.Decode(155637);
+                oldcString = oldcString + StringTable.Decode(2207) + sDataPath + StringTable.Decode(155684);
+                oldcString = oldcString + StringTable.Decode(155777) + sSourceFolder + StringTable.Decode(155842) + sFilename + StringTable.Decode(155905);
+                oldcString += StringTable.Decode(156043);
+                oldcString += StringTable.Decode(153292);
+                oldcString += StringTable.Decode(17784);
+                oldcString += StringTable.Decode(25981);
+                oldcString += StringTable.Decode(156082);
+                oldcString += StringTable.Decode(26820);
+                oldcString += StringTable.Decode(33870);
+                oldcString += StringTable.Decode(156472);
+                oldcString += StringTable.Decode(27376);
+                oldcString = oldcString + StringTable.Decode(27407) + tcClientcode + StringTable.Decode(97116) + tnEkycDocumentno.ToString() + StringTable.Decode(156784);
+                cmd.Parameters.Clear();
+                cmd.CommandText = oldcString;
+                cmd.CommandType = CommandType.Text;
+                cmd.BindByName = true;
+                cmd.ArrayBindCount = 0; //For script execution
+                int returncode = cmd.ExecuteNonQuery();
+                oTrans.Commit();
+
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    loLdcommon.gcConn.Close();
+
+                tccResult = StringTable.Decode(1697);
+            }
+            catch (Exception ex)
+            {
+                int linenumber = 0;
+                if (Regex.IsMatch(ex.StackTrace, StringTable.Decode(1704)))
+                {
+                    if (Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
+                        linenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                }
+                loLdcommon.gcErrormessage = StringTable.Decode(1728) + ex.Message + Environment.NewLine + StringTable.Decode(1775) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + linenumber.ToString();
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, oldcString);
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    loLdcommon.gcConn.Close();
+                return null;
+            }
+            return tccResult;
+
+        }
+        public string checkDuplicateDPid(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, string tcClientcode, string tcDpid, string tcDpcode, bool lbCalledfromccm = false, bool lbShowerror = false)
+        {
+            if (loLdcommon.gcConn.State != ConnectionState.Open)
+            {
+                loLdcommon.gcErrormessage = StringTable.Decode(1);
+                return null;
+            }
+            if (Environment.Is64BitOperatingSystem)
+            {
+                if (!Environment.Is64BitProcess && !lbCalledfromccm)
+                {
+                    loLdcommon.gcErrormessage = StringTable.Decode(205);
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        loLdcommon.gcConn.Close();
+                    return null;
+                }
+            }
+
+
+
+            string oldcString = string.Empty;
+            try
+            {
+                #region
+                if (tnAngleselection == 1)
+                {
+                    oldcString = StringTable.Decode(157036) + tcClientcode + StringTable.Decode(6950);
+                    oldcString = oldcString + StringTable.Decode(157170) + loLdcommon.gcFirmnumber + StringTable.Decode(1114);
+                    oldcString = oldcString + StringTable.Decode(157231) + tcDpcode + StringTable.Decode(157294) + tcDpid + StringTable.Decode(157355);
+                }
+                else
+                {
+                    oldcString = StringTable.Decode(157376);
+                    oldcString = oldcString + StringTable.Decode(157646) + tcClientcode + StringTable.Decode(1114);
+                    oldcString = oldcString + StringTable.Decode(157725) + loLdcommon.gcFirmnumber + StringTable.Decode(1114);
+                    oldcString += StringTable.Decode(157806);
+                    oldcString += StringTable.Decode(157950);
+                    oldcString = oldcString + StringTable.Decode(158126) + tcDpcode + StringTable.Decode(158213) + tcDpid + StringTable.Decode(157355);
+                }
+                #endregion
+
+
+                loLdcommon.moDataadapter = new OracleDataAdapter(oldcString, loLdcommon.gcConn);
+                DataTable dtBarcodeinfo = new DataTable();
+                loLdcommon.moDataadapter.Fill(dtBarcodeinfo);
+                string tcResult = string.Empty;
+                if (dtBarcodeinfo.Rows.Count > 0)
+                {
+                    tcResult = StringTable.Decode(158306) + tcDpid + StringTable.Decode(158323) + tcDpcode + StringTable.Decode(158340) + Convert.ToString(dtBarcodeinfo.Rows[0][StringTable.Decode(158403)]);
+                }
+                else
+                {
+                    tcResult = StringTable.Decode(1697);
+                }
+
+                if (lbShowerror)
+                {
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                        loLdcommon.gcConn.Close();
+                }
+
+                return tcResult;
+            }
+            catch (Exception ex)
+            {
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loLdcommon.gcConn.DataSource, "", "", "", "");
+                int linenumber = 0;
+                if (Regex.IsMatch(ex.StackTrace, StringTable.Decode(1704)))
+                {
+                    if (Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
+                        linenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                }
+                loLdcommon.gcErrormessage = StringTable.Decode(1728) + ex.Message + Environment.NewLine + StringTable.Decode(1775) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + linenumber.ToString();
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    loLdcommon.gcConn.Close();
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, oldcString);
+                return null;
+            }
+        }
+    }
+}
