@@ -12,7 +12,7 @@ using Microsoft.VisualBasic;
 
 namespace Ekyc
 {
-    public class Ekyc
+    public partial class Ekyc
     {
         public string Updateotp(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, string tcFormcode, int tcSendotp, int tcSendEmailotp, bool lbClearotp = false)
         {

@@ -12,7 +12,7 @@ using System.Net.Http.Headers;
 
 namespace Ekyc
 {
-    public class Ekyc
+    public partial class Ekyc
     {
         #region EKYCDATA
         public DataSet getEkycData(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, int tnoption, string tcUserid, string tcClientstatus, string tcFormcode, int tnNomineeno = 0)

@@ -324,10 +324,5 @@ namespace Ekyc
             }
             
         }
-
-        private static string EscapeSqlLiteral(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
-        }
     }
 }

@@ -11,7 +11,7 @@ using Ldcommon;
 using App.Crypto;
 namespace Ekyc
 {
-  public class Ekyc
+  public partial class Ekyc
   {
     private static string ResolveDocumentPath(string tcFilePath, string tcFilename)
     {

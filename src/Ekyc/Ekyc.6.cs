@@ -62,7 +62,7 @@ namespace Ekyc
                  
                 if (!string.IsNullOrEmpty(tcPincode))
                 {
-                    tcSql += "And a.pincode=:pincode ";
+                    tcSql += (string.IsNullOrEmpty(tcStatecode) ? " Where " : "And ") + "a.pincode=:pincode ";
                 }
 
                 tcSql += " order by districtname, a.pincode";

@@ -1,4 +1,3 @@
-using initconnect;
 using System;
 using System.Data.Common;
 using System.Net.Http;

@@ -36,4 +36,55 @@ namespace Ekyc
 
         public const string MESSAGE164880 = " Line Error No.";
     }
+
+    public class EKYCCONSTANT
+    {
+        public const string constColumnccode = "CCODE";
+        public const string constColumncvalue = "CVALUE";
+        public const string constlblInputmode = "Inputmode";
+        public const string constlblEntitytoken = "Entitytoken";
+        public const string constlblPartnertoken = "Partnertoken";
+        public const string constlblPennydropurl = "Pennydropurl";
+
+        public const string constContenttypejson = "application/json";
+        public const string constPost = "POST";
+        public const string constDatetimeformatddMMyyyyhhmmss = "ddMMyyyyHHmmss";
+        public const string constDatetimeformatyyyymmddhhmmss = "yyyyMMddHHmmss";
+
+        public const string constChanteltypedelimiter = "\": \"";
+        public const string constChanteltypecommadelimiter = "\",";
+        public const string constChanteltypeclosedelimiter = "\",";
+
+        public const string constTransreletiontypelatest = "LATEST";
+        public const string constNSDlntegratorpennydrop = "NSDLPENNYDROP";
+        public const string constChanrelationcode = "PENNYDROP";
+        public const string constChannelid = "NSDL";
+        public const string constChanteltype = "IFSC:";
+        public const string constNsdlpennydropchantranssubtyp = "PENNYDROP";
+
+        public const string constendtokenInputmode = "\"inputMode";
+        public const string constendtokenentitytoken = "\"entityToken";
+        public const string constendtokenacType = "\"acType\": \"SAVINGS\",";
+        public const string constendtokenchantranid = "\"chanTranId";
+        public const string constendtokenreqid = "\"reqId";
+        public const string constendtokenPartnerrequestid = "\"partnerRequestId";
+        public const string constendtokenchanneldetails = "\"channelDetails\": {";
+        public const string constendtokenchanteltypecsv = "\"chanTelTypeCsv";
+        public const string constendtokenchanrelationcode = "\"chanRelationCode";
+        public const string constendtokeninqmachineip = "\"inqMachineIp";
+        public const string constendtokenridelecblock = "\"ridElecBlock\": {";
+        public const string constendtokenbankdetails = "\"bankDetails\": {";
+        public const string constendtokenchanid = "\"chanId";
+        public const string constendtokenbnkactnum = "\"bnkActNum";
+        public const string constendtokenClientname = "\"clientName";
+        public const string constendtokenIFSCcode = "\"ifscCode";
+        public const string constendtokenblockclose = "},";
+        public const string constendtokenridelimiter = "\"ridElimiter";
+        public const string constendtokentransreletiontype = "\"transRelationType";
+        public const string constendtokentimestamp = "\"timestamp";
+        public const string constendtokenchantranssubtyp = "\"chanTranSubTyp";
+        public const string constendtokenridelecsignature = "\"ridElecSignature";
+        public const string constendtokenridelecmatchingscheme = "\",\n  \"ridElecMatchingScheme\": \"HMACSHA512\"";
+        public const string constendtokenridelecmatchingncurl = "}";
+    }
 }

@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace Ekyc
 {
-    public class Ekyc
+    public partial class Ekyc
     {
         private static string SqlQuote(string tcValue)
         {

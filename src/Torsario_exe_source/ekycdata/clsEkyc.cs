@@ -6,7 +6,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Ekyc
 {
-    public class Ekyc
+    public partial class Ekyc
     {
         public DataSet getDataforEsign(Ldcommon.ldclasslibrary loLdcommon, string tcClientcode, Boolean lbCalledfromccm = false)
         {

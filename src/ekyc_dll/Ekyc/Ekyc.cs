@@ -14,13 +14,12 @@ using System.Security.Cryptography;
 using Microsoft.Win32;
 using System.Linq.Expressions;
 using System.Net.NetworkInformation;
-using Oracle.ManagedDataAccess.Types;
 using Microsoft.VisualBasic;
 using App.Crypto;
 
 namespace Ekyc
 {
-    public class Ekyc
+    public partial class Ekyc
     {
         public string UpdateRejectionDetails(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, string tcFormcode, string tcRejectiondet, bool tbCalledfromccm)
         {           

@@ -11,7 +11,7 @@ using Oracle.ManagedDataAccess.Client;
 using Ldcommon;
 namespace Ekyc
 {
-    public class Ekyc
+    public partial class Ekyc
     {
         public DataTable JsonStringToDataTable(string jsonString, bool datawithseparater = false)
         {

@@ -12,6 +12,8 @@ namespace Ekyc
 {    
     public partial class Ekyc
     {
+        private string gcConnectionerrormessage = EKYCMSG.MESSAGE1;
+
         /// <summary>
         /// Getcitymasterdetails
         /// </summary>

@@ -1,0 +1,49 @@
+using System;
+using Ldcommon;
+using Oracle.ManagedDataAccess.Client;
+
+namespace Ekyc.Tests
+{
+    /// <summary>The test database (db/ekyc.sql on the Oracle stand-in) and rows written into it.</summary>
+    internal static class Db
+    {
+        public static readonly string Connectionstring =
+            Environment.GetEnvironmentVariable("EKYC_DB") ?? "User Id=ekyc;Password=ekyc;Data Source=127.0.0.1:5432/ekyc";
+
+        /// <summary>A caller's context with its connection opened, as the library's callers hand it in.</summary>
+        public static ldclasslibrary Open()
+        {
+            var lo = new ldclasslibrary(Connectionstring);
+            lo.gcConn.Open();
+            return lo;
+        }
+
+        /// <summary>Runs statements of the test's own, each with the same binds.</summary>
+        public static void Run(string[] statements, params object[] binds)
+        {
+            using (var conn = new OracleConnection(Connectionstring))
+            {
+                conn.Open();
+                foreach (string sql in statements)
+                {
+                    var cmd = new OracleCommand(sql, conn) { BindByName = true };
+                    for (int i = 0; i < binds.Length; i += 2)
+                        cmd.Parameters.Add(new OracleParameter((string)binds[i], binds[i + 1]));
+                    cmd.ExecuteNonQuery();
+                }
+            }
+        }
+
+        public static void Run(string sql, params object[] binds)
+        {
+            Run(new[] { sql }, binds);
+        }
+
+        /// <summary>A value no other test uses, so tests can run against one database.</summary>
+        public static string Unique(int length)
+        {
+            string digits = Guid.NewGuid().ToString("N").ToUpperInvariant();
+            return digits.Substring(0, length);
+        }
+    }
+}
