@@ -55,7 +55,7 @@ namespace Ekyc
             {
                 lcSqlstr = "select bankcode,bankname,funddate,bankadd1,bankadd2,bankadd3,bankadd4,siteid  from ";
                 lcSqlstr += " bankmaster";
-                lcSqlstr += " where Isnull(due_diligence_done,'') ='C'";
+                lcSqlstr += " where nvl(due_diligence_done,'') ='C'";
                 if (!String.IsNullOrWhiteSpace(tcBankcode))
                 {
                     lcSqlstr = lcSqlstr + "and bankcode =:bankcode";
@@ -114,7 +114,7 @@ namespace Ekyc
             string lcSqlstr = string.Empty;
             string lcCdno = string.Empty;
 
-            lcSqlstr = "select top 1 codevalue from ekyccodesetup where codename = 'CONSTITUTION' ";
+            lcSqlstr = "select codevalue from ekyccodesetup where codename = 'CONSTITUTION' fetch first 1 rows only";
             loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
             loLdcommon.moDataadapter.Fill(loDatatable);
             if (loDatatable.Rows.Count > 0)
@@ -134,7 +134,7 @@ namespace Ekyc
                 }
                 if (!String.IsNullOrWhiteSpace(tcDpid))
                 {
-                    lcSqlstr = lcSqlstr + " and dp_id =:dpid";
+                    lcSqlstr = lcSqlstr + (string.IsNullOrWhiteSpace(lcCdno) ? " where" : " and") + " dp_id =:dpid";
                 }
                 OracleCommand loCommand = new OracleCommand(lcSqlstr, loLdcommon.gcConn);
                 loCommand.BindByName = true;
@@ -214,7 +214,7 @@ namespace Ekyc
             string lcSqlstr = string.Empty;
             string lcCdno = string.Empty;
 
-            lcSqlstr = "select top 1 codevalue from ekyccodesetup where codename = 'CONSTITUTION' ";
+            lcSqlstr = "select codevalue from ekyccodesetup where codename = 'CONSTITUTION' fetch first 1 rows only";
             loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
             loLdcommon.moDataadapter.Fill(loDatatable);
             if (loDatatable.Rows.Count > 0)
@@ -234,7 +234,7 @@ namespace Ekyc
                 }
                 if (!String.IsNullOrWhiteSpace(tcIntroducer))
                 {
-                    lcSqlstr = lcSqlstr + " and dp_id =:introducer";
+                    lcSqlstr = lcSqlstr + (string.IsNullOrWhiteSpace(lcCdno) ? " where" : " and") + " dp_id =:introducer";
                 }
 
                 OracleCommand loCommand = new OracleCommand(lcSqlstr, loLdcommon.gcConn);
@@ -311,12 +311,12 @@ namespace Ekyc
             DataTable loDatatable = new DataTable();
             try
             {
-                lcSqlstr = "Select top 1 convert(numeric,2) as scheme_type,substring(da_description,1,200) as scheme_desc,effectfromdate as start_date,effecttodate as end_date,";
+                lcSqlstr = "Select cast(2 as numeric) as scheme_type,substr(da_description,1,200) as scheme_desc,effectfromdate as start_date,effecttodate as end_date,";
                 lcSqlstr += " case when da_status = 'Y' then 'A' else 'I' End as schemestatus,";
                 lcSqlstr += " minonamount,maxonamount from DPSchemedefinition  ";
                 if (lcSchemecode!= string.Empty)
                 { lcSqlstr = lcSqlstr + " where da_code =:schemecode"; }
-                lcSqlstr += " Order by 1 ";
+                lcSqlstr += " Order by 1 fetch first 1 rows only";
 
                 OracleCommand loCommand = new OracleCommand(lcSqlstr, loLdcommon.gcConn);
                 loCommand.BindByName = true;
@@ -386,7 +386,7 @@ namespace Ekyc
             try
             {
                 lcSqlstr = "Select cast(Row_Number()over(order by state) as int)  as SrNo ,state from statelist  ";
-                lcSqlstr += " where state <> '' group by state ";
+                lcSqlstr += " where state is not null group by state ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                 int recordsaffected = loLdcommon.moDataadapter.Fill(loDatatable);
 
@@ -437,7 +437,7 @@ namespace Ekyc
             {
                 lcSqlstr = "Select Cast(Row_Number()over(order by STATE) as int) as SrNo,state as statename,cast(STATE as int) as statecode from statelist  ";
                 
-                lcSqlstr += " where STATE <> '' Group by STATE";
+                lcSqlstr += " where STATE is not null Group by STATE";
              
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                 int recordsaffected = loLdcommon.moDataadapter.Fill(loDatatable);

@@ -41,7 +41,7 @@ namespace Ekyc
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSQL, loLdcommon.gcConn);
                 if ((!String.IsNullOrEmpty(tcCountrydesc)))
                 {
-                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("countrydesc", tcCountrydesc.PadRight(50, ' ').ToUpper()));
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("countrydesc", tcCountrydesc.Trim().ToUpper()));
                 }
                 int i = loLdcommon.moDataadapter.Fill(ldt);
 

@@ -28,14 +28,9 @@ namespace Oracle.ManagedDataAccess.Client
                 code = Sequence.Replace(code, m => m.Groups[2].Value.ToLowerInvariant() + "('" + m.Groups[1].Value + "')");
                 return Placeholder.Replace(code, m =>
                 {
-                    OracleParameter p = Find(parameters, m.Groups[1].Value, bindByName, occurrence++);
-                    int index = bound.IndexOf(p);
-                    if (index < 0 || !bindByName)
-                    {
-                        bound.Add(p);
-                        index = bound.Count - 1;
-                    }
-                    return "$" + (index + 1);
+                    // each occurrence is bound apart, so PostgreSQL may give each its own type
+                    bound.Add(Find(parameters, m.Groups[1].Value, bindByName, occurrence++));
+                    return "$" + bound.Count;
                 });
             });
             used = bound;

@@ -2,6 +2,8 @@ using System;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Ekyc.Tests
 {
     /// <summary>The test database (db/ekyc.sql on the Oracle stand-in) and rows written into it.</summary>
@@ -37,6 +39,15 @@ namespace Ekyc.Tests
         public static void Run(string sql, params object[] binds)
         {
             Run(new[] { sql }, binds);
+        }
+
+        /// <summary>The values of one column, in the order the rows come.</summary>
+        public static string[] Column(System.Data.DataTable table, string column)
+        {
+            var values = new System.Collections.Generic.List<string>();
+            foreach (System.Data.DataRow row in table.Rows)
+                values.Add(System.Convert.ToString(row[column]));
+            return values.ToArray();
         }
 
         /// <summary>A value no other test uses, so tests can run against one database.</summary>

@@ -80,7 +80,7 @@ namespace Ekyc
                     {
                         if (Regex.Match(e.StackTrace, @"((\.cs))").Index > 0)
                         {
-                            tnErrorinLine = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(".cs", 0) + 6));
+                            int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line ") + 6), out tnErrorinLine);
                         }
                     }
                     loLdcommon.gcErrormessage = "Error :" + e.Message + Environment.NewLine + " On Function :" + MethodBase.GetCurrentMethod().Name + " at line" + tnErrorinLine.ToString();
@@ -155,7 +155,7 @@ namespace Ekyc
                     {
                         if (Regex.Match(e.StackTrace, @"((\.cs))").Index > 0)
                         {
-                            tnErrorinLine = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(".cs", 0) + 6));
+                            int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line ") + 6), out tnErrorinLine);
                         }
                     }
                     loLdcommon.gcErrormessage = "Error :" + e.Message + Environment.NewLine + " On Function :" + MethodBase.GetCurrentMethod().Name + " at line" + tnErrorinLine.ToString();
@@ -231,7 +231,7 @@ namespace Ekyc
                     {
                         if (Regex.Match(e.StackTrace, @"((\.cs))").Index > 0)
                         {
-                            tnErrorinLine = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(".cs", 0) + 6));
+                            int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line ") + 6), out tnErrorinLine);
                         }
                     }
                     loLdcommon.gcErrormessage = "Error :" + e.Message + Environment.NewLine + " On Function :" + MethodBase.GetCurrentMethod().Name + " at line" + tnErrorinLine.ToString();
@@ -303,7 +303,7 @@ namespace Ekyc
                     {
                         if (Regex.Match(e.StackTrace, @"((\.cs))").Index > 0)
                         {
-                            tnErrorinLine = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(".cs", 0) + 6));
+                            int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line ") + 6), out tnErrorinLine);
                         }
                     }
                     loLdcommon.gcErrormessage = "Error :" + e.Message + Environment.NewLine + " On Function :" + MethodBase.GetCurrentMethod().Name + " at line" + tnErrorinLine.ToString();
@@ -392,7 +392,7 @@ namespace Ekyc
                     {
                         if (Regex.Match(e.StackTrace, @"((\.cs))").Index > 0)
                         {
-                            tnErrorinLine = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(".cs", 0) + 6));
+                            int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line ") + 6), out tnErrorinLine);
                         }
                     }
                     loLdcommon.gcErrormessage = "Error :" + e.Message + Environment.NewLine + " On Function :" + MethodBase.GetCurrentMethod().Name + " at line" + tnErrorinLine.ToString();
@@ -504,7 +504,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(e.StackTrace, @"((\.cs))").Index > 0)
                     {
-                        tnErrorinLine = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(".cs", 0) + 6));
+                        int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line ") + 6), out tnErrorinLine);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error :" + e.Message + Environment.NewLine + " On Function :" + MethodBase.GetCurrentMethod().Name + " at line" + tnErrorinLine.ToString();
