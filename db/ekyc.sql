@@ -1,7 +1,10 @@
 -- Ekyc: the tables, sequences and procedures that the library's jobs read and write.
 -- Plain DDL that Oracle accepts and that PostgreSQL 15 + orafce (nvl, decode ...) runs too.
--- On PostgreSQL the schema REGSERVICE stands for the Oracle user of that name:
+-- On PostgreSQL only (Oracle has these already): the schema REGSERVICE stands for the Oracle user
+-- of that name, and BLOB and CLOB are bytea and text.
 CREATE SCHEMA IF NOT EXISTS regservice;
+CREATE DOMAIN blob AS bytea;
+CREATE DOMAIN clob AS text;
 
 -- Pincodes with their state and district (getStatePincode)
 CREATE TABLE lr_stc_pincodems (
@@ -171,4 +174,246 @@ CREATE TABLE codemaster (
     name       VARCHAR(200),
     logocode   VARCHAR(20),
     basicfield VARCHAR(500)
+);
+
+-- Codes, IFSC, DP and KYC masters (src/Old_master/Ekycdata.cs, src/Eklib1.0/Ekycdata/Ekyc.cs)
+CREATE TABLE individual_ekyc_codes (
+    document_type   VARCHAR(1),
+    short_code      VARCHAR(10),
+    long_code       VARCHAR(10),
+    status          VARCHAR(100),
+    category_source VARCHAR(2)
+);
+
+CREATE TABLE customers (
+    firm_id         VARCHAR(10),
+    individual_code VARCHAR(20)
+);
+
+CREATE TABLE extended_indiv_info (
+    firm_id            VARCHAR(10),
+    individual_code    VARCHAR(20),
+    doc_submitted_code VARCHAR(2)
+);
+
+CREATE TABLE setups (
+    general VARCHAR(1)
+);
+
+CREATE TABLE genparameters (
+    name  VARCHAR(50),
+    value VARCHAR(200)
+);
+-- the comparison spliced before the CTS direction code 'N' in getNewEkycIFSCmaster
+INSERT INTO genparameters (name, value) VALUES ('SYMBOLFORCC', '=''');
+
+CREATE TABLE ifsc_master (
+    ifsc                 VARCHAR(11),
+    micr_code            VARCHAR(9),
+    bank_code            VARCHAR(10),
+    bank                 VARCHAR(100),
+    branch_name          VARCHAR(100),
+    branch_state         VARCHAR(50),
+    branch_fax_num       VARCHAR(20),
+    ac_neft_operation_dt DATE,
+    ac_rtgs_operation_dt DATE,
+    ac_imps_operation_dt DATE,
+    ac_upi_operation_dt  DATE,
+    neft                 VARCHAR(1),
+    rtgs                 VARCHAR(1),
+    imps                 VARCHAR(1),
+    upi                  VARCHAR(1),
+    effective_from       DATE,
+    effective_to         DATE
+);
+
+CREATE TABLE ctrl_read_cts_bankdetails (
+    institution_code VARCHAR(9),
+    direction_code   VARCHAR(1)
+);
+
+CREATE TABLE trademaster (
+    cdptype            VARCHAR(100),
+    cdpid              VARCHAR(100),
+    cbankdpmaplno      VARCHAR(100),
+    cprincdp           VARCHAR(100),
+    cdesc              VARCHAR(100),
+    cdpsname           VARCHAR(100),
+    caddress1          VARCHAR(100),
+    caddress2          VARCHAR(100),
+    caddress3          VARCHAR(100),
+    ccity              VARCHAR(100),
+    ccountry           VARCHAR(100),
+    cregion            VARCHAR(100),
+    cstate             VARCHAR(100),
+    czip               VARCHAR(100),
+    cbranch            VARCHAR(100),
+    ctelno1            VARCHAR(100),
+    ctelno1std         VARCHAR(100),
+    ctelext1           VARCHAR(100),
+    ctelno2            VARCHAR(100),
+    ctelno2std         VARCHAR(100),
+    ctelext2           VARCHAR(100),
+    cfaxno             VARCHAR(100),
+    cfaxstd            VARCHAR(100),
+    ccontactperson     VARCHAR(100),
+    ccontactdesgn      VARCHAR(100),
+    ccontacttelno      VARCHAR(100),
+    ccontacttelstd     VARCHAR(100),
+    cemailid           VARCHAR(100),
+    cwebsite           VARCHAR(100),
+    drenewal           DATE,
+    ctypeide           VARCHAR(100),
+    cnsdlibtservice    VARCHAR(100),
+    cguarantorname     VARCHAR(100),
+    cguarantordesgn    VARCHAR(100),
+    cguarantortax      VARCHAR(100),
+    cguarantoraddress  VARCHAR(100),
+    cguarantorregion   VARCHAR(100),
+    cguarantorcity     VARCHAR(100),
+    cguarantorstate    VARCHAR(100),
+    cguarantorcountry  VARCHAR(100),
+    cguarantortelno    VARCHAR(100),
+    cguarantorfaxno    VARCHAR(100),
+    cgucorpgovt        VARCHAR(100),
+    mlogo              BLOB,
+    cbanner            VARCHAR(100),
+    cregdoctype        VARCHAR(100),
+    mregdoccopy        BLOB,
+    cbsenewtrdmbr      VARCHAR(100),
+    cnsdlnewtrdmbr     VARCHAR(100),
+    cnsdlcincertno     VARCHAR(100),
+    csdfvatnvartno     VARCHAR(100),
+    csdftin            VARCHAR(100),
+    csdfservtaxno      VARCHAR(100),
+    dsebireg           DATE,
+    ccurstatus         VARCHAR(100),
+    csebiapprove       VARCHAR(100),
+    csebiregno         VARCHAR(100),
+    mdp                BLOB,
+    msdf               BLOB,
+    cfirmno            VARCHAR(100)
+);
+
+CREATE TABLE kycmaster (
+    nserial  NUMERIC(5),
+    cdesc    VARCHAR(100),
+    capply   VARCHAR(10),
+    cdoctype VARCHAR(10),
+    cbroad   VARCHAR(1),
+    lokra1   NUMERIC(1)
+);
+
+-- Pay-in channels (getAddresstype, src/Ekycdata.cs)
+CREATE TABLE payinchannels (
+    code        VARCHAR(10),
+    description VARCHAR(100),
+    type        VARCHAR(10),
+    title       VARCHAR(100)
+);
+
+CREATE TABLE express_paymentmodes (
+    code        VARCHAR(10),
+    description VARCHAR(100),
+    type        VARCHAR(10),
+    title       VARCHAR(100)
+);
+
+-- Branches: one table FIRM<firm number> per firm; FIRM1 for firm 1 (getBranchMaster)
+CREATE TABLE firm1 (
+    firmcode     VARCHAR(10),
+    firmname     VARCHAR(100),
+    firmadd1     VARCHAR(100),
+    firmadd2     VARCHAR(100),
+    firmcity     VARCHAR(50),
+    firmpin      VARCHAR(10),
+    firmpan      VARCHAR(10),
+    firmstate    VARCHAR(50),
+    firmcountry  VARCHAR(50),
+    firmphone    VARCHAR(20),
+    firmmobile   VARCHAR(20),
+    email        VARCHAR(100),
+    recpay       VARCHAR(1),
+    branch       VARCHAR(10),
+    billaddress1 VARCHAR(100),
+    billaddress2 VARCHAR(100),
+    billcity     VARCHAR(50),
+    billdist     VARCHAR(50),
+    billpin      VARCHAR(10),
+    billphone    VARCHAR(20),
+    billfax      VARCHAR(20),
+    billemail    VARCHAR(100),
+    billstate    VARCHAR(50),
+    billcountry  VARCHAR(50),
+    aadharbranch VARCHAR(10)
+);
+
+CREATE TABLE ekycmapping (
+    master_firmcode VARCHAR(10),
+    copy_firmcode   VARCHAR(10),
+    firmmaster      VARCHAR(10),
+    branch          VARCHAR(10)
+);
+
+-- Applications and their family declarations (src/ekycdata/Ekyc/Ekyc.cs)
+CREATE TABLE ekycform (
+    firm_no       VARCHAR(10),
+    pan_no        VARCHAR(10),
+    mobile_no     VARCHAR(15),
+    email_id      VARCHAR(100),
+    family_in     VARCHAR(2),
+    angelform_ok  VARCHAR(2),
+    unable_to_ok  VARCHAR(3),
+    group_file_no VARCHAR(10),
+    x_asr_no      VARCHAR(20),
+    x_asr_sup     VARCHAR(10),
+    x_p_name      VARCHAR(100),
+    x_f_h_name    VARCHAR(100),
+    x_d_name      VARCHAR(100),
+    x_sex         VARCHAR(1),
+    d_birth       DATE,
+    x_m_status    VARCHAR(1),
+    x_m_name      VARCHAR(100),
+    x_fil_no      VARCHAR(10),
+    x_p_name1     VARCHAR(100),
+    x_f_h_name1   VARCHAR(100),
+    x_fil_no1     VARCHAR(10),
+    x_cat         VARCHAR(10),
+    x_scat        VARCHAR(10),
+    x_door_sec    VARCHAR(100),
+    x_c_a_add1    VARCHAR(100),
+    x_o_state     VARCHAR(50),
+    x_stay        VARCHAR(10),
+    x_land        VARCHAR(10),
+    x_area_dst    VARCHAR(50),
+    x_region      VARCHAR(50),
+    x_type_ent    VARCHAR(10),
+    x_relation    VARCHAR(2),
+    x_depend      VARCHAR(10),
+    x_prog        VARCHAR(10),
+    x_cs_1        VARCHAR(10),
+    x_cs_2        VARCHAR(10),
+    n_fam_income  NUMERIC(15,2),
+    x_angel       VARCHAR(10),
+    x_rel_code    VARCHAR(10),
+    req_id        VARCHAR(20),
+    unique_id     VARCHAR(20),
+    tax_payer_amt NUMERIC(15,2)
+);
+
+CREATE TABLE ekycform_f15ca15cb (
+    x_fil_no      VARCHAR(10),
+    req_id        VARCHAR(20),
+    relation      VARCHAR(2),
+    x_relation    VARCHAR(2),
+    x_rel_cd_chng VARCHAR(1),
+    x_angel_pan   VARCHAR(10),
+    n_fam_income  NUMERIC(15,2),
+    f15ca15cb_ok  VARCHAR(1)
+);
+
+CREATE TABLE ekycform_f15ca15cb_master (
+    unique_id      VARCHAR(20),
+    x_angel_pan    VARCHAR(10),
+    x_angle_fll_ok VARCHAR(3)
 );

@@ -415,9 +415,9 @@ namespace Ekyc
             catch (Exception err)
             {
                 int linenum = 0;
-                if (Regex.IsMatch(err.StackTrace, @"\d+"))
+                if (Regex.IsMatch(err.StackTrace, @":line \d+$"))
                 {
-                    if (Regex.Match(err.StackTrace, @"\d+").Index > 0)
+                    if (Regex.Match(err.StackTrace, @":line \d+$").Index > 0)
                         linenum = Convert.ToInt32(err.StackTrace.Substring(err.StackTrace.IndexOf("line") + 6));
                 }
                 loLdcommon.gcErrormessage = "Error: " + err.Message + Environment.NewLine + "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number: " + linenum.ToString();
@@ -515,9 +515,9 @@ namespace Ekyc
             catch (Exception err)
             {
                 int linenum = 0;
-                if (Regex.IsMatch(err.StackTrace, @"\d+"))
+                if (Regex.IsMatch(err.StackTrace, @":line \d+$"))
                 {
-                    if (Regex.Match(err.StackTrace, @"\d+").Index > 0)
+                    if (Regex.Match(err.StackTrace, @":line \d+$").Index > 0)
                         linenum = Convert.ToInt32(err.StackTrace.Substring(err.StackTrace.IndexOf("line") + 6));
                 }
                 if (oraTrans != null)
@@ -601,9 +601,9 @@ namespace Ekyc
             catch (Exception err)
             {
                 int linenum = 0;
-                if (Regex.IsMatch(err.StackTrace, @"\d+"))
+                if (Regex.IsMatch(err.StackTrace, @":line \d+$"))
                 {
-                    if (Regex.Match(err.StackTrace, @"\d+").Index > 0)
+                    if (Regex.Match(err.StackTrace, @":line \d+$").Index > 0)
                         linenum = Convert.ToInt32(err.StackTrace.Substring(err.StackTrace.IndexOf("line") + 6));
                 }
                 loLdcommon.gcErrormessage = "Error: " + err.Message + Environment.NewLine + "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number: " + linenum.ToString();

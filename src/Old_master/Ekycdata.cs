@@ -113,7 +113,7 @@ namespace Ekyc
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loDatatable);
-                if (loDatatable.Rows.Count > 0)
+                if (loDatatable.Rows.Count > 0 && lcDocsubmitcode == string.Empty)
                 {
                     lcDocsubmitcode = Convert.ToString(loDatatable.Rows[0]["DOC_SUBMIT"]).Trim();
                 }
@@ -126,7 +126,7 @@ namespace Ekyc
                 lcSql += " WHERE DOCUMENT_TYPE = 'A' ";
                 if (lcDocsubmitcode != string.Empty)
                 {
-                    lcSql = lcSql + " AND DOC_SUBMIT = :lcDocsubmitcode";
+                    lcSql = lcSql + " AND CASE WHEN STATUS = 'Proof of Indentity' THEN '01' WHEN STATUS = 'Proof of Address' THEN '02' ELSE '00' END = :lcDocsubmitcode";
                 }
                 lcSql += " ORDER BY LONG_CODE";
                 OracleCommand loCommand = new OracleCommand(lcSql, loLdcommon.gcConn);

@@ -28,9 +28,15 @@ namespace Oracle.ManagedDataAccess.Client
                 code = Sequence.Replace(code, m => m.Groups[2].Value.ToLowerInvariant() + "('" + m.Groups[1].Value + "')");
                 return Placeholder.Replace(code, m =>
                 {
-                    // each occurrence is bound apart, so PostgreSQL may give each its own type
-                    bound.Add(Find(parameters, m.Groups[1].Value, bindByName, occurrence++));
-                    return "$" + bound.Count;
+                    // by name, a name used twice is one value (one $n, as GROUP BY matches it)
+                    OracleParameter p = Find(parameters, m.Groups[1].Value, bindByName, occurrence++);
+                    int index = bindByName ? bound.IndexOf(p) : -1;
+                    if (index < 0)
+                    {
+                        bound.Add(p);
+                        index = bound.Count - 1;
+                    }
+                    return "$" + (index + 1);
                 });
             });
             used = bound;

@@ -176,12 +176,12 @@ namespace Ekyc.Tests
         {
             Db.Run(new[]
             {
-                "insert into countrymaster values (:u, 'INDIA' || :u)",
-                "insert into statemaster values (:u, 'KARNATAKA' || :u, '29')",
+                "insert into countrymaster values (:u, :country)",
+                "insert into statemaster values (:u, :state, '29')",
                 "insert into citymaster (citymastercd, citymastername, statemastercd, countrycode, blocked) values ('C2', 'MYSURU', :u, :u, '0')",
                 "insert into citymaster (citymastercd, citymastername, statemastercd, countrycode, blocked) values ('C1', 'BENGALURU', :u, :u, '0')",
                 "insert into citymaster (citymastercd, citymastername, statemastercd, countrycode, blocked) values ('C3', 'OLDTOWN', :u, :u, '1')",
-            }, "u", u);
+            }, "u", u, "country", "INDIA" + u, "state", "KARNATAKA" + u);
 
             DataTable cities = new Ekyc().getCitymasterdetails(Db.Open(), "india" + u, "karnataka" + u);
             Assert.Equal(new[] { "BENGALURU", "MYSURU" }, Db.Column(cities, "NAME"));
@@ -193,12 +193,12 @@ namespace Ekyc.Tests
         {
             Db.Run(new[]
             {
-                "insert into ekycresidentialstatus values (:u || '1', 'RESIDENT' || :u, '0')",
-                "insert into ekycresidentialstatus values (:u || '2', 'BLOCKED' || :u, '1')",
-                "insert into addressprooftype values (:u || '1', 'PASSPORT' || :u, '0')",
-                "insert into addressprooftype values (:u || '2', 'OLD CARD' || :u, '1')",
-                "insert into citizen values (:u || '1', 'INDIAN' || :u, '0')",
-                "insert into citizen values (:u || '2', 'OTHER' || :u, '1')",
+                "insert into ekycresidentialstatus values (:u || '1', 'RESIDENT', '0')",
+                "insert into ekycresidentialstatus values (:u || '2', 'BLOCKED', '1')",
+                "insert into addressprooftype values (:u || '1', 'PASSPORT', '0')",
+                "insert into addressprooftype values (:u || '2', 'OLD CARD', '1')",
+                "insert into citizen values (:u || '1', 'INDIAN', '0')",
+                "insert into citizen values (:u || '2', 'OTHER', '1')",
             }, "u", u);
 
             var statuses = Db.Column(new Ekyc().getResidentialstatus(Db.Open()), "CD");

@@ -207,7 +207,7 @@ namespace Ekyc
                 {
                     if (tcEmailMobileFlag == "MO")
                     {
-                        lcSql = "select a.firm_no,a.pan_no,a.mobile_no,a.family_in,b.x_fil_no firm_no,d.pan_no pan_no,sum(b.n_fam_income) n_fam_income,count(1) cnt from ";
+                        lcSql = "select a.firm_no,a.pan_no,a.mobile_no,a.family_in,max(b.x_fil_no) firm_no,max(d.pan_no) pan_no,sum(b.n_fam_income) n_fam_income,count(1) cnt from ";
                         lcSql += "(";
                         lcSql += " Select firm_no,pan_no,mobile_no,family_in";
                         lcSql += " FROM ekycform where angelform_ok = 'OK' and firm_no <> '0000000' and nvl(group_file_no,'0000000') = '0000000'";
@@ -230,7 +230,7 @@ namespace Ekyc
                     }
                     else if (tcEmailMobileFlag == "EM")
                     {
-                        lcSql = "select a.firm_no,a.pan_no,a.email,a.family_in,b.x_fil_no firm_no,d.pan_no pan_no,sum(b.n_fam_income) n_fam_income,count(1) cnt from ";
+                        lcSql = "select a.firm_no,a.pan_no,a.email,a.family_in,max(b.x_fil_no) firm_no,max(d.pan_no) pan_no,sum(b.n_fam_income) n_fam_income,count(1) cnt from ";
                         lcSql += "(";
                         lcSql += " Select firm_no,pan_no,nvl(email_id,'') email,family_in";
                         lcSql += " FROM ekycform where angelform_ok = 'OK' and firm_no <> '0000000' and nvl(group_file_no,'0000000') = '0000000'";
@@ -260,8 +260,8 @@ namespace Ekyc
                         lcSql += " from (select a.firm_no,a.pan_no,a.mobile_no,a.family_in,count(1) cnt,sum(n_fam_income) n_fam_income,(case when ";
                         lcSql += ":tc_firm = ";
                         lcSql += "(select x_fil_no from ekycform_f15ca15cb where relation = 'HF' and x_fil_no = :tc_firm)";
-                        lcSql += " then 0 else 1 end) add_cnt from((select firm_no,pan_no,mobile_no,family_in from ekycform where (angelform_ok = 'OK' or firm_no = :tc_firm) and unable_to_ok = 'NO' and group_file_no is null and firm_no <> '0000000' ";
-                        lcSql += ") ) a";
+                        lcSql += " then 0 else 1 end) add_cnt from((select firm_no,pan_no,mobile_no,family_in,n_fam_income from ekycform where (angelform_ok = 'OK' or firm_no = :tc_firm) and unable_to_ok = 'NO' and group_file_no is null and firm_no <> '0000000' ";
+                        lcSql += ") ) a group by a.firm_no,a.pan_no,a.mobile_no,a.family_in) a";
                         lcSql += " left join ekycform_f15ca15cb b on a.firm_no = b.x_fil_no ";
                         lcSql += " left join ekycform_f15ca15cb_master c on b.req_id = c.unique_id ";
                         lcSql += " left join (Select distinct firm_no,pan_no,mobile_no FROM ekycform where (angelform_ok = 'OK' or firm_no = :tc_firm) and unable_to_ok = 'NO') d on b.x_fil_no = d.firm_no";
@@ -280,7 +280,7 @@ namespace Ekyc
                         lcSql += " having (case when a.family_in is null then 'IN' else a.family_in end = :tc_family)";
                         loParameters.Add(new OracleParameter("tc_family", tcFamily.ToUpper().Trim()));
                         lcSql += " and ((case when d.pan_no is null then a.firm_no else d.pan_no end NOT IN (Select distinct x_angel_pan From ekycform_f15ca15cb where x_relation = 'HF' and x_angel_pan is not null and nvl(f15ca15cb_ok,'X') <> 'X')) OR (case when d.pan_no is null then a.firm_no else d.pan_no end = :tc_firm))";
-                        lcSql += " and ('YES' Not In (select DISTINCT nvl(reject,'NO') from (select unique_id,x_angel_pan,nvl(x_angle_fll_ok,'NO') reject from ekycform_f15ca15cb_master where unique_id in(select distinct req_id from ekycform_f15ca15cb where x_angel_pan in (select firm_no from ekycform where ((firm_no = :tc_firm) OR (angelform_ok = 'OK' and unable_to_ok = 'NO'))) and x_fil_no in (select firm_no from ekycform where ((firm_no = :tc_firm) OR (angelform_ok = 'OK' and unable_to_ok = 'NO'))))A))";
+                        lcSql += " and ('YES' Not In (select DISTINCT nvl(reject,'NO') from (select unique_id,x_angel_pan,nvl(x_angle_fll_ok,'NO') reject from ekycform_f15ca15cb_master where unique_id in(select distinct req_id from ekycform_f15ca15cb where x_angel_pan in (select firm_no from ekycform where ((firm_no = :tc_firm) OR (angelform_ok = 'OK' and unable_to_ok = 'NO'))) and x_fil_no in (select firm_no from ekycform where ((firm_no = :tc_firm) OR (angelform_ok = 'OK' and unable_to_ok = 'NO')))))A)";
                         lcSql += ")";
                     }
                     else if (tcEmailMobileFlag == "EM")
@@ -289,8 +289,8 @@ namespace Ekyc
                         lcSql += " from (select a.firm_no,a.pan_no,a.email,a.family_in,count(1) cnt,sum(n_fam_income) n_fam_income,(case when ";
                         lcSql += ":tc_firm = ";
                         lcSql += "(select x_fil_no from ekycform_f15ca15cb where relation = 'HF' and x_fil_no = :tc_firm)";
-                        lcSql += " then 0 else 1 end) add_cnt from((select firm_no,pan_no,nvl(email_id,'') email,family_in from ekycform where (angelform_ok = 'OK' or firm_no = :tc_firm) and unable_to_ok = 'NO' and group_file_no is null and firm_no <> '0000000' ";
-                        lcSql += ") ) a";
+                        lcSql += " then 0 else 1 end) add_cnt from((select firm_no,pan_no,nvl(email_id,'') email,family_in,n_fam_income from ekycform where (angelform_ok = 'OK' or firm_no = :tc_firm) and unable_to_ok = 'NO' and group_file_no is null and firm_no <> '0000000' ";
+                        lcSql += ") ) a group by a.firm_no,a.pan_no,a.email,a.family_in) a";
                         lcSql += " left join ekycform_f15ca15cb b on a.firm_no = b.x_fil_no ";
                         lcSql += " left join ekycform_f15ca15cb_master c on b.req_id = c.unique_id ";
                         lcSql += " left join (Select distinct firm_no,pan_no,nvl(email_id,'') email FROM ekycform where (angelform_ok = 'OK' or firm_no = :tc_firm) and unable_to_ok = 'NO') d on b.x_fil_no = d.firm_no";
@@ -309,7 +309,7 @@ namespace Ekyc
                         lcSql += " having (case when a.family_in is null then 'IN' else a.family_in end = :tc_family)";
                         loParameters.Add(new OracleParameter("tc_family", tcFamily.ToUpper().Trim()));
                         lcSql += " and ((case when d.pan_no is null then a.firm_no else d.pan_no end NOT IN (Select distinct x_angel_pan From ekycform_f15ca15cb where x_relation = 'HF' and x_angel_pan is not null and nvl(f15ca15cb_ok,'X') <> 'X')) OR (case when d.pan_no is null then a.firm_no else d.pan_no end = :tc_firm))";
-                        lcSql += " and ('YES' not In (select DISTINCT nvl(reject,'NO') from (select unique_id,x_angel_pan,nvl(x_angle_fll_ok,'NO') reject from ekycform_f15ca15cb_master where unique_id in(select distinct req_id from ekycform_f15ca15cb where x_angel_pan in (select firm_no from ekycform where ((firm_no = :tc_firm) OR (angelform_ok = 'OK' and unable_to_ok = 'NO'))) and x_fil_no in (select firm_no from ekycform where ((firm_no = :tc_firm) OR (angelform_ok = 'OK' and unable_to_ok = 'NO'))))A))";
+                        lcSql += " and ('YES' not In (select DISTINCT nvl(reject,'NO') from (select unique_id,x_angel_pan,nvl(x_angle_fll_ok,'NO') reject from ekycform_f15ca15cb_master where unique_id in(select distinct req_id from ekycform_f15ca15cb where x_angel_pan in (select firm_no from ekycform where ((firm_no = :tc_firm) OR (angelform_ok = 'OK' and unable_to_ok = 'NO'))) and x_fil_no in (select firm_no from ekycform where ((firm_no = :tc_firm) OR (angelform_ok = 'OK' and unable_to_ok = 'NO')))))A)";
                         lcSql += ")";
                     }
                 }

@@ -46,10 +46,10 @@ namespace Ekyc
                 }
                 #endregion
 
-                lcSql = "SELECT FIRMNAME,FIRMADD1,FIRMADD2,FIRMCITY,FIRMPIN,FIRMPAN,FIRMSTATE,FIRMCOUNTRY,FIRMPHONE,FIRMMOBILE,EMAIL,FIRMCODE,RECPAY,BRANCH,BILLADDRESS1,BILLADDRESS2,BILLCITY,BILLDIST,BILLPIN,BILLPHONE,BILLFAX,BILLEMAIL,BILLSTATE,BILLCOUNTRY,FIRMNAME AS BILLNAME";
-                lcSql += ",case when NVL(mb.FIRMMASTER,'') <> '' AND NVL(eb.FIRMMASTER,'') <> '' then eb.branch WHEN NVL(mb.FIRMMASTER,'') = '' AND NVL(eb.FIRMMASTER,'') = '' then  firmcode else branch end as branch";
+                lcSql = "SELECT FIRMNAME,FIRMADD1,FIRMADD2,FIRMCITY,FIRMPIN,FIRMPAN,FIRMSTATE,FIRMCOUNTRY,FIRMPHONE,FIRMMOBILE,EMAIL,FIRMCODE,RECPAY,f.BRANCH,BILLADDRESS1,BILLADDRESS2,BILLCITY,BILLDIST,BILLPIN,BILLPHONE,BILLFAX,BILLEMAIL,BILLSTATE,BILLCOUNTRY,FIRMNAME AS BILLNAME";
+                lcSql += ",case when NVL(mb.FIRMMASTER,'') <> '' AND NVL(eb.FIRMMASTER,'') <> '' then eb.branch WHEN NVL(mb.FIRMMASTER,'') = '' AND NVL(eb.FIRMMASTER,'') = '' then  firmcode else f.branch end as branch";
                 lcSql += ",NVL(aadharbranch,'') as aadharbranch";
-                lcSql = lcSql + " FROM FIRM" + loLdcommon.gcFirmnumber;
+                lcSql = lcSql + " FROM FIRM" + loLdcommon.gcFirmnumber + " f";
                 lcSql += " LEFT OUTER JOIN ekycmapping mb ON mb.master_firmcode=firmcode";
                 lcSql += " LEFT OUTER JOIN ekycmapping eb ON eb.copy_firmcode=firmcode";
                 lcSql += " WHERE RECPAY='R'";
