@@ -417,3 +417,106 @@ CREATE TABLE ekycform_f15ca15cb_master (
     x_angel_pan    VARCHAR(10),
     x_angle_fll_ok VARCHAR(3)
 );
+
+-- Web-service settings: one row a firm, read under each caller's column names (getDigiodetails)
+CREATE TABLE ekycapisettings (
+    firmnumber                    VARCHAR(10),
+    apiprovider                   VARCHAR(20) DEFAULT 'DIGIO',
+    blocked                       VARCHAR(1) DEFAULT 'N',
+    codedesc                      VARCHAR(300),
+    question                      VARCHAR(100),
+    answer                        VARCHAR(200),
+    c_digiosa                     VARCHAR(200),
+    c_digiosam                    VARCHAR(300),
+    c_digioak                     VARCHAR(200),
+    c_digiourl                    VARCHAR(300),
+    kycurl                        VARCHAR(300),
+    client_id                     VARCHAR(100),
+    apikey                        VARCHAR(200),
+    baseurl                       VARCHAR(300),
+    valid_validateprodresponseurl VARCHAR(300)
+);
+
+-- DP fees (getDpfeesdetails)
+CREATE TABLE cdslfeesmaster (
+    dpfirm          VARCHAR(10),
+    feescode        VARCHAR(20),
+    feesdescription VARCHAR(200),
+    feesamount      NUMERIC(15,2),
+    fromdate        DATE,
+    todate          DATE,
+    blocked         VARCHAR(1) DEFAULT 'N'
+);
+
+CREATE TABLE nsdlfeesmaster (
+    dpfirm          VARCHAR(10),
+    feescode        VARCHAR(20),
+    feesdescription VARCHAR(200),
+    feesamount      NUMERIC(15,2),
+    fromdate        DATE,
+    todate          DATE,
+    blocked         VARCHAR(1) DEFAULT 'N'
+);
+
+-- e-Sign, nominee proofs, help (src/Rec_ekyc/Commonclasses/Ekyc.cs)
+CREATE TABLE ekycesign (
+    formcode    CHAR(10),
+    documentid  VARCHAR(100),
+    esignstatus VARCHAR(1),
+    signeddate  DATE
+);
+
+CREATE TABLE nomineeproof (
+    proofcode VARCHAR(10),
+    proofname VARCHAR(100)
+);
+
+CREATE TABLE ekychelp (
+    firmnumber VARCHAR(10),
+    helpcode   VARCHAR(20),
+    helptopic  VARCHAR(200),
+    helptext   VARCHAR(2000),
+    helporder  NUMERIC(5),
+    blocked    VARCHAR(1) DEFAULT 'N'
+);
+
+-- CDSL pincode check (ValidateCdslPin)
+CREATE TABLE cdslstates (
+    statecode VARCHAR(10),
+    statename VARCHAR(100)
+);
+
+CREATE TABLE cdslpincodes (
+    pincode     VARCHAR(10),
+    city        VARCHAR(100),
+    district    VARCHAR(100),
+    statecode   VARCHAR(10),
+    addresstype VARCHAR(1) DEFAULT 'D',
+    blocked     VARCHAR(1) DEFAULT 'N'
+);
+
+CREATE TABLE cdslclients (
+    clientcode   VARCHAR(20),
+    addrcategory NUMERIC(2)
+);
+
+-- DP accounts held by clients and by applications (checkDuplicateDPid)
+CREATE TABLE clientdpdetails (
+    clientcode VARCHAR(20),
+    firmnumber VARCHAR(10),
+    dpid       VARCHAR(16),
+    dpcode     VARCHAR(16)
+);
+
+CREATE TABLE ekyclogin (
+    ekyclogin_no CHAR(10),
+    formcode     CHAR(10),
+    firm_number  VARCHAR(10)
+);
+
+CREATE TABLE ekycdpdetails (
+    formcode    CHAR(10),
+    dpid        VARCHAR(16),
+    clientid    VARCHAR(16),
+    dpvalidflag VARCHAR(1)
+);
