@@ -508,10 +508,45 @@ CREATE TABLE clientdpdetails (
     dpcode     VARCHAR(16)
 );
 
+-- An application: its login (the login number is the form code), OTPs, status and assigned user
 CREATE TABLE ekyclogin (
-    ekyclogin_no CHAR(10),
-    formcode     CHAR(10),
-    firm_number  VARCHAR(10)
+    ekyclogin_no        CHAR(10),
+    client_name         VARCHAR(100),
+    mobile_no           VARCHAR(15),
+    email_details       VARCHAR(100),
+    station             VARCHAR(50),
+    apt_id              VARCHAR(20),
+    lastloginstatus     VARCHAR(10),
+    lastloginstatusdate DATE,
+    flag                VARCHAR(1),
+    firm_number         VARCHAR(10),
+    logintype           VARCHAR(10),
+    logincode           VARCHAR(20),
+    requestdate         DATE DEFAULT LOCALTIMESTAMP,
+    clientstatus        VARCHAR(1),
+    currentstage        NUMERIC(3),
+    clientcode          VARCHAR(20),
+    assigneduser        VARCHAR(20),
+    mobotp              VARCHAR(10),
+    emailotp            VARCHAR(10),
+    otptime             DATE,
+    otpattempts         NUMERIC(3),
+    mobotpverified      VARCHAR(1),
+    emailotpverified    VARCHAR(1)
+);
+
+CREATE SEQUENCE logincode_seq START WITH 1000;
+CREATE SEQUENCE authkeyekyc START WITH 500000;
+
+CREATE TABLE user_desc (
+    user_code VARCHAR(20),
+    user_name VARCHAR(100)
+);
+
+CREATE TABLE formstatus (
+    formcode    CHAR(10),
+    form_status VARCHAR(10),
+    apprvdate   DATE
 );
 
 CREATE TABLE ekycdpdetails (

@@ -136,7 +136,12 @@ namespace Oracle.ManagedDataAccess.Client
             Inner = inner;
         }
 
-        public new OracleConnection Connection { get { return connection; } }
+        /// <summary>null once the transaction has ended or its connection is closed, as in ODP.NET.</summary>
+        public new OracleConnection Connection
+        {
+            get { return connection.CurrentTransaction == this && connection.State == ConnectionState.Open ? connection : null; }
+        }
+
         protected override DbConnection DbConnection { get { return connection; } }
         public override IsolationLevel IsolationLevel { get { return Inner.IsolationLevel; } }
 

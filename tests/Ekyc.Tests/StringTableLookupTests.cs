@@ -139,7 +139,7 @@ namespace Ekyc.Tests
             Db.Run(new[]
             {
                 "insert into clientdpdetails values (:u || 'C2', 'F1', :dpid, :cl)",
-                "insert into ekyclogin (ekyclogin_no, formcode, firm_number) values (:u, :f2, 'F1')",
+                "insert into ekyclogin (ekyclogin_no, firm_number) values (:f2, 'F1')",
                 "insert into ekycdpdetails (formcode, dpid, clientid) values (:f2, :dpid, :cl)",
             }, "u", u, "f2", u + "F2", "dpid", dpid, "cl", clientid);
 

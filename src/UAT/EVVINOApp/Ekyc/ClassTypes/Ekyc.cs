@@ -139,7 +139,7 @@ namespace Ekyc
                     DataTable ldtMobdt = new DataTable();
                     if (!string.IsNullOrWhiteSpace(tcLogintype) && !string.IsNullOrWhiteSpace(tclogincode))
                     {
-                        lcsql = "select max(ekyclogin_no) ekyclogin_no from ekyclogin";
+                        lcsql = "select ekyclogin_no from ekyclogin";
                         lcsql = lcsql + " where 1=1";
                         lcsql = lcsql + " and Mobile_No=:pmobile";
                         lcsql = lcsql + " and Email_details=:pemail";
@@ -172,7 +172,7 @@ namespace Ekyc
                         ldtMobdt = new DataTable();
                     }
 
-                    lcsql = "select max(ekyclogin_no) ekyclogin_no from ekyclogin";
+                    lcsql = "select ekyclogin_no, apt_id from ekyclogin";
                     lcsql = lcsql + " where 1=1";
                     lcsql = lcsql + " and Mobile_No=:pmobile";
                     lcsql = lcsql + " and Email_details=:pemail";
