@@ -1,10 +1,7 @@
 -- Ekyc: the tables, sequences and procedures that the library's jobs read and write.
 -- Plain DDL that Oracle accepts and that PostgreSQL 15 + orafce (nvl, decode ...) runs too.
--- On PostgreSQL only (Oracle has these already): the schema REGSERVICE stands for the Oracle user
--- of that name, and BLOB and CLOB are bytea and text.
+-- On PostgreSQL only (on Oracle it is a user): the schema REGSERVICE
 CREATE SCHEMA IF NOT EXISTS regservice;
-CREATE DOMAIN blob AS bytea;
-CREATE DOMAIN clob AS text;
 
 -- Pincodes with their state and district (getStatePincode)
 CREATE TABLE lr_stc_pincodems (

@@ -53,7 +53,7 @@ namespace Oracle.ManagedDataAccess.Client
             throw new OracleException("ORA-01008: not all variables bound (:" + name + ")", null);
         }
 
-        /// <summary>Applies 'map' to the code between string literals, quoted names and comments.</summary>
+        /// <summary>Applies 'map' to the code between string literals, quoted names and comments; '' becomes NULL.</summary>
         internal static string MapCode(string sql, Func<string, string> map)
         {
             var result = new StringBuilder();
@@ -89,7 +89,8 @@ namespace Oracle.ManagedDataAccess.Client
                 }
                 result.Append(map(code.ToString()));
                 code.Clear();
-                result.Append(sql, i, end - i);
+                // Oracle's '' is NULL
+                result.Append(end - i == 2 && c == '\'' ? "NULL" : sql.Substring(i, end - i));
                 i = end;
             }
             result.Append(map(code.ToString()));

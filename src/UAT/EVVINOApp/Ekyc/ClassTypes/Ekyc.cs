@@ -47,7 +47,7 @@ namespace Ekyc
                 #endregion
 
                 lcSql = "SELECT FIRMNAME,FIRMADD1,FIRMADD2,FIRMCITY,FIRMPIN,FIRMPAN,FIRMSTATE,FIRMCOUNTRY,FIRMPHONE,FIRMMOBILE,EMAIL,FIRMCODE,RECPAY,f.BRANCH,BILLADDRESS1,BILLADDRESS2,BILLCITY,BILLDIST,BILLPIN,BILLPHONE,BILLFAX,BILLEMAIL,BILLSTATE,BILLCOUNTRY,FIRMNAME AS BILLNAME";
-                lcSql += ",case when NVL(mb.FIRMMASTER,'') <> '' AND NVL(eb.FIRMMASTER,'') <> '' then eb.branch WHEN NVL(mb.FIRMMASTER,'') = '' AND NVL(eb.FIRMMASTER,'') = '' then  firmcode else f.branch end as branch";
+                lcSql += ",case when mb.FIRMMASTER IS NOT NULL AND eb.FIRMMASTER IS NOT NULL then eb.branch WHEN mb.FIRMMASTER IS NULL AND eb.FIRMMASTER IS NULL then  firmcode else f.branch end as branch";
                 lcSql += ",NVL(aadharbranch,'') as aadharbranch";
                 lcSql = lcSql + " FROM FIRM" + loLdcommon.gcFirmnumber + " f";
                 lcSql += " LEFT OUTER JOIN ekycmapping mb ON mb.master_firmcode=firmcode";
