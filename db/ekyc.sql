@@ -293,12 +293,12 @@ CREATE TABLE trademaster (
 );
 
 CREATE TABLE kycmaster (
-    nserial  NUMERIC(5),
+    nserial  INTEGER,
     cdesc    VARCHAR(100),
     capply   VARCHAR(10),
     cdoctype VARCHAR(10),
     cbroad   VARCHAR(1),
-    lokra1   NUMERIC(1)
+    lokra1   INTEGER
 );
 
 -- Pay-in channels (getAddresstype, src/Ekycdata.cs)
@@ -473,7 +473,7 @@ CREATE TABLE ekychelp (
     helpcode   VARCHAR(20),
     helptopic  VARCHAR(200),
     helptext   VARCHAR(2000),
-    helporder  NUMERIC(5),
+    helporder  INTEGER,
     blocked    VARCHAR(1) DEFAULT 'N'
 );
 
@@ -494,7 +494,7 @@ CREATE TABLE cdslpincodes (
 
 CREATE TABLE cdslclients (
     clientcode   VARCHAR(20),
-    addrcategory NUMERIC(2)
+    addrcategory INTEGER
 );
 
 -- DP accounts held by clients and by applications (checkDuplicateDPid)
@@ -521,13 +521,13 @@ CREATE TABLE ekyclogin (
     logincode           VARCHAR(20),
     requestdate         DATE DEFAULT LOCALTIMESTAMP,
     clientstatus        VARCHAR(1),
-    currentstage        NUMERIC(3),
+    currentstage        INTEGER,
     clientcode          VARCHAR(20),
     assigneduser        VARCHAR(20),
     mobotp              VARCHAR(10),
     emailotp            VARCHAR(10),
     otptime             DATE,
-    otpattempts         NUMERIC(3),
+    otpattempts         INTEGER,
     mobotpverified      VARCHAR(1),
     emailotpverified    VARCHAR(1)
 );
@@ -551,4 +551,305 @@ CREATE TABLE ekycdpdetails (
     dpid        VARCHAR(16),
     clientid    VARCHAR(16),
     dpvalidflag VARCHAR(1)
+);
+
+-- An application's client record and the sets read with it (getEkycData, Updateformstatus; src/Ekycdata.cs)
+CREATE TABLE settings (
+    settingheading VARCHAR(100),
+    optioncode     VARCHAR(20),
+    attributevalue VARCHAR(200),
+    status         VARCHAR(10)
+);
+
+CREATE TABLE ecserieshead (
+    seriesno   NUMERIC(10),
+    seriesname VARCHAR(20)
+);
+
+CREATE TABLE users (
+    firmnumber        VARCHAR(10),
+    clientcode        VARCHAR(20),
+    formcode          CHAR(10),
+    clienttype        VARCHAR(10),
+    loginid           VARCHAR(20),
+    br_code           VARCHAR(20),
+    ecserieshead      NUMERIC(10),
+    serialnume        NUMERIC(10),
+    title             VARCHAR(10),
+    firstname         VARCHAR(100),
+    middlename        VARCHAR(100),
+    lastname          VARCHAR(100),
+    username          VARCHAR(100),
+    printname         VARCHAR(200),
+    uci               VARCHAR(20),
+    nativeincome      NUMERIC(15,2),
+    mparticipanttype  VARCHAR(10),
+    pendingamount     NUMERIC(15,2),
+    settledamount     NUMERIC(15,2),
+    dematservice      INTEGER,
+    mholdingtype      VARCHAR(2),
+    dateofbirth       DATE,
+    verifymonth       INTEGER,
+    dateofincorp      DATE,
+    gender            VARCHAR(1),
+    fathername        VARCHAR(100),
+    mothername        VARCHAR(100),
+    nationality       VARCHAR(50),
+    category          VARCHAR(20),
+    referinfo         VARCHAR(100),
+    credt             DATE,
+    chgdt             DATE,
+    dpphone           VARCHAR(20),
+    dpfax             VARCHAR(20),
+    email             VARCHAR(100),
+    mobile            VARCHAR(15),
+    occupationtext    VARCHAR(100),
+    verified          INTEGER,
+    utisrhplifestatus VARCHAR(10),
+    foresientsignurl  VARCHAR(300),
+    foresientphotourl VARCHAR(300),
+    clpstatus         VARCHAR(20),
+    atparity          VARCHAR(10),
+    closure           INTEGER,
+    marital           VARCHAR(20),
+    manager           VARCHAR(50),
+    clisubcargory     VARCHAR(20)
+);
+
+CREATE TABLE ekycinfo (
+    firmnumber         VARCHAR(10),
+    clientcode         VARCHAR(20),
+    clilotinvestamt    NUMERIC(15,2),
+    clientsincome      NUMERIC(15,2),
+    nomincount         INTEGER,
+    clidpcount         INTEGER,
+    clinationalisation VARCHAR(50),
+    clinationality     VARCHAR(50),
+    politicallyexposed VARCHAR(1),
+    pepcountry         VARCHAR(50),
+    taxresident        VARCHAR(50),
+    fincome            VARCHAR(20),
+    foccupation        VARCHAR(50),
+    nationalcategory   VARCHAR(20),
+    position           VARCHAR(50),
+    pincode            VARCHAR(10),
+    address1           VARCHAR(100),
+    address2           VARCHAR(100),
+    address3           VARCHAR(100),
+    cityname           VARCHAR(50),
+    statename          VARCHAR(50),
+    countryname        VARCHAR(50),
+    riskcategory       VARCHAR(20)
+);
+
+CREATE TABLE glinfo (
+    firmnumber        VARCHAR(10),
+    clientcode        VARCHAR(20),
+    establishmentname VARCHAR(100)
+);
+
+CREATE TABLE uciclients (
+    firmnumber   VARCHAR(10),
+    clientcode   VARCHAR(20),
+    uciprintname VARCHAR(200),
+    resregno     VARCHAR(50),
+    permregno    VARCHAR(50)
+);
+
+CREATE TABLE ekycclilog (
+    firmnumber     VARCHAR(10),
+    clientcode     VARCHAR(20),
+    clientname     VARCHAR(100),
+    ipvstatus      VARCHAR(10),
+    docfetchstatus VARCHAR(10),
+    form_status    VARCHAR(20),
+    logdt          DATE
+);
+
+CREATE TABLE ekycclilogarchive (
+    firmnumber     VARCHAR(10),
+    clientcode     VARCHAR(20),
+    clientname     VARCHAR(100),
+    ipvstatus      VARCHAR(10),
+    docfetchstatus VARCHAR(10),
+    form_status    VARCHAR(20),
+    logdt          DATE
+);
+
+CREATE TABLE performclosing (
+    firmnumber VARCHAR(10),
+    clientcode VARCHAR(20),
+    mode       VARCHAR(10),
+    logdt      DATE
+);
+
+CREATE TABLE firmwindows (
+    firmnumber VARCHAR(10),
+    winid      VARCHAR(10),
+    window_seq NUMERIC(10)
+);
+
+CREATE TABLE bankac (
+    clientcode     VARCHAR(20),
+    clienttype     VARCHAR(10),
+    mbankac        NUMERIC(10),
+    bankname       VARCHAR(100),
+    accountnumber  VARCHAR(30),
+    ifsccode       VARCHAR(11),
+    microcode      VARCHAR(9),
+    branchcode     VARCHAR(20),
+    branchname     VARCHAR(100),
+    branchofbank   VARCHAR(100),
+    branchadd1     VARCHAR(100),
+    branchadd2     VARCHAR(100),
+    branchadd3     VARCHAR(100),
+    branchcityname VARCHAR(50),
+    branchstate    VARCHAR(50),
+    branchcountry  VARCHAR(50),
+    branchpincode  VARCHAR(10),
+    respcode       VARCHAR(10),
+    defbank        INTEGER,
+    swiftcode      VARCHAR(20),
+    ibad           NUMERIC(10)
+);
+
+CREATE TABLE documents (
+    clientcode   VARCHAR(20),
+    imagetype    VARCHAR(50),
+    documenttype VARCHAR(10)
+);
+
+CREATE TABLE glnkinfo (
+    nlnkcode VARCHAR(20),
+    nlnktype VARCHAR(10),
+    mupload  VARCHAR(10)
+);
+
+CREATE TABLE bklog (
+    clientcode VARCHAR(20),
+    clienttype VARCHAR(10),
+    itgfnumber VARCHAR(20),
+    bankclosed INTEGER
+);
+
+CREATE TABLE aomedit (
+    clientcode      VARCHAR(20),
+    mdocumenttype   VARCHAR(10),
+    documenttype    INTEGER,
+    afrom           VARCHAR(10),
+    apprvstatus     INTEGER,
+    acknowledgement INTEGER,
+    adirectupld     INTEGER,
+    reasoncode      VARCHAR(2),
+    logdt           DATE
+);
+
+CREATE TABLE aomeditarchive (
+    clientcode      VARCHAR(20),
+    mdocumenttype   VARCHAR(10),
+    documenttype    INTEGER,
+    afrom           VARCHAR(10),
+    apprvstatus     INTEGER,
+    acknowledgement INTEGER,
+    adirectupld     INTEGER,
+    reasoncode      VARCHAR(2),
+    logdt           DATE
+);
+
+CREATE TABLE usersverifylog (
+    clientcode    VARCHAR(20),
+    bankrowexists INTEGER,
+    update_status VARCHAR(20)
+);
+
+CREATE TABLE statecode (
+    statecode VARCHAR(10),
+    statename VARCHAR(100)
+);
+
+CREATE TABLE documenttype (
+    mdocumenttype VARCHAR(10),
+    description   VARCHAR(100)
+);
+
+CREATE TABLE docupoalog (
+    clientcode    VARCHAR(20),
+    clienttype    VARCHAR(10),
+    documenttype  VARCHAR(10),
+    mdocumenttype VARCHAR(10),
+    screenname    VARCHAR(50),
+    documentname  VARCHAR(100),
+    openedit      INTEGER,
+    logdt         DATE
+);
+
+CREATE TABLE poaedit (
+    poaedit           NUMERIC(10),
+    firmnumber        VARCHAR(10),
+    clientcode        VARCHAR(20),
+    nomineeno         INTEGER,
+    nomineename       VARCHAR(100),
+    nomineeaddstatus  INTEGER,
+    valuecheckstatus  INTEGER,
+    apprvstatus       INTEGER,
+    apprvdate         DATE,
+    logdone           INTEGER,
+    freezeformcode    VARCHAR(10),
+    holdingtype       VARCHAR(2),
+    mholdingtype      VARCHAR(2),
+    percentageholding NUMERIC(5,2),
+    proedit           NUMERIC(5,2),
+    jholdnoedit       INTEGER,
+    iscorporate       INTEGER,
+    processdate       DATE,
+    userid            VARCHAR(20),
+    unit              VARCHAR(20),
+    apprvprocessdate  DATE,
+    apprvuserid       VARCHAR(20),
+    apprvunit         VARCHAR(20),
+    validated         INTEGER,
+    validatedby       VARCHAR(20),
+    validateddate     DATE,
+    pobankholiday     INTEGER,
+    poval             VARCHAR(100)
+);
+
+CREATE TABLE poa (
+    poaedit            NUMERIC(10),
+    firmnumber         VARCHAR(10),
+    clientcode         VARCHAR(20),
+    nomineeno          INTEGER,
+    poatype            INTEGER,
+    poaname            VARCHAR(100),
+    authappstatus      INTEGER,
+    authorized         INTEGER,
+    processdate        DATE,
+    userid             VARCHAR(20),
+    unit               VARCHAR(20),
+    authappprocessdate DATE,
+    authappuserid      VARCHAR(20),
+    authappunit        VARCHAR(20),
+    validated          INTEGER,
+    validatedby        VARCHAR(20),
+    validateddate      DATE
+);
+
+CREATE TABLE performclosingwindows (
+    firmnumber VARCHAR(10),
+    winid      VARCHAR(10),
+    validated  INTEGER,
+    cancelled  INTEGER,
+    logdt      DATE
+);
+
+CREATE TABLE holdtype (
+    holdcode VARCHAR(2),
+    holddesc VARCHAR(100)
+);
+
+CREATE TABLE entitytype (
+    entityid        INTEGER,
+    entitytype      VARCHAR(10),
+    genericmasterid INTEGER,
+    description     VARCHAR(100)
 );

@@ -25,6 +25,8 @@ namespace Ekyc
             DataTable dt = new DataTable();
             string lcEkcy = "N";
             string lcQuery = "select * from (select optioncode, attributevalue from settings where settingheading like '%EKYC%' and upper(status) ='ACTIVE' order by 1 desc) where rownum = 1";
+            try
+            {
             loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
             loLdcommon.moDataadapter.Fill(dt);
             if (dt.Rows.Count > 0)
@@ -33,8 +35,6 @@ namespace Ekyc
             }
 
 
-            try
-            {
                 DataSet myEkyc = new DataSet();
 
                 if (tnAngleselection == 2)
@@ -74,7 +74,7 @@ namespace Ekyc
                     J1 += "(select w.window_seq from firmwindows w where w.firmnumber = u.firmnumber and w.winid = '69') ekycformseq,j.establishmentname, ";
                     J1 += "i.nationalcategory,i.position,i.pincode,i.address1 off_address1,i.address2 off_address2,i.address3 off_address3,i.cityname offcity,";
                     J1 += "i.statename offstate, i.countryname offcountry, i.riskcategory, k.uciprintname,k.resregno,k.permregno ";
-                    J1 += " from ecserieshead h,users u ";
+                    J1 += " from users u left outer join ecserieshead h on (u.ecserieshead = h.seriesno) ";
                     J1 += " left outer join ekycinfo i on (u.firmnumber = i.firmnumber and u.clientcode = i.clientcode) ";
                     J1 += " left outer join glinfo j on (u.firmnumber = j.firmnumber and u.clientcode = j.clientcode) ";
                     J1 += " left outer join users v on (u.br_code = v.loginid and u.firmnumber = v.firmnumber and v.clienttype = 'BRANCH') ";
@@ -85,14 +85,14 @@ namespace Ekyc
                     J1 += ") g ";
                     J1 += "where g.rnk = 1 ";
                     J1 += ") it on (u.clientcode = it.clientcode) ";
-                    J1 += "where u.ecserieshead = h.seriesno(+) ";
+                    J1 += "where 1 = 1 ";
 
                     //Bankinfo
                     J2 = "";
                     J2 += "select b.mbankac,b.bankname,b.accountnumber,b.ifsccode,b.microcode,b.branchcode,b.branchname,b.branchofbank,b.branchadd1, ";
                     J2 += "b.branchadd2,b.branchadd3,b.branchcityname,b.respcode, ";
-                    J2 += "b.defbank,'N' isedit,b.branchstate,b.branchcountry,b.branchpincode,b.swiftcode,b.IBAD branchseq from bankac b ";
-                    J2 += "where b.clienttype = 'USER' order by decode(nvl(b.defbank,0),1,1,2),b.mbankac";
+                    J2 += "b.defbank,'N' isedit,b.branchstate,b.branchcountry,b.branchpincode,b.swiftcode,b.IBAD branchseq from bankac b, users u ";
+                    J2 += "where b.clientcode = u.clientcode and b.clienttype = 'USER' order by decode(nvl(b.defbank,0),1,1,2),b.mbankac";
 
                     //IMAGEVIEWER
                     J3 = "";
@@ -124,19 +124,19 @@ namespace Ekyc
                     J4 += " where b.afrom = 'POA' and nvl(b.apprvstatus,0) = 1 and nvl(b.documenttype,0) in (0,1)) a left outer join";
                     J4 += "(select  d.* from (select c.*,rank() over (partition by c.clientcode,c.mdocumenttype,c.reasoncode order by to_number(to_char(c.logdt,'yyyymmddhh24miss')) desc) rnk from aomedit c";
                     J4 += ") d where d.rnk = 1 and nvl(d.adirectupld,0) = 0 and d.afrom = 'POA' and nvl(d.apprvstatus,0) = 1 ";
-                    J4 += "and d.reasoncode in ('05','07','08','10','11','15','19','22')) b on (a.clientcode = b.clientcode and a.mdocumenttype = b.mdocumenttype)) c where c.rnk = 1 and c.clientcode is null) aomedit left outer join usersverifylog cv on (aomedit.clientcode = cv.clientcode) ";
+                    J4 += "and d.reasoncode in ('05','07','08','10','11','15','19','22')) b on (a.clientcode = b.clientcode and a.mdocumenttype = b.mdocumenttype)) c on (a.clientcode = c.clientcode and a.mdocumenttype = c.mdocumenttype) where c.clientcode is null) c where c.rnk = 1) aomedit left outer join usersverifylog cv on (aomedit.clientcode = cv.clientcode), users u where u.clientcode = aomedit.clientcode ";
 
                     //Statecode
                     J5 = "";
-                    J5 += "select c.statecode,c.statename from statecode c order by c.statename";
+                    J5 += "select distinct c.statecode,c.statename from statecode c, users u where 1 = 1 order by c.statename";
 
                     //DocumentType
                     J6 = "";
-                    J6 += "select a.mdocumenttype,a.description from documenttype a, (select b.mdocumenttype from (select g.* from (select c.*,rank() over (partition by c.clientcode,c.clienttype,c.documenttype,c.screenname,c.documentname order by c.logdt desc) rnk ";
+                    J6 += "select a.mdocumenttype,a.description from documenttype a, (select b.mdocumenttype,b.clientcode from (select g.* from (select c.*,rank() over (partition by c.clientcode,c.clienttype,c.documenttype,c.screenname,c.documentname order by c.logdt desc) rnk ";
                     J6 += "from docupoalog c ";
                     J6 += "where c.clienttype = 'USER') g ";
                     J6 += "where g.rnk = 1 and nvl(g.openedit,0) = 1) b where not exists (select * from aomedit f ";
-                    J6 += "where nvl(f.apprvstatus,0) = 0 and nvl(f.acknowledgement,0) = 0 and f.mdocumenttype = b.mdocumenttype and f.afrom = 'POA') order by a.description";
+                    J6 += "where nvl(f.apprvstatus,0) = 0 and nvl(f.acknowledgement,0) = 0 and f.mdocumenttype = b.mdocumenttype and f.afrom = 'POA')) x, users u where a.mdocumenttype = x.mdocumenttype and x.clientcode = u.clientcode order by a.description";
 
                     //POA INFO
                     J7 = "";
@@ -144,7 +144,7 @@ namespace Ekyc
                     J7 += "       h.holddesc, ";
                     J7 += "       i.description, ";
                     J7 += "       j.description type ";
-                    J7 += "FROM   ((SELECT p.firmnumber, ";
+                    J7 += "FROM   (SELECT p.firmnumber, ";
                     J7 += "                p.clientcode, ";
                     J7 += "                p.nomineeno, ";
                     J7 += "                p.nomineename, ";
@@ -225,21 +225,19 @@ namespace Ekyc
                     J7 += "                                                  AND proedit_1.nomineeno = poa_1.nomineeno ) ";
                     J7 += "                                    WHERE  ( proedit_1.apprvstatus = 0 ) ";
                     J7 += "                                           AND ( Nvl(proedit_1.logdone, 0) = 0 ) ";
-                    J7 += "                                           AND ( proedit_1.firmnumber = :1 ) ";
+                    J7 += "                                           AND ( proedit_1.firmnumber = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "' ) ";
                     J7 += "                                           AND ( proedit_1.freezeformcode <> 'EKYC' ) ";
                     J7 += "                                           AND ( poa_1.clientcode IS NOT NULL ) ";
                     J7 += "                                           AND ( proedit_1.holdingtype NOT IN ( '31', '33', '34', '35' ) ) ";
-                    J7 += "                                           %13 ";
-                    J7 += "                                    UNION ";
+                                        J7 += "                                    UNION ";
                     J7 += "                                    SELECT proedit_2.* ";
                     J7 += "                                    FROM   poaedit proedit_2 ";
-                    J7 += "                                    WHERE  ( proedit_2.firmnumber = :2 ) ";
-                    J7 += "                                           %13 ";
-                    J7 += "                                           AND ( proedit_2.apprvstatus = 0 ) ";
+                    J7 += "                                    WHERE  ( proedit_2.firmnumber = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "' ) ";
+                                        J7 += "                                           AND ( proedit_2.apprvstatus = 0 ) ";
                     J7 += "                                           AND ( Nvl(proedit_2.logdone, 0) = 1 ) ";
                     J7 += "                                           AND ( proedit_2.apprvdate <= (SELECT Max(logdt) ";
                     J7 += "                                                                         FROM   performclosingwindows ";
-                    J7 += "                                                                         WHERE  ( firmnumber = :2 ) ";
+                    J7 += "                                                                         WHERE  ( firmnumber = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "' ) ";
                     J7 += "                                                                                AND ( winid = '107' ";
                     J7 += "                                                                                       OR winid = '309' ";
                     J7 += "                                                                                       OR winid = '311' ) ";
@@ -250,12 +248,12 @@ namespace Ekyc
                     J7 += "                           poaedit p ";
                     J7 += "                    WHERE  ( p.firmnumber = proedit_2nd.firmnumber ) ";
                     J7 += "                           AND ( p.poaedit = proedit_2nd.proedit ) ";
-                    J7 += "                           AND ( p.firmnumber = :3 )) p ";
+                    J7 += "                           AND ( p.firmnumber = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "' )) p ";
                     J7 += "                LEFT OUTER JOIN poa m ";
                     J7 += "                             ON ( p.firmnumber = m.firmnumber ";
                     J7 += "                                  AND p.clientcode = m.clientcode ";
                     J7 += "                                  AND p.nomineeno = m.nomineeno ) ";
-                    J7 += "         WHERE    ( p.firmnumber = :4 ) ";
+                    J7 += "         WHERE    ( p.firmnumber = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "' ) ";
                     J7 += "                  AND ( p.poaedit = m.poaedit ) ";
                     J7 += "                  AND ( m.poatype IS NOT NULL )";
 
@@ -303,10 +301,10 @@ namespace Ekyc
                     J7 += "       LEFT OUTER JOIN entitytype j ";
                     J7 += "                    ON j.entityid = i.genericmasterid ";
                     J7 += "                       AND j.entitytype = 'SPOA' ";
-                    J7 += "       ORDER BY h.holddesc ";
+                    J7 += "       INNER JOIN users u ON u.clientcode = prof.clientcode WHERE 1 = 1 ORDER BY h.holddesc ";
                     if (tnNomineeno == 1 || tnNomineeno == 2 || tnNomineeno == 3)
                     {
-                        J7 = J7 + "       WHERE prof.nomineeno = " + tnNomineeno.ToString();
+                        J7 = AddFilter(J7, "       AND prof.nomineeno = " + tnNomineeno.ToString());
                     }
 
                     for (int i = 1; i <= 7; i++)
@@ -345,15 +343,15 @@ namespace Ekyc
 
                         if (!string.IsNullOrWhiteSpace(tcFormcode))
                         {
-                            lcQuery = lcQuery + " and u.formcode = '" + tcFormcode.Replace("'", "''") + "'";
+                            lcQuery = AddFilter(lcQuery, " and u.formcode = '" + tcFormcode.Replace("'", "''") + "'");
                         }
                         if (!string.IsNullOrWhiteSpace(tcUserid))
                         {
-                            lcQuery = lcQuery + " and u.clientcode = '" + tcUserid.Replace("'", "''") + "'";
+                            lcQuery = AddFilter(lcQuery, " and u.clientcode = '" + tcUserid.Replace("'", "''") + "'");
                         }
                         if (!string.IsNullOrWhiteSpace(tcClientstatus))
                         {
-                            lcQuery = lcQuery + " and u.clpstatus = '" + tcClientstatus.Replace("'", "''") + "'";
+                            lcQuery = AddFilter(lcQuery, " and u.clpstatus = '" + tcClientstatus.Replace("'", "''") + "'");
                         }
 
 
@@ -367,15 +365,15 @@ namespace Ekyc
                             {
                                 dt1 = new DataTable();
                                 dt1.TableName = "ClientReActivateStatus";
-                                lcQuery = "select * from (select case when cv.bankrowexists = 0 or cv.bankrowexists is null then 'B' else 'P' end tab,cv.* from (";
+                                lcQuery = "select d.* from (select case when cv.bankrowexists = 0 or cv.bankrowexists is null then 'B' else 'P' end tab,cv.* from (";
                                 lcQuery += "select c.* from (select a.*,rank() over (partition by a.clientcode,a.mdocumenttype order by to_number(to_char(a.logdt,'yyyymmddhh24miss')) desc) rnk from ";
                                 lcQuery += "(select * from aomedit union (select * from aomeditarchive)) a left outer join ";
                                 lcQuery += "(select  a.clientcode,a.mdocumenttype from (select b.clientcode,b.mdocumenttype from aomedit b ";
                                 lcQuery += " where b.afrom = 'POA' and nvl(b.apprvstatus,0) = 1 and nvl(b.documenttype,0) in (0,1)) a left outer join";
                                 lcQuery += "(select  d.* from (select c.*,rank() over (partition by c.clientcode,c.mdocumenttype,c.reasoncode order by to_number(to_char(c.logdt,'yyyymmddhh24miss')) desc) rnk from aomedit c";
                                 lcQuery += ") d where d.rnk = 1 and nvl(d.adirectupld,0) = 0 and d.afrom = 'POA' and nvl(d.apprvstatus,0) = 1 ";
-                                lcQuery += "and d.reasoncode = '03') b on (a.clientcode = b.clientcode and a.mdocumenttype = b.mdocumenttype)) c where c.rnk = 1 and c.clientcode is null) aomedit left outer join usersverifylog cv on (aomedit.clientcode = cv.clientcode)) d ";
-                                lcQuery += "where update_status is not null ";
+                                lcQuery += "and d.reasoncode = '03') b on (a.clientcode = b.clientcode and a.mdocumenttype = b.mdocumenttype)) c on (a.clientcode = c.clientcode and a.mdocumenttype = c.mdocumenttype) where c.clientcode is null) c where c.rnk = 1) aomedit left outer join usersverifylog cv on (aomedit.clientcode = cv.clientcode)) d, users u ";
+                                lcQuery += "where d.clientcode = u.clientcode and update_status is not null ";
                                 if (!string.IsNullOrWhiteSpace(tcFormcode))
                                 {
                                     lcQuery = lcQuery + " and u.formcode = '" + tcFormcode.Replace("'", "''") + "'";
@@ -431,6 +429,19 @@ namespace Ekyc
 
         }
         #endregion
+
+        /// <summary>Adds a condition to a query, before its closing ORDER BY if it has one.</summary>
+        private static string AddFilter(string tcQuery, string tcFilter)
+        {
+            int lnDepth = 0, lnOrderby = -1;
+            for (int i = 0; i < tcQuery.Length; i++)
+            {
+                if (tcQuery[i] == '(') lnDepth++;
+                else if (tcQuery[i] == ')') lnDepth--;
+                else if (lnDepth == 0 && string.Compare(tcQuery, i, " order by ", 0, 10, StringComparison.OrdinalIgnoreCase) == 0) lnOrderby = i;
+            }
+            return lnOrderby < 0 ? tcQuery + tcFilter : tcQuery.Insert(lnOrderby, tcFilter);
+        }
 
         #region Updateformstatus
         public string Updateformstatus(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, string tcFormcode, string tcStatus)

@@ -22,7 +22,7 @@ namespace Oracle.ManagedDataAccess.Client
         {
             var bound = new List<OracleParameter>();
             int occurrence = 0;
-            string text = MapCode(sql.Trim(), code =>
+            string text = MapCode(Listagg(Aliases(Rownum(OuterJoins(sql.Trim())))), code =>
             {
                 code = Sysdate.Replace(code, "sysdate()");
                 code = Sequence.Replace(code, m => m.Groups[2].Value.ToLowerInvariant() + "('" + m.Groups[1].Value + "')");
@@ -51,6 +51,196 @@ namespace Oracle.ManagedDataAccess.Client
                 if (string.Equals(p.BindName, name, StringComparison.OrdinalIgnoreCase))
                     return p;
             throw new OracleException("ORA-01008: not all variables bound (:" + name + ")", null);
+        }
+
+        private static readonly Regex RownumLimit = new Regex(@"\bwhere\s+rownum\s*(<=|=|<)\s*(\d+)\s*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex ClauseEnd = new Regex(@"\b(group\s+by|order\s+by|having|union|minus|intersect|fetch\s+first)\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex OptionalSide = new Regex(@"(\w+)\s*\.\s*\w+\s*\(\+\)", RegexOptions.Compiled);
+
+        private static readonly Regex FromSubquery = new Regex(@"\b(from|join)\s*\(\s*(select|with)\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex NoAlias = new Regex(@"^\s*($|[),]|(where|group|order|union|minus|intersect|having|left|right|inner|full|cross|join|fetch|limit)\b)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+        private static readonly Regex ListaggCall = new Regex(@"\blistagg\s*\(", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex WithinGroup = new Regex(@"^\s*within\s+group\s*\(", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+        /// <summary>LISTAGG(a, sep) WITHIN GROUP (ORDER BY b) becomes string_agg(a, sep ORDER BY b).</summary>
+        internal static string Listagg(string sql)
+        {
+            for (Match m = ListaggCall.Match(Mask(sql)); m.Success; m = ListaggCall.Match(Mask(sql), m.Index + 1))
+            {
+                string masked = Mask(sql);
+                int args = Close(masked, m.Index + m.Length - 1);
+                Match within = WithinGroup.Match(masked.Substring(args + 1));
+                if (!within.Success)
+                    continue;
+                int groupOpen = args + 1 + within.Length - 1, groupClose = Close(masked, groupOpen);
+                string order = sql.Substring(groupOpen + 1, groupClose - groupOpen - 1);
+                sql = sql.Substring(0, m.Index) + "string_agg(" + sql.Substring(m.Index + m.Length, args - m.Index - m.Length)
+                    + " " + order.Trim() + ")" + sql.Substring(groupClose + 1);
+            }
+            return sql;
+        }
+
+        /// <summary>The position of the ')' that closes the '(' at 'open'.</summary>
+        private static int Close(string masked, int open)
+        {
+            int depth = 0;
+            for (int i = open; i < masked.Length; i++)
+            {
+                if (masked[i] == '(') depth++;
+                else if (masked[i] == ')' && --depth == 0) return i;
+            }
+            return masked.Length - 1;
+        }
+
+        /// <summary>A subquery in FROM needs an alias in PostgreSQL 15; Oracle's may have none.</summary>
+        internal static string Aliases(string sql)
+        {
+            int count = 0;
+            for (Match m = FromSubquery.Match(Mask(sql)); m.Success; m = FromSubquery.Match(Mask(sql), m.Index + 1))
+            {
+                string masked = Mask(sql);
+                int open = masked.IndexOf('(', m.Index), depth = 0, close = -1;
+                for (int i = open; i < masked.Length && close < 0; i++)
+                {
+                    if (masked[i] == '(') depth++;
+                    else if (masked[i] == ')' && --depth == 0) close = i;
+                }
+                if (close > 0 && NoAlias.IsMatch(masked.Substring(close + 1)))
+                    sql = sql.Insert(close + 1, " sq" + ++count);
+            }
+            return sql;
+        }
+
+        /// <summary>"... WHERE ROWNUM &lt;= n" that closes a statement becomes LIMIT n.</summary>
+        internal static string Rownum(string sql)
+        {
+            Match m = RownumLimit.Match(Mask(sql));
+            if (!m.Success)
+                return sql;
+            int limit = int.Parse(m.Groups[2].Value) - (m.Groups[1].Value == "<" ? 1 : 0);
+            return sql.Substring(0, m.Index) + "LIMIT " + limit;
+        }
+
+        /// <summary>
+        /// Oracle's old outer joins: in a block "FROM a, b, c WHERE a.x = b.y(+) AND ...", each table
+        /// marked (+) becomes "LEFT JOIN b ON a.x = b.y" after the others, with its conditions.
+        /// </summary>
+        internal static string OuterJoins(string sql)
+        {
+            int plus;
+            while ((plus = Mask(sql).IndexOf("(+)", StringComparison.Ordinal)) >= 0)
+            {
+                string masked = Mask(sql);
+                int start = 0, end = masked.Length, depth = 0;
+                for (int i = plus - 1; i >= 0; i--)
+                {
+                    if (masked[i] == ')') depth++;
+                    else if (masked[i] == '(' && depth-- == 0) { start = i + 1; break; }
+                }
+                depth = 0;
+                for (int i = start; i < masked.Length; i++)
+                {
+                    if (masked[i] == '(') depth++;
+                    else if (masked[i] == ')' && depth-- == 0) { end = i; break; }
+                }
+
+                int from = TopLevel(masked, start, end, new Regex(@"\bfrom\b", RegexOptions.IgnoreCase));
+                int where = TopLevel(masked, from, end, new Regex(@"\bwhere\b", RegexOptions.IgnoreCase));
+                int whereEnd = TopLevel(masked, where, end, ClauseEnd);
+                if (whereEnd < 0) whereEnd = end;
+
+                var required = new List<string>();
+                var optional = new List<KeyValuePair<string, List<string>>>();
+                foreach (string item in Split(sql, masked, from + 4, where, ","))
+                    required.Add(item.Trim());
+
+                var conditions = new List<string>();
+                foreach (string condition in Split(sql, masked, where + 5, whereEnd, "and"))
+                {
+                    Match side = OptionalSide.Match(Mask(condition));
+                    if (!side.Success)
+                    {
+                        conditions.Add(condition.Trim());
+                        continue;
+                    }
+                    string alias = side.Groups[1].Value;
+                    string item = required.Find(x => string.Equals(Alias(x), alias, StringComparison.OrdinalIgnoreCase));
+                    var join = optional.Find(x => string.Equals(Alias(x.Key), alias, StringComparison.OrdinalIgnoreCase));
+                    if (join.Key == null)
+                    {
+                        join = new KeyValuePair<string, List<string>>(item, new List<string>());
+                        optional.Add(join);
+                        required.Remove(item);
+                    }
+                    join.Value.Add(condition.Replace("(+)", "").Trim());
+                }
+
+                var text = new StringBuilder(" FROM ").Append(string.Join(" CROSS JOIN ", required));
+                foreach (var join in optional)
+                    text.Append(" LEFT JOIN ").Append(join.Key).Append(" ON ").Append(string.Join(" AND ", join.Value));
+                text.Append(" WHERE ").Append(conditions.Count == 0 ? "1 = 1" : string.Join(" AND ", conditions)).Append(' ');
+                sql = sql.Substring(0, from) + text + sql.Substring(whereEnd);
+            }
+            return sql;
+        }
+
+        private static string Alias(string item)
+        {
+            Match m = Regex.Match(item.Trim(), @"(\w+)$");
+            return m.Success ? m.Groups[1].Value : item.Trim();
+        }
+
+        /// <summary>The first match of 'word' at the block's own depth in [from, to), or -1.</summary>
+        private static int TopLevel(string masked, int from, int to, Regex word)
+        {
+            if (from < 0) return -1;
+            int depth = 0;
+            for (int i = from; i < to; i++)
+            {
+                if (masked[i] == '(') depth++;
+                else if (masked[i] == ')') depth--;
+                else if (depth == 0)
+                {
+                    Match m = word.Match(masked, i, to - i);
+                    if (m.Success && m.Index == i) return i;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>The pieces of sql[from, to) between top-level separators (a comma or the word AND).</summary>
+        private static List<string> Split(string sql, string masked, int from, int to, string separator)
+        {
+            var pieces = new List<string>();
+            int depth = 0, last = from;
+            bool word = char.IsLetter(separator[0]);
+            for (int i = from; i < to; i++)
+            {
+                if (masked[i] == '(') depth++;
+                else if (masked[i] == ')') depth--;
+                else if (depth == 0 && string.Compare(masked, i, separator, 0, separator.Length, StringComparison.OrdinalIgnoreCase) == 0
+                    && (!word || ((i == 0 || !char.IsLetterOrDigit(masked[i - 1])) && (i + separator.Length >= to || !char.IsLetterOrDigit(masked[i + separator.Length])))))
+                {
+                    pieces.Add(sql.Substring(last, i - last));
+                    last = i + separator.Length;
+                }
+            }
+            pieces.Add(sql.Substring(last, to - last));
+            return pieces;
+        }
+
+        /// <summary>sql with the insides of string literals blanked, so that positions stay the same.</summary>
+        private static string Mask(string sql)
+        {
+            var masked = new StringBuilder(sql);
+            bool inside = false;
+            for (int i = 0; i < sql.Length; i++)
+            {
+                if (sql[i] == '\'') inside = !inside;
+                else if (inside) masked[i] = ' ';
+            }
+            return masked.ToString();
         }
 
         /// <summary>Applies 'map' to the code between string literals, quoted names and comments; '' becomes NULL.</summary>

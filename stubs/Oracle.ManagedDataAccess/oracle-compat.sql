@@ -9,3 +9,10 @@ CREATE DOMAIN clob AS text;
 CREATE FUNCTION public.oracle_concat(text, text) RETURNS text
     LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN $1 IS NULL AND $2 IS NULL THEN NULL ELSE concat($1, $2) END';
 CREATE OPERATOR public.|| (LEFTARG = text, RIGHTARG = text, FUNCTION = public.oracle_concat);
+
+-- orafce's decode takes at most eight arguments; the library also calls it with thirteen
+CREATE FUNCTION public.decode(text, text, text, text, text, text, text, text, text, text, text, text, text) RETURNS text
+    LANGUAGE sql IMMUTABLE AS
+    'SELECT CASE WHEN $1 IS NOT DISTINCT FROM $2 THEN $3 WHEN $1 IS NOT DISTINCT FROM $4 THEN $5
+                 WHEN $1 IS NOT DISTINCT FROM $6 THEN $7 WHEN $1 IS NOT DISTINCT FROM $8 THEN $9
+                 WHEN $1 IS NOT DISTINCT FROM $10 THEN $11 WHEN $1 IS NOT DISTINCT FROM $12 THEN $13 END';
