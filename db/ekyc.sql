@@ -1,7 +1,9 @@
 -- Ekyc: the tables, sequences and procedures that the library's jobs read and write.
 -- Plain DDL that Oracle accepts and that PostgreSQL 15 + orafce (nvl, decode ...) runs too.
--- On PostgreSQL only (on Oracle it is a user): the schema REGSERVICE
+-- On PostgreSQL only (on Oracle they are users): the schemas REGSERVICE, MNGNJ and GPC03
 CREATE SCHEMA IF NOT EXISTS regservice;
+CREATE SCHEMA IF NOT EXISTS mngnj;
+CREATE SCHEMA IF NOT EXISTS gpc03;
 
 -- Pincodes with their state and district (getStatePincode)
 CREATE TABLE lr_stc_pincodems (
@@ -529,7 +531,44 @@ CREATE TABLE ekyclogin (
     otptime             DATE,
     otpattempts         INTEGER,
     mobotpverified      VARCHAR(1),
-    emailotpverified    VARCHAR(1)
+    emailotpverified    VARCHAR(1),
+    -- income section (UpdateBankIncomeDetails)
+    gstnumber              VARCHAR(15),
+    authorizationtype      VARCHAR(10),
+    authorizationdate      DATE,
+    pepstatus              VARCHAR(1),
+    education              VARCHAR(1),
+    annualincome           VARCHAR(2),
+    networth               NUMERIC(15,2),
+    networthdate           DATE,
+    permaddresstypeflag    VARCHAR(1),
+    corresaddresstypeflag  VARCHAR(1),
+    declarationdate        DATE,
+    declarationplace       VARCHAR(50),
+    docipvcode             VARCHAR(10),
+    docipvdate             DATE,
+    ipvpersonname          VARCHAR(100),
+    ipvpersondesignation   VARCHAR(50),
+    ipvorg                 VARCHAR(100),
+    priorexperienceflag    VARCHAR(1),
+    yearsincommodities     INTEGER,
+    yearsinotherinvestment INTEGER,
+    docsubmissioncode      VARCHAR(1),
+    -- segments and DP (UpdateSegmentDPDetails)
+    introducercode         VARCHAR(20),
+    equityflag             VARCHAR(1),
+    commodityflag          VARCHAR(1),
+    currencyflag           VARCHAR(1),
+    futureoptionflag       VARCHAR(1),
+    mutualfundflag         VARCHAR(1),
+    existingdpflag         VARCHAR(1),
+    newdpopenflag          VARCHAR(1),
+    selectdp               VARCHAR(4),
+    poaflag                VARCHAR(1),
+    brokeragescheme        VARCHAR(20),
+    segactflag             VARCHAR(1),
+    nscclflag              VARCHAR(1),
+    icclflag               VARCHAR(1)
 );
 
 CREATE SEQUENCE logincode_seq START WITH 1000;
@@ -852,4 +891,125 @@ CREATE TABLE entitytype (
     entitytype      VARCHAR(10),
     genericmasterid INTEGER,
     description     VARCHAR(100)
+);
+
+-- Sections of an application (UpdateKYCCheckDetails, UpdateBankIncomeDetails, UpdateRejectionDetails)
+CREATE TABLE ekyckyccheck (
+    formcode              CHAR(10),
+    birthdate             DATE,
+    pannumber             VARCHAR(10),
+    isuscitizen           VARCHAR(1),
+    iskraverified         VARCHAR(1),
+    kraresponse           VARCHAR(200),
+    mobilefamily          VARCHAR(20),
+    emailfamily           VARCHAR(20),
+    consentforesign       VARCHAR(1),
+    consentline           VARCHAR(200),
+    mobilefamilypername   VARCHAR(100),
+    emailfamilypername    VARCHAR(100),
+    cityofbirth           VARCHAR(50),
+    authforinterexch      VARCHAR(1),
+    econfirmation         VARCHAR(1),
+    authforfundsecurities VARCHAR(1)
+);
+
+CREATE TABLE mngnj.njgenuserdtl (
+    formcode VARCHAR(10),
+    delflag  VARCHAR(1)
+);
+
+CREATE TABLE gpc03.login_user_dtl (
+    formcode        VARCHAR(10),
+    chg_flag        VARCHAR(1),
+    chg_description VARCHAR(500)
+);
+
+CREATE TABLE ekycbankfacility (
+    code        VARCHAR(10),
+    description VARCHAR(100),
+    blocked     VARCHAR(1) DEFAULT 'N'
+);
+
+CREATE TABLE bankbranchmaster (
+    branchcode VARCHAR(20),
+    branchname VARCHAR(100)
+);
+
+CREATE TABLE ekycbankdetails (
+    formcode        CHAR(10),
+    branch          VARCHAR(20),
+    ifsccode        VARCHAR(11),
+    isprimary       VARCHAR(1),
+    facility        VARCHAR(10),
+    bankname        VARCHAR(100),
+    accountcategory VARCHAR(10),
+    accountnumber   VARCHAR(30),
+    phonenumber     VARCHAR(20),
+    district        VARCHAR(50),
+    emailaddress    VARCHAR(100),
+    state           VARCHAR(50),
+    pincode         VARCHAR(10),
+    city            VARCHAR(50)
+);
+
+CREATE TABLE ekycrejection (
+    formcode CHAR(10),
+    point    VARCHAR(5),
+    rejected VARCHAR(1),
+    remarks  VARCHAR(500)
+);
+
+CREATE TABLE ekycsegmentsetup (
+    eqactivate  VARCHAR(1),
+    comactivate VARCHAR(1)
+);
+
+-- The profile and addresses of an application (saveprofiledetails, UpdateSegmentDPDetails)
+CREATE TABLE ekycprofile (
+    formcode                 CHAR(10),
+    prefix                   VARCHAR(10),
+    firstname                VARCHAR(100),
+    secondname               VARCHAR(100),
+    lastname                 VARCHAR(100),
+    nameasperpan             VARCHAR(200),
+    fatherspouseflag         VARCHAR(1),
+    fatherspouseprefix       VARCHAR(10),
+    fatherspousename         VARCHAR(200),
+    mothersname              VARCHAR(200),
+    gender                   VARCHAR(1),
+    maritalstatus            VARCHAR(10),
+    occupation               VARCHAR(10),
+    otheroccupation          VARCHAR(100),
+    nationality              VARCHAR(20),
+    othernationality         VARCHAR(50),
+    resdstatuscode           VARCHAR(10),
+    resphoneno               VARCHAR(20),
+    corrsaddline1            VARCHAR(100),
+    corrsaddline2            VARCHAR(100),
+    corrsaddline3            VARCHAR(100),
+    corrsaddcountry          VARCHAR(20),
+    corrsaddstate            VARCHAR(50),
+    corrsaddcity             VARCHAR(50),
+    corrsaddpin              VARCHAR(10),
+    corraddressproof         VARCHAR(10),
+    corraddressrefid         VARCHAR(50),
+    corraddressproofissuedt  VARCHAR(20),
+    corraddressproofexpirydt VARCHAR(20),
+    sameascorrespondence     VARCHAR(1),
+    permaddline1             VARCHAR(100),
+    permaddline2             VARCHAR(100),
+    permaddline3             VARCHAR(100),
+    permaddcountry           VARCHAR(20),
+    permaddstate             VARCHAR(50),
+    permaddcity              VARCHAR(50),
+    permaddpin               VARCHAR(10),
+    pfraddressproof          VARCHAR(10),
+    pfraddressproofrefid     VARCHAR(50),
+    pfraddressproofissuedt   VARCHAR(20),
+    pfraddressproofexpirydt  VARCHAR(20),
+    addressasperkra          VARCHAR(1),
+    kycchange                VARCHAR(1),
+    pannamematch             VARCHAR(1),
+    pandobmatch              VARCHAR(1),
+    digilockerstatus         VARCHAR(10)
 );

@@ -292,7 +292,7 @@ namespace Ekyc
                                     lcError = lcError + " " + lcErrormessage;
                                 }
 
-                                if (string.IsNullOrWhiteSpace(lcPhoneNumber))
+                                if (!string.IsNullOrWhiteSpace(lcPhoneNumber))
                                 {
                                     lcErrormessage = checkspecialchar(lcPhoneNumber.Trim(), "");
                                     if (!string.IsNullOrWhiteSpace(lcErrormessage))
@@ -311,7 +311,7 @@ namespace Ekyc
                                 if (tnAngleselection == 2)
                                 {
                                     lcSqlstr = StringTable.Decode(25645);
-                                    lcSqlstr = lcSqlstr + StringTable.Decode(25716) + SqlText(tcFormcode.PadRight(10, ' ')) + StringTable.Decode(25751) + SqlText(lcBranch) + StringTable.Decode(25784) + SqlText(lcAccountNumber) + StringTable.Decode(25817);
+                                    lcSqlstr = lcSqlstr + StringTable.Decode(25716) + SqlText(tcFormcode) + StringTable.Decode(25751) + SqlText(lcBranch) + StringTable.Decode(25784) + SqlText(lcAccountNumber) + StringTable.Decode(25817);
                                     lcSqlstr += StringTable.Decode(25886);
                                     lcSqlstr += StringTable.Decode(17784);
                                     lcSqlstr += StringTable.Decode(25981);
@@ -353,9 +353,9 @@ namespace Ekyc
             catch (Exception ex)
             {
                 int linenumber_Y = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "[0-9]"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line [0-9]+$"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @"[0-9]").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line [0-9]+$").Index > 0)
                         linenumber_Y = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 6));
                 }
                 if (lotrans != null)
