@@ -1013,3 +1013,197 @@ CREATE TABLE ekycprofile (
     pandobmatch              VARCHAR(1),
     digilockerstatus         VARCHAR(10)
 );
+
+-- Nominees and the masters they are checked against (UpdateNomineeGuarDetails)
+CREATE TABLE income (
+    formcode       CHAR(10),
+    formtype       VARCHAR(10),
+    nomineecount   INTEGER,
+    formstatus     VARCHAR(10),
+    guarvalidation INTEGER,
+    valmode        VARCHAR(1),
+    guardate       DATE
+);
+
+CREATE TABLE icpostalcodes (
+    zipcode VARCHAR(10),
+    country VARCHAR(50),
+    state   VARCHAR(50)
+);
+
+CREATE TABLE icstatecodes (
+    statecode VARCHAR(10),
+    statename VARCHAR(50),
+    valid     VARCHAR(1)
+);
+
+CREATE TABLE icresidualcodes (
+    residualcode VARCHAR(10),
+    valid        VARCHAR(1)
+);
+
+CREATE TABLE icrelationshipcodespi (
+    code  INTEGER,
+    valid VARCHAR(1)
+);
+
+CREATE TABLE ekycnominee (
+    formcode                CHAR(10),
+    nomineeno               INTEGER,
+    nomineename             VARCHAR(100),
+    nomineemiddlename       VARCHAR(100),
+    nomineelastname         VARCHAR(100),
+    nomineeaddress1         VARCHAR(100),
+    nomineeaddress2         VARCHAR(100),
+    nomineeaddress3         VARCHAR(100),
+    nomineecity             VARCHAR(50),
+    nomineestate            VARCHAR(50),
+    nomineecountry          VARCHAR(50),
+    nomineepin              VARCHAR(10),
+    nomineepan              VARCHAR(10),
+    minor                   VARCHAR(1),
+    minordateofbirth        DATE,
+    nomineerelationship     VARCHAR(50),
+    nomineerelationcode     INTEGER,
+    nomineeresidualcode     VARCHAR(10),
+    nomineeemail            VARCHAR(100),
+    nomineephone            VARCHAR(20),
+    nomineeuid              VARCHAR(12),
+    nomineeuidverification  VARCHAR(1),
+    nomineesharepercent     INTEGER,
+    guardianfirstname       VARCHAR(100),
+    guardianmiddlename      VARCHAR(100),
+    guardianlastname        VARCHAR(100),
+    guardianaddress1        VARCHAR(100),
+    guardianaddress2        VARCHAR(100),
+    guardianaddress3        VARCHAR(100),
+    guardiancity            VARCHAR(50),
+    guardianstate           VARCHAR(50),
+    guardiancountry         VARCHAR(50),
+    guardianpin             VARCHAR(10),
+    guardianpan             VARCHAR(10),
+    guardianresidualcode    VARCHAR(10),
+    guardianrelationcode    INTEGER,
+    guardiansharepercent    INTEGER,
+    guardianuid             VARCHAR(12),
+    guardianuidverification VARCHAR(1),
+    guardianphone           VARCHAR(20),
+    guardianemail           VARCHAR(100),
+    nomvid                  VARCHAR(20),
+    nomprefix               VARCHAR(5),
+    nomproofid              VARCHAR(20),
+    guardiandob             DATE,
+    guarvid                 VARCHAR(20),
+    guarprefix              VARCHAR(5),
+    nomobtain               INTEGER
+);
+
+-- The profile and its masters (UpdateProfileDetails)
+CREATE TABLE afmastt (
+    formcode     CHAR(10),
+    profcompltdt DATE
+);
+
+CREATE TABLE exsubclt (
+    classtype VARCHAR(5),
+    classcd   VARCHAR(10),
+    classdesc VARCHAR(100)
+);
+
+CREATE TABLE gscountt (
+    countrycode VARCHAR(5),
+    countryname VARCHAR(100)
+);
+
+CREATE TABLE gsstatet (
+    countrycode VARCHAR(5),
+    statecode   VARCHAR(10),
+    code        VARCHAR(10),
+    pinfrom     VARCHAR(6),
+    pinto       VARCHAR(6)
+);
+
+CREATE TABLE excitymst (
+    country VARCHAR(5),
+    state   VARCHAR(10),
+    code    VARCHAR(10),
+    name    VARCHAR(100)
+);
+
+-- saveprofiledetails stores the profile it is given, replacing the form's earlier one. On Oracle it is the
+-- PL/SQL procedure of that name; this is its PL/pgSQL form for the stand-in's database.
+CREATE PROCEDURE saveprofiledetails(
+    tcformcode VARCHAR, tnangleselection INTEGER, tcprefix VARCHAR, tcfirstname VARCHAR, tcsecondname VARCHAR,
+    tclastname VARCHAR, tcnameasperpan VARCHAR, tcfatherspouseflag VARCHAR, tcfatherspouseprefix VARCHAR,
+    tcfatherspousename VARCHAR, tcmothersname VARCHAR, tcgender VARCHAR, tcmaritalstatus VARCHAR, tcoccupation VARCHAR,
+    tcotheroccupation VARCHAR, tcnationality VARCHAR, tcothernationality VARCHAR, tcresdstatuscode VARCHAR,
+    tcresphoneno VARCHAR, tccorrsaddline1 VARCHAR, tccorrsaddline2 VARCHAR, tccorrsaddline3 VARCHAR,
+    tccorrsaddcountry VARCHAR, tccorrsaddstate VARCHAR, tccorrsaddcity VARCHAR, tccorrsaddpin VARCHAR,
+    tccorraddressproof VARCHAR, tccorraddressrefid VARCHAR, tdcorraddressproofissuedt VARCHAR,
+    tdcorraddressproofexpirydt VARCHAR, tcsameascorrespondence VARCHAR, tcpermaddline1 VARCHAR, tcpermaddline2 VARCHAR,
+    tcpermaddline3 VARCHAR, tcpermaddcountry VARCHAR, tcpermaddstate VARCHAR, tcpermaddcity VARCHAR, tcpermaddpin VARCHAR,
+    tcpfraddressproof VARCHAR, tcpfraddressproofrefid VARCHAR, tdpfraddressproofissuedt VARCHAR,
+    tdpfraddressproofexpirydt VARCHAR, tcaddressasperkra VARCHAR, tckycchange VARCHAR, tcpannamematch VARCHAR,
+    tcpandobmatch VARCHAR, tcdigilockerstatus VARCHAR)
+LANGUAGE plpgsql AS $$
+BEGIN
+    DELETE FROM ekycprofile WHERE formcode = tcformcode;
+    INSERT INTO ekycprofile VALUES (
+        tcformcode, tcprefix, tcfirstname, tcsecondname, tclastname, tcnameasperpan, tcfatherspouseflag,
+        tcfatherspouseprefix, tcfatherspousename, tcmothersname, tcgender, tcmaritalstatus, tcoccupation,
+        tcotheroccupation, tcnationality, tcothernationality, tcresdstatuscode, tcresphoneno, tccorrsaddline1,
+        tccorrsaddline2, tccorrsaddline3, tccorrsaddcountry, tccorrsaddstate, tccorrsaddcity, tccorrsaddpin,
+        tccorraddressproof, tccorraddressrefid, tdcorraddressproofissuedt, tdcorraddressproofexpirydt,
+        tcsameascorrespondence, tcpermaddline1, tcpermaddline2, tcpermaddline3, tcpermaddcountry, tcpermaddstate,
+        tcpermaddcity, tcpermaddpin, tcpfraddressproof, tcpfraddressproofrefid, tdpfraddressproofissuedt,
+        tdpfraddressproofexpirydt, tcaddressasperkra, tckycchange, tcpannamematch, tcpandobmatch, tcdigilockerstatus);
+END;
+$$;
+
+-- Documents of an application and the photocopies of its proofs (UpdateDocumentDetails, DeleteDocuments)
+CREATE TABLE ekyc_details (
+    form_code         VARCHAR(10),
+    app_no            VARCHAR(20),
+    firm_number       VARCHAR(10),
+    owner_firm_number VARCHAR(10),
+    first_name        VARCHAR(100),
+    jstg_client_code  VARCHAR(20),
+    ekyc_name         VARCHAR(20),
+    foi_seq_no        VARCHAR(10),
+    cust_type_status  VARCHAR(1),
+    ekyc_status       VARCHAR(1)
+);
+
+CREATE TABLE client_master (
+    firm_number VARCHAR(10),
+    client_code VARCHAR(20),
+    foi_seq_no  VARCHAR(10)
+);
+
+CREATE TABLE ekyc_documents (
+    form_code   VARCHAR(10),
+    cdocumentid INTEGER,
+    document    VARCHAR(20),
+    a_files     BLOB,
+    dtimestamp  VARCHAR(30),
+    filename    VARCHAR(300),
+    app_no      VARCHAR(20),
+    firm_number VARCHAR(10)
+);
+
+CREATE TABLE ekyc_photocopy (
+    acno        VARCHAR(20),
+    form_code   VARCHAR(10),
+    proof_code  VARCHAR(20),
+    proof_srno  INTEGER,
+    photocopy   BLOB,
+    filename    VARCHAR(300),
+    filepath    VARCHAR(300),
+    doc_id      VARCHAR(20),
+    dtimestamp  VARCHAR(30),
+    ctaxcode    VARCHAR(10),
+    btype       VARCHAR(10),
+    firm_number VARCHAR(10),
+    cdocumentid INTEGER,
+    docno       INTEGER
+);

@@ -16,7 +16,7 @@ namespace Ekyc
     private static string ResolveDocumentPath(string tcFilePath, string tcFilename)
     {
       string lcBase = Path.GetFullPath(string.IsNullOrEmpty(tcFilePath) ? "." : tcFilePath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-      string lcFull = Path.GetFullPath(tcFilePath + tcFilename);
+      string lcFull = Path.GetFullPath(Path.Combine(tcFilePath, tcFilename));
       if (!lcFull.StartsWith(lcBase, StringComparison.OrdinalIgnoreCase))
         throw new UnauthorizedAccessException("Document path is outside the document folder: " + tcFilename);
       return lcFull;
@@ -96,7 +96,7 @@ namespace Ekyc
               {
                 if (fileval[0] == "SUBJIDT" || fileval[0] == "SUBJADD")
                 {
-                  lcSp = lcSp + (string.IsNullOrWhiteSpace(lcSp.Trim()) == false ? "," : null) + fileval[0];
+                  lcSp = lcSp + (string.IsNullOrWhiteSpace(lcSp.Trim()) == false ? "','" : null) + fileval[0];
                 }
                 laDocument.Add(fileval[0]);
                 laDocumentId.Add(Convert.ToInt32(fileval[1]));
@@ -146,13 +146,15 @@ namespace Ekyc
         loInsert.Parameters.Add(poTimestamp);
         loInsert.Parameters.Add(poFileNameWithPath);
         int rows = loInsert.ExecuteNonQuery();
-        lcSqlcmd = "INSERT INTO EKYC_PHOTOCOPY(ACNO,FORM_CODE,PROOF_CODE,PROOF_SRNO,PHOTOCOPY,FILENAME,FILEPATH,DOC_ID,DTIMESTAMP,CTAXCODE,BTYPE,FIRM_NUMBER,CDOCUMENTID,DOCNO)";
+        lcSqlcmd = "MERGE INTO EKYC_PHOTOCOPY t USING";
         lcSqlcmd = lcSqlcmd + " (SELECT APP_NO AS ACNO,FORM_CODE,DOCUMENT AS PROOF_CODE,1 AS PROOF_SRNO,A_FILES AS PHOTOCOPY";
-        lcSqlcmd = lcSqlcmd + ", FILENAME ,'' AS FILEPATH,'' AS DOC_ID,DTIMESTAMP AS DTIMESTAMP,'' AS CTAXCODE, 'IMAGE' AS BTYPE,FIRM_NUMBER,CDOCUMENTID,1 AS DOCNO FROM EKYC_DOCUMENTS WHERE CDOCUMENTID ='" + tcFormcode.Replace("'", "''") + "' AND DOCUMENT IN ('SUBJIDT','SUBJADD')) ";
-        lcSqlcmd = lcSqlcmd + " ON CONFLICT(FIRM_NUMBER,FORM_CODE)";
-        lcSqlcmd = lcSqlcmd + " DO UPDATE SET PHOTOCOPY =EXCLUDED.PHOTOCOPY,PROOF_CODE=EXCLUDED.PROOF_CODE";
-        lcSqlcmd = lcSqlcmd + ", FILENAME=EXCLUDED.FILENAME,FILEPATH=EXCLUDED.FILEPATH,DOC_ID=EXCLUDED.DOC_ID";
-        lcSqlcmd = lcSqlcmd + ",DTIMESTAMP=EXCLUDED.DTIMESTAMP,CTAXCODE=EXCLUDED.CTAXCODE,BTYPE=EXCLUDED.BTYPE,CDOCUMENTID=EXCLUDED.CDOCUMENTID,DOCNO=EXCLUDED.DOCNO";
+        lcSqlcmd = lcSqlcmd + ", FILENAME ,'' AS FILEPATH,'' AS DOC_ID,DTIMESTAMP AS DTIMESTAMP,'' AS CTAXCODE, 'IMAGE' AS BTYPE,FIRM_NUMBER,CDOCUMENTID,1 AS DOCNO FROM EKYC_DOCUMENTS WHERE FORM_CODE ='" + tcFormcode.Replace("'", "''") + "' AND DOCUMENT IN ('SUBJIDT','SUBJADD')) s";
+        lcSqlcmd = lcSqlcmd + " ON (t.FIRM_NUMBER = s.FIRM_NUMBER AND t.FORM_CODE = s.FORM_CODE)";
+        lcSqlcmd = lcSqlcmd + " WHEN MATCHED THEN UPDATE SET PHOTOCOPY =s.PHOTOCOPY,PROOF_CODE=s.PROOF_CODE";
+        lcSqlcmd = lcSqlcmd + ", FILENAME=s.FILENAME,FILEPATH=s.FILEPATH,DOC_ID=s.DOC_ID";
+        lcSqlcmd = lcSqlcmd + ",DTIMESTAMP=s.DTIMESTAMP,CTAXCODE=s.CTAXCODE,BTYPE=s.BTYPE,CDOCUMENTID=s.CDOCUMENTID,DOCNO=s.DOCNO";
+        lcSqlcmd = lcSqlcmd + " WHEN NOT MATCHED THEN INSERT (ACNO,FORM_CODE,PROOF_CODE,PROOF_SRNO,PHOTOCOPY,FILENAME,FILEPATH,DOC_ID,DTIMESTAMP,CTAXCODE,BTYPE,FIRM_NUMBER,CDOCUMENTID,DOCNO)";
+        lcSqlcmd = lcSqlcmd + " VALUES (s.ACNO,s.FORM_CODE,s.PROOF_CODE,s.PROOF_SRNO,s.PHOTOCOPY,s.FILENAME,s.FILEPATH,s.DOC_ID,s.DTIMESTAMP,s.CTAXCODE,s.BTYPE,s.FIRM_NUMBER,s.CDOCUMENTID,s.DOCNO)";
         loInsert.Parameters.Clear();
         loInsert.CommandText = lcSqlcmd;
         loInsert.CommandType = CommandType.Text;

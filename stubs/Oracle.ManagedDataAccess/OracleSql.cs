@@ -22,9 +22,10 @@ namespace Oracle.ManagedDataAccess.Client
         {
             var bound = new List<OracleParameter>();
             int occurrence = 0;
-            string text = MapCode(Listagg(Aliases(Rownum(OuterJoins(sql.Trim())))), code =>
+            string text = MapCode(Listagg(Aliases(Rownum(OuterJoins(Call(sql.Trim()))))), code =>
             {
                 code = Sysdate.Replace(code, "sysdate()");
+                code = RownumColumn.Replace(code, "row_number() over ()");
                 code = Sequence.Replace(code, m => m.Groups[2].Value.ToLowerInvariant() + "('" + m.Groups[1].Value + "')");
                 return Placeholder.Replace(code, m =>
                 {
@@ -51,6 +52,16 @@ namespace Oracle.ManagedDataAccess.Client
                 if (string.Equals(p.BindName, name, StringComparison.OrdinalIgnoreCase))
                     return p;
             throw new OracleException("ORA-01008: not all variables bound (:" + name + ")", null);
+        }
+
+        private static readonly Regex RownumColumn = new Regex(@"\brownum\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex ProcedureBlock = new Regex(@"^begin\s+([\w.]+\s*\(.*\))\s*;\s*end\s*;?$", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
+
+        /// <summary>A PL/SQL block that only calls a procedure, "begin p(...); end;", becomes CALL p(...).</summary>
+        internal static string Call(string sql)
+        {
+            Match m = ProcedureBlock.Match(sql);
+            return m.Success ? "CALL " + m.Groups[1].Value : sql;
         }
 
         private static readonly Regex RownumLimit = new Regex(@"\bwhere\s+rownum\s*(<=|=|<)\s*(\d+)\s*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);

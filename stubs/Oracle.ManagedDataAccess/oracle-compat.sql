@@ -16,3 +16,8 @@ CREATE FUNCTION public.decode(text, text, text, text, text, text, text, text, te
     'SELECT CASE WHEN $1 IS NOT DISTINCT FROM $2 THEN $3 WHEN $1 IS NOT DISTINCT FROM $4 THEN $5
                  WHEN $1 IS NOT DISTINCT FROM $6 THEN $7 WHEN $1 IS NOT DISTINCT FROM $8 THEN $9
                  WHEN $1 IS NOT DISTINCT FROM $10 THEN $11 WHEN $1 IS NOT DISTINCT FROM $12 THEN $13 END';
+
+-- Oracle turns a string into a number for arithmetic ('1' + 1)
+CREATE FUNCTION public.oracle_text_plus(text, integer) RETURNS numeric
+    LANGUAGE sql IMMUTABLE AS 'SELECT $1::numeric + $2';
+CREATE OPERATOR public.+ (LEFTARG = text, RIGHTARG = integer, FUNCTION = public.oracle_text_plus);

@@ -116,7 +116,7 @@ namespace Ekyc.Tests
                 "insert into cdslstates values (:st, 'KARNATAKA')",
                 "insert into cdslpincodes (pincode, city, district, statecode) values (:pin, 'MYSURU', 'MYSURU', :st)",
                 "insert into ekycprofile (formcode, corrsaddcountry, corrsaddstate, corrsaddcity, corrsaddpin, permaddcountry, permaddstate, permaddcity, permaddpin) "
-                    + "values (:f, 'INDIA', :st, 'MYSURU', :pin, 'INDIA', :st, 'MYSURU', :pin)",
+                    + "values (:f, 'IN', :st, 'MYSURU', :pin, 'IN', :st, 'MYSURU', :pin)",
                 "insert into ekyclogin (ekyclogin_no, firm_number) values (:other, 'F1')",
                 "insert into ekycdpdetails (formcode, dpid, clientid) values (:other, :dp, '87654321')",
             }, "f", form, "dp", "IN" + form.Substring(0, 6), "st", "S" + form.Substring(0, 5), "pin", pin, "other", other);
