@@ -1207,3 +1207,14 @@ CREATE TABLE ekyc_photocopy (
     cdocumentid INTEGER,
     docno       INTEGER
 );
+
+-- Integration settings of the bank account checks (getNSDLpennydropresonse, getbankresponce, getIMPSstatusenquiry)
+CREATE TABLE ekycintgmaster (
+    ccode  VARCHAR(50),
+    cvalue VARCHAR(300)
+);
+
+CREATE TABLE ekycparam (
+    param_name  VARCHAR(50),
+    param_value VARCHAR(300)
+);

@@ -66,6 +66,28 @@ namespace App.Crypto
             { 20438, "SELECT ekyclogin_no FROM ekyclogin WHERE ekyclogin_no = '" },
             { 7735, "~Invalid form code" },
 
+            // getbankresponce: the penny-drop provider setting, then Digio's bank account check
+            { 162461, "SELECT ccode CODE, cvalue VALUE FROM ekycintgmaster WHERE ccode IN ('Provider', 'Digiostatus')" },
+            { 162869, "CODE" },
+            { 162878, "Provider" },
+            { 162901, "VALUE" },
+            { 162914, "Digiostatus" },
+            { 162973, "NSDL" },
+            { 162984, "{\"beneficiary_account_no\":\"" },
+            { 163043, "\",\"beneficiary_ifsc\":\"" },
+            { 104894, "\"}" },
+            { 81827, ":" },
+            { 81435, "application/json" },
+            { 102931, "Authorization" },
+            { 102958, "Basic " },
+            { 80137, "POST" },
+            { 163088, "Digio penny drop failed" },
+            { 163139, "Response: " },
+            { 163162, "details" },
+            { 163177, "message" },
+            { 163192, " Details: " },
+            { 163227, "\\n" },
+
             // UpdateNomineeGuarDetails: the nominee of a form by its number, with the guardian of a minor
             { 87873, "SELECT statecode, statename FROM icstatecodes" },
             { 87992, " WHERE nvl(valid, '0') = '0'" },

@@ -51,7 +51,7 @@ namespace Ekyc
         public const string constDatetimeformatddMMyyyyhhmmss = "ddMMyyyyHHmmss";
         public const string constDatetimeformatyyyymmddhhmmss = "yyyyMMddHHmmss";
 
-        public const string constChanteltypedelimiter = "\": \"";
+        public const string constChanteltypedelimiter = "";
         public const string constChanteltypecommadelimiter = "\",";
         public const string constChanteltypeclosedelimiter = "\",";
 
@@ -62,29 +62,29 @@ namespace Ekyc
         public const string constChanteltype = "IFSC:";
         public const string constNsdlpennydropchantranssubtyp = "PENNYDROP";
 
-        public const string constendtokenInputmode = "\"inputMode";
-        public const string constendtokenentitytoken = "\"entityToken";
+        public const string constendtokenInputmode = "\"inputMode\": \"";
+        public const string constendtokenentitytoken = "\"entityToken\": \"";
         public const string constendtokenacType = "\"acType\": \"SAVINGS\",";
-        public const string constendtokenchantranid = "\"chanTranId";
-        public const string constendtokenreqid = "\"reqId";
-        public const string constendtokenPartnerrequestid = "\"partnerRequestId";
+        public const string constendtokenchantranid = "\"chanTranId\": \"";
+        public const string constendtokenreqid = "\"reqId\": \"";
+        public const string constendtokenPartnerrequestid = "\"partnerRequestId\": \"";
         public const string constendtokenchanneldetails = "\"channelDetails\": {";
-        public const string constendtokenchanteltypecsv = "\"chanTelTypeCsv";
-        public const string constendtokenchanrelationcode = "\"chanRelationCode";
-        public const string constendtokeninqmachineip = "\"inqMachineIp";
+        public const string constendtokenchanteltypecsv = "\"chanTelTypeCsv\": \"";
+        public const string constendtokenchanrelationcode = "\"chanRelationCode\": \"";
+        public const string constendtokeninqmachineip = "\"inqMachineIp\": \"";
         public const string constendtokenridelecblock = "\"ridElecBlock\": {";
         public const string constendtokenbankdetails = "\"bankDetails\": {";
-        public const string constendtokenchanid = "\"chanId";
-        public const string constendtokenbnkactnum = "\"bnkActNum";
-        public const string constendtokenClientname = "\"clientName";
-        public const string constendtokenIFSCcode = "\"ifscCode";
+        public const string constendtokenchanid = "\"chanId\": \"";
+        public const string constendtokenbnkactnum = "\"bnkActNum\": \"";
+        public const string constendtokenClientname = "\"clientName\": \"";
+        public const string constendtokenIFSCcode = "\"ifscCode\": \"";
         public const string constendtokenblockclose = "},";
-        public const string constendtokenridelimiter = "\"ridElimiter";
-        public const string constendtokentransreletiontype = "\"transRelationType";
-        public const string constendtokentimestamp = "\"timestamp";
-        public const string constendtokenchantranssubtyp = "\"chanTranSubTyp";
-        public const string constendtokenridelecsignature = "\"ridElecSignature";
+        public const string constendtokenridelimiter = "\"ridElimiter\": \"";
+        public const string constendtokentransreletiontype = "\"transRelationType\": \"";
+        public const string constendtokentimestamp = "\"timestamp\": \"";
+        public const string constendtokenchantranssubtyp = "\"chanTranSubTyp\": \"";
+        public const string constendtokenridelecsignature = "\"ridElecSignature\": \"";
         public const string constendtokenridelecmatchingscheme = "\",\n  \"ridElecMatchingScheme\": \"HMACSHA512\"";
-        public const string constendtokenridelecmatchingncurl = "}";
+        public const string constendtokenridelecmatchingncurl = "}\n}";
     }
 }
