@@ -1218,3 +1218,25 @@ CREATE TABLE ekycparam (
     param_name  VARCHAR(50),
     param_value VARCHAR(300)
 );
+
+-- PAN checks and face match (src/Ekyc/Ekyc.4.cs): the agency's vasLibrary settings, cities, error texts
+CREATE TABLE agencymst (
+    vaslibrarycode      VARCHAR(300),
+    gccaadnumber        VARCHAR(50),
+    gclanid             VARCHAR(300),
+    esignpassword       VARCHAR(200),
+    gauncertificatepath VARCHAR(100),
+    gcgstnumber         VARCHAR(15),
+    lcdigitalsignature  VARCHAR(3),
+    lceziapplogin       INTEGER
+);
+
+CREATE TABLE facttabl (
+    city_code VARCHAR(10),
+    gccity    VARCHAR(100)
+);
+
+CREATE TABLE errortable (
+    errcode    VARCHAR(50),
+    gcerrormsg VARCHAR(300)
+);

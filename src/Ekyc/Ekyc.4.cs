@@ -42,14 +42,14 @@ namespace Ekyc
                 String lcresponsedMessage = String.Empty;
 
                 lcSQL = "SELECT ";
-                lcSQL += "isnull(vaslibrarycode, '')as vaslibrarycode,";
-                lcSQL += "isnull(gccaadnumber, '') as gccaadnumber,";
-                lcSQL += "isnull(gclanid, '') AS gclanid,";
-                lcSQL += "isnull(esignpassword, '') as  esignpassword,";
-                lcSQL += "isnull(gauncertificatepath, '') as gauncertificatepath,";
-                lcSQL += "isnull(gcgstnumber, '') as gcgstnumber,";
-                lcSQL += "isnull(lcdigitalsignature,'NO') as lcdigitalsignature,";
-                lcSQL += "CASE WHEN ISNULL(lceziapplogin,1)=0 THEN 1 ELSE 0 END AS gnlcUseEzi";
+                lcSQL += "nvl(vaslibrarycode, '')as vaslibrarycode,";
+                lcSQL += "nvl(gccaadnumber, '') as gccaadnumber,";
+                lcSQL += "nvl(gclanid, '') AS gclanid,";
+                lcSQL += "nvl(esignpassword, '') as  esignpassword,";
+                lcSQL += "nvl(gauncertificatepath, '') as gauncertificatepath,";
+                lcSQL += "nvl(gcgstnumber, '') as gcgstnumber,";
+                lcSQL += "nvl(lcdigitalsignature,'NO') as lcdigitalsignature,";
+                lcSQL += "CASE WHEN nvl(lceziapplogin,1)=0 THEN 1 ELSE 0 END AS gnlcUseEzi";
                 lcSQL += " FROM  agencymst";
 
 
@@ -288,7 +288,7 @@ namespace Ekyc
                 String lcSQL = string.Empty;
                 String lcLanid = string.Empty;
                 String lcVasLibCode= string.Empty;
-                lcSQL = "SELECT agencymst.gclanid , isnull(agencymst.vaslibrarycode,'') as vaslibrarycode from agencymst";
+                lcSQL = "SELECT agencymst.gclanid , nvl(agencymst.vaslibrarycode,'') as vaslibrarycode from agencymst";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQL, loLdcommon.gcConn);
                 var result = loLdcommon.moDataadapter.Fill(loDataTable);
                 if (loDataTable.Rows.Count > 0)

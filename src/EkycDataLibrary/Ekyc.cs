@@ -44,7 +44,7 @@ namespace Ekyc
                 string lcToken = string.Empty;
                 DataTable dtDigiodetails = new DataTable();
                 dtDigiodetails = getDigiodetails(loLdcommon, string.IsNullOrWhiteSpace(loLdcommon.gcFirmnumber),false);
-                if (loLdcommon.gcErrormessage.Substring(0, 2) == ((char)3044).ToString())
+                if (loLdcommon.gcErrormessage.Substring(0, 2) == "OK")
                    {
                    if (dtDigiodetails.Rows.Count > 0)
                       {
@@ -149,7 +149,7 @@ namespace Ekyc
                 DateTime ldToday = System.DateTime.Now;
                 lcfileName = lcurl + ldToday.ToString("yyyyMMddhhmmss") + "_KYCdownload.zip";
                 dtDigiodetails = getDigiodetails(loLdcommon, string.IsNullOrWhiteSpace(loLdcommon.gcFirmnumber),false);
-                if (loLdcommon.gcErrormessage.Substring(0, 2) == ((char)3044).ToString())
+                if (loLdcommon.gcErrormessage.Substring(0, 2) == "OK")
                    {
                    if (dtDigiodetails.Rows.Count > 0)
                       {

@@ -65,6 +65,8 @@ namespace EkycServices
             BaseUrl = "http://127.0.0.1:" + port + "/";
             listener.Prefixes.Add(BaseUrl);
             BankServices.Register(routes);
+            PanServices.Register(routes);
+            FaceMatch.Register(routes);
         }
 
         public string BaseUrl { get; private set; }
