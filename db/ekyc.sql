@@ -1240,3 +1240,30 @@ CREATE TABLE errortable (
     errcode    VARCHAR(50),
     gcerrormsg VARCHAR(300)
 );
+
+-- DigiLocker KYC requests: the header the caller's program writes, and the activation log (src/Ekyc/Ekyc.6.cs, src/Masters)
+CREATE TABLE itr3_ekyc_header (
+    itr3_ekyc_header_doc_id INTEGER,
+    identifier_value        VARCHAR(100),
+    formcode                CHAR(10),
+    kycrequest_id           VARCHAR(50),
+    status                  VARCHAR(30),
+    request_id              VARCHAR(50),
+    created_by              VARCHAR(20),
+    kycresp_time            DATE,
+    err_desc                VARCHAR(500),
+    data                    CLOB
+);
+
+CREATE SEQUENCE avaudit_seq;
+
+CREATE TABLE pens_av_act (
+    tokenno     INTEGER,
+    logtype     VARCHAR(20),
+    formcode    VARCHAR(10),
+    indentifier VARCHAR(100),
+    linkcode    VARCHAR(50),
+    acttime     DATE,
+    apptype     VARCHAR(30),
+    remarks     VARCHAR(200)
+);

@@ -91,6 +91,7 @@ namespace Ekyc
                 request.Method = "POST";
                 request.Accept = "application/json";
                 request.KeepAlive = true;
+                using (Stream body = request.GetRequestStream()) { body.Write(data, 0, data.Length); }
                 string result = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8).ReadToEnd().ToString();
                 return JsonStringToDataTable(result, true);
                 }
@@ -203,6 +204,7 @@ namespace Ekyc
                 ResponseStream.CopyTo(ms);
                 //saving file to file system
                 byte[] imgData = ms.ToArray();
+                Directory.CreateDirectory(Path.GetDirectoryName(tcFilepath + "\\" + lcfileName));
                 File.WriteAllBytes(tcFilepath + "\\" + lcfileName, imgData);
 
                 //end file saving

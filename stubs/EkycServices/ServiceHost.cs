@@ -56,6 +56,9 @@ namespace EkycServices
         private readonly Dictionary<string, Func<Call, Reply>> routes = new Dictionary<string, Func<Call, Reply>>(StringComparer.OrdinalIgnoreCase);
         private Thread thread;
 
+        /// <summary>KYC requests raised, by their id (each a field map the Digio endpoints read and change).</summary>
+        internal readonly Dictionary<string, Dictionary<string, object>> KycRequests = new Dictionary<string, Dictionary<string, object>>();
+
         /// <summary>Penny drops made, by their transaction reference (the IMPS status enquiry reads them).</summary>
         internal readonly Dictionary<string, Dictionary<string, object>> Transactions = new Dictionary<string, Dictionary<string, object>>();
 
@@ -67,6 +70,7 @@ namespace EkycServices
             BankServices.Register(routes);
             PanServices.Register(routes);
             FaceMatch.Register(routes);
+            DigioKyc.Register(routes);
         }
 
         public string BaseUrl { get; private set; }
@@ -99,7 +103,12 @@ namespace EkycServices
                 context.Request.InputStream.CopyTo(body);
                 var call = new Call { Request = context.Request, Body = body.ToArray(), Registry = new Registry(registryFile), Host = this };
                 Func<Call, Reply> handler;
-                reply = routes.TryGetValue(context.Request.Url.AbsolutePath.TrimEnd('/'), out handler)
+                string path = context.Request.Url.AbsolutePath.TrimEnd('/');
+                if (!routes.TryGetValue(path, out handler))
+                    foreach (var route in routes)   // "/a/*" serves every path under /a/
+                        if (route.Key.EndsWith("/*") && path.StartsWith(route.Key.TrimEnd('*'), StringComparison.OrdinalIgnoreCase))
+                            handler = route.Value;
+                reply = handler != null
                     ? handler(call)
                     : Reply.Json(404, new Dictionary<string, object> { { "code", "NOT_FOUND" }, { "message", "No such service" } });
             }

@@ -369,7 +369,8 @@ namespace Oracle.ManagedDataAccess.Client
                 throw new InvalidOperationException("Connection must be open for this operation");
 
             List<OracleParameter> used;
-            string sql = OracleSql.Translate(commandText, CommandType, parameters.Items, BindByName, out used);
+            HashSet<OracleParameter> repeated;
+            string sql = OracleSql.Translate(commandText, CommandType, parameters.Items, BindByName, out used, out repeated);
             var command = new NpgsqlCommand(sql, connection.Inner);
             command.CommandTimeout = CommandTimeout;
             foreach (OracleParameter p in used)
@@ -377,12 +378,16 @@ namespace Oracle.ManagedDataAccess.Client
                 object value = p.Value;
                 if (row >= 0 && value is Array && !(value is byte[]))
                     value = ((Array)value).GetValue(row);
-                command.Parameters.Add(ToNpgsql(p, value));
+                command.Parameters.Add(ToNpgsql(p, value, repeated.Contains(p)));
             }
             return command;
         }
 
-        private static NpgsqlParameter ToNpgsql(OracleParameter p, object value)
+        /// <summary>
+        /// A string goes as 'unknown', so that PostgreSQL gives it the type its place needs, as Oracle converts;
+        /// one bound in several places goes as text, as its places may need different types.
+        /// </summary>
+        private static NpgsqlParameter ToNpgsql(OracleParameter p, object value, bool repeated)
         {
             var np = new NpgsqlParameter();
             if (value is string && ((string)value).Length == 0)
@@ -391,7 +396,8 @@ namespace Oracle.ManagedDataAccess.Client
                 value = value.ToString();
             np.Value = value ?? DBNull.Value;
             if (value == null || value == DBNull.Value || value is string)
-                np.NpgsqlDbType = p.OracleDbType == OracleDbType.Blob && p.TypeSet ? NpgsqlDbType.Bytea : NpgsqlDbType.Unknown;
+                np.NpgsqlDbType = p.OracleDbType == OracleDbType.Blob && p.TypeSet ? NpgsqlDbType.Bytea
+                    : repeated && value is string ? NpgsqlDbType.Text : NpgsqlDbType.Unknown;
             return np;
         }
 

@@ -20,9 +20,17 @@ namespace Oracle.ManagedDataAccess.Client
         /// </summary>
         public static string Translate(string sql, CommandType type, IList<OracleParameter> parameters, bool bindByName, out List<OracleParameter> used)
         {
+            HashSet<OracleParameter> repeated;
+            return Translate(sql, type, parameters, bindByName, out used, out repeated);
+        }
+
+        /// <summary>As above; 'repeated' holds the parameters bound in more than one place.</summary>
+        public static string Translate(string sql, CommandType type, IList<OracleParameter> parameters, bool bindByName, out List<OracleParameter> used, out HashSet<OracleParameter> repeated)
+        {
+            var again = new HashSet<OracleParameter>();
             var bound = new List<OracleParameter>();
             int occurrence = 0;
-            string text = MapCode(Listagg(Aliases(Rownum(OuterJoins(Call(sql.Trim()))))), code =>
+            string text = MapCode(JsonTable(Listagg(Aliases(Rownum(OuterJoins(Call(sql.Trim())))))), code =>
             {
                 code = Sysdate.Replace(code, "sysdate()");
                 code = RownumColumn.Replace(code, "row_number() over ()");
@@ -32,6 +40,8 @@ namespace Oracle.ManagedDataAccess.Client
                     // by name, a name used twice is one value (one $n, as GROUP BY matches it)
                     OracleParameter p = Find(parameters, m.Groups[1].Value, bindByName, occurrence++);
                     int index = bindByName ? bound.IndexOf(p) : -1;
+                    if (index >= 0)
+                        again.Add(p);
                     if (index < 0)
                     {
                         bound.Add(p);
@@ -41,6 +51,7 @@ namespace Oracle.ManagedDataAccess.Client
                 });
             });
             used = bound;
+            repeated = again;
             return text;
         }
 
@@ -55,13 +66,70 @@ namespace Oracle.ManagedDataAccess.Client
         }
 
         private static readonly Regex RownumColumn = new Regex(@"\brownum\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-        private static readonly Regex ProcedureBlock = new Regex(@"^begin\s+([\w.]+\s*\(.*\))\s*;\s*end\s*;?$", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
+        private static readonly Regex PlsqlBlock = new Regex(@"^(declare\b.*?)?\bbegin\b(.*)\bend\s*;?$", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
+        private static readonly Regex ProcedureCall = new Regex(@"^(?!(insert|update|delete|select|merge|with)\b)[\w.]+\s*\(.*\)$", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
 
-        /// <summary>A PL/SQL block that only calls a procedure, "begin p(...); end;", becomes CALL p(...).</summary>
+        /// <summary>
+        /// A PL/SQL block of one statement, "[declare ...] begin s; end;", becomes that statement
+        /// (its declarations unused); a procedure call becomes CALL p(...).
+        /// </summary>
         internal static string Call(string sql)
         {
-            Match m = ProcedureBlock.Match(sql);
-            return m.Success ? "CALL " + m.Groups[1].Value : sql;
+            Match block = PlsqlBlock.Match(Mask(sql));
+            if (!block.Success)
+                return sql;
+            string body = sql.Substring(block.Groups[2].Index, block.Groups[2].Length).Trim().TrimEnd(';').Trim();
+            return ProcedureCall.IsMatch(body) ? "CALL " + body : body;
+        }
+
+        private static readonly Regex JsonTableCall = new Regex(@"\bjson_table\s*\(", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex JsonColumn = new Regex(@"^(\w+)\s+path\s+'([^']*)'$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex JsonNested = new Regex(@"^nested\s+path\s+'([^']*)'\s+columns\s*\((.*)\)$", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
+
+        /// <summary>
+        /// JSON_TABLE(doc, 'path' COLUMNS (c PATH 'p', ..., NESTED PATH 'n' COLUMNS (...))) becomes a LATERAL
+        /// subquery over jsonb_path_query, the nested rows outer-joined as Oracle does.
+        /// </summary>
+        internal static string JsonTable(string sql)
+        {
+            Match m;
+            while ((m = JsonTableCall.Match(Mask(sql))).Success)
+            {
+                string masked = Mask(sql);
+                int open = m.Index + m.Length - 1, close = Close(masked, open);
+                string inner = sql.Substring(open + 1, close - open - 1);
+                List<string> parts = Split(inner, Mask(inner), 0, inner.Length, ",");
+                string document = parts[0].Trim();
+                string rest = string.Join(",", parts.GetRange(1, parts.Count - 1)).Trim();
+                int pathEnd = rest.IndexOf('\'', 1);
+                string path = rest.Substring(1, pathEnd - 1);
+                string columns = rest.Substring(rest.IndexOf('(', pathEnd) + 1);
+                columns = columns.Substring(0, columns.LastIndexOf(')'));
+
+                var select = new List<string>();
+                string joins = string.Empty;
+                foreach (string column in Split(columns, Mask(columns), 0, columns.Length, ","))
+                {
+                    Match nested = JsonNested.Match(column.Trim());
+                    if (nested.Success)
+                    {
+                        joins = " LEFT JOIN LATERAL jsonb_path_query(jt0.j, '" + nested.Groups[1].Value + "') AS jt1(j) ON true";
+                        foreach (string inside in Split(nested.Groups[2].Value, Mask(nested.Groups[2].Value), 0, nested.Groups[2].Value.Length, ","))
+                            select.Add(JsonColumnExpression("jt1", inside));
+                    }
+                    else
+                        select.Add(JsonColumnExpression("jt0", column));
+                }
+                sql = sql.Substring(0, m.Index) + "LATERAL (SELECT " + string.Join(", ", select) + " FROM jsonb_path_query((" + document + ")::jsonb, '"
+                    + path + "') AS jt0(j)" + joins + ")" + sql.Substring(close + 1);
+            }
+            return sql;
+        }
+
+        private static string JsonColumnExpression(string source, string column)
+        {
+            Match c = JsonColumn.Match(column.Trim());
+            return "jsonb_path_query_first(" + source + ".j, '" + c.Groups[2].Value + "') #>> '{}' AS " + c.Groups[1].Value;
         }
 
         private static readonly Regex RownumLimit = new Regex(@"\bwhere\s+rownum\s*(<=|=|<)\s*(\d+)\s*$", RegexOptions.IgnoreCase | RegexOptions.Compiled);

@@ -21,3 +21,6 @@ CREATE FUNCTION public.decode(text, text, text, text, text, text, text, text, te
 CREATE FUNCTION public.oracle_text_plus(text, integer) RETURNS numeric
     LANGUAGE sql IMMUTABLE AS 'SELECT $1::numeric + $2';
 CREATE OPERATOR public.+ (LEFTARG = text, RIGHTARG = integer, FUNCTION = public.oracle_text_plus);
+
+-- Oracle's TO_CLOB, for the stand-in's CLOB (text)
+CREATE FUNCTION public.to_clob(text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1';

@@ -107,9 +107,9 @@ namespace Ekyc
             catch (Exception ex)
             {
                 int lnIndex_Start = 0;
-                if (Regex.IsMatch(ex.StackTrace, " in "))
+                if (Regex.IsMatch(ex.StackTrace, ":line \\d+$"))
                 {
-                    if (Regex.Match(ex.StackTrace, " in ").Index > 0)
+                    if (Regex.Match(ex.StackTrace, ":line \\d+$").Index > 0)
                         lnIndex_Start = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
                 }
                 loLdcommon.gcErrormessage = "Error  : " + ex.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + ", Error at Line No : " + lnIndex_Start.ToString();
@@ -163,11 +163,11 @@ namespace Ekyc
                 lcSQLQuery = lcSQLQuery + " TO_CLOB(JU.STATUS) AS STATUSJSON,H.ERR_DESC,";
                 lcSQLQuery = lcSQLQuery + " TO_CLOB(JU.VALUE) AS VALUE FROM ITR3_EKYC_HEADER H,";
                 lcSQLQuery = lcSQLQuery + " JSON_TABLE (DATA, '$.*'";
-                lcSQLQuery = lcSQLQuery + " COLUMNS ENTITY_NAME_MASKED PATH '$.entity_name_masked',";
+                lcSQLQuery = lcSQLQuery + " COLUMNS (ENTITY_NAME_MASKED PATH '$.entity_name_masked',";
                 lcSQLQuery = lcSQLQuery + " STATUS PATH '$.status', ";
                 lcSQLQuery = lcSQLQuery + " NESTED PATH '$.audit_trail[*]'";
                 lcSQLQuery = lcSQLQuery + " COLUMNS (VALUE PATH '$.value')";
-                lcSQLQuery = lcSQLQuery + " ) JU ";
+                lcSQLQuery = lcSQLQuery + " )) JU ";
                 lcSQLQuery = lcSQLQuery + " WHERE H.FORMCODE= :FORMCODE";
                 lcSQLQuery = lcSQLQuery + " AND H.IDENTIFIER_VALUE= :IDENTIFIER_VALUE";
                 lcSQLQuery = lcSQLQuery + " AND H.KYCREQUEST_ID= :KYCREQUEST_ID";
@@ -202,9 +202,9 @@ namespace Ekyc
             catch (Exception ex)
             {
                 int lnIndex_Start = 0;
-                if (Regex.IsMatch(ex.StackTrace, " in "))
+                if (Regex.IsMatch(ex.StackTrace, ":line \\d+$"))
                 {
-                    if (Regex.Match(ex.StackTrace, " in ").Index > 0)
+                    if (Regex.Match(ex.StackTrace, ":line \\d+$").Index > 0)
                         lnIndex_Start = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
                 }
                 loLdcommon.gcErrormessage = "Error  : " + ex.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + ", Error at Line No : " + lnIndex_Start.ToString();
@@ -253,7 +253,7 @@ namespace Ekyc
 
                 loDatatable = getDigiodetails(loLdcommon, false, false);
 
-                if (loLdcommon.gcErrormessage.Substring(0, 2) == "Y:")
+                if (loLdcommon.gcErrormessage.Substring(0, 2) == "OK")
                 {
                     if (loDatatable.Rows.Count > 0)
                     {
@@ -291,7 +291,7 @@ namespace Ekyc
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                request.ContentType = "application/json";
+                request.ContentType = "application/x-www-form-urlencoded";
                 request.Headers.Add("Authorization", "Basic " + authURLSec);
                 request.Method = "POST";
                 request.Accept = "application/json";
@@ -319,9 +319,9 @@ namespace Ekyc
             catch (Exception ex)
             {
                 int lnIndex_Start = 0;
-                if (Regex.IsMatch(ex.StackTrace, " in "))
+                if (Regex.IsMatch(ex.StackTrace, ":line \\d+$"))
                 {
-                    if (Regex.Match(ex.StackTrace, " in ").Index > 0)
+                    if (Regex.Match(ex.StackTrace, ":line \\d+$").Index > 0)
                         lnIndex_Start = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
                 }
                 loLdcommon.gcErrormessage = "Error  : " + ex.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + ", Error at Line No : " + lnIndex_Start.ToString();
@@ -373,7 +373,7 @@ namespace Ekyc
 
                 loDatatable = getDigiodetails(loLdcommon, string.IsNullOrWhiteSpace(loLdcommon.gcFirmnumber), false);
 
-                if (loLdcommon.gcErrormessage.Substring(0, 2) == "Y:")
+                if (loLdcommon.gcErrormessage.Substring(0, 2) == "OK")
                 {
                     if (loDatatable.Rows.Count > 0)
                     {
@@ -426,6 +426,7 @@ namespace Ekyc
                 request.Accept = "application/json";
 
                 request.KeepAlive = true;
+                request.ContentLength = 0;
 
                 HttpWebResponse resp = (HttpWebResponse)request.GetResponse();
                 string lcResponse = new StreamReader(resp.GetResponseStream(), Encoding.UTF8).ReadToEnd().ToString();
@@ -436,9 +437,9 @@ namespace Ekyc
             catch (Exception ex)
             {
                 int lnIndex_Start = 0;
-                if (Regex.IsMatch(ex.StackTrace, " in "))
+                if (Regex.IsMatch(ex.StackTrace, ":line \\d+$"))
                 {
-                    if (Regex.Match(ex.StackTrace, " in ").Index > 0)
+                    if (Regex.Match(ex.StackTrace, ":line \\d+$").Index > 0)
                         lnIndex_Start = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
                 }
                 loLdcommon.gcErrormessage = "Error  : " + ex.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + ", Error at Line No : " + lnIndex_Start.ToString();
