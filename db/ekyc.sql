@@ -1267,3 +1267,181 @@ CREATE TABLE pens_av_act (
     apptype     VARCHAR(30),
     remarks     VARCHAR(200)
 );
+
+-- e-Stamp wallets, their log and the stamped documents (getStampDocumentid, getStampPDFDownload)
+CREATE TABLE fpwallet (
+    fi_walletno    INTEGER,
+    fa_url         VARCHAR(300),
+    fa_downloadurl VARCHAR(300),
+    fa_accesskey   VARCHAR(100),
+    fa_secretkey   VARCHAR(100),
+    fa_orgid       VARCHAR(50),
+    fa_walletid    VARCHAR(50)
+);
+
+CREATE TABLE fpstamplog (
+    fi_logid           INTEGER,
+    fi_formcode        VARCHAR(10),
+    fa_refid           VARCHAR(50),
+    fa_documentid      VARCHAR(50),
+    fa_responsemessage VARCHAR(300),
+    fa_status          VARCHAR(1),
+    fa_paymentstatus   VARCHAR(1),
+    fa_ccmstatus       VARCHAR(1),
+    fa_logstatus       VARCHAR(1),
+    fi_allocationid    INTEGER,
+    fi_emailno         NUMERIC(15),
+    fi_walletno        INTEGER
+);
+
+CREATE TABLE ekycdocstore (
+    firmnumber VARCHAR(10),
+    clientcode VARCHAR(20),
+    documentno NUMERIC(15),
+    moduletype INTEGER,
+    filename   VARCHAR(100),
+    document   BLOB
+);
+
+CREATE TABLE ekycstamplog (
+    clientcode   VARCHAR(20),
+    documentno   NUMERIC(15),
+    documentid   VARCHAR(50),
+    datapath     VARCHAR(300),
+    sourcefolder VARCHAR(100),
+    filename     VARCHAR(100),
+    stampedon    DATE
+);
+
+-- Clients to e-sign and their CKYC numbers (getDataforEsign)
+CREATE TABLE clientmaster (
+    firmnumber               VARCHAR(100),
+    branchcode               VARCHAR(100),
+    clientcode               VARCHAR(100),
+    clientname               VARCHAR(100),
+    temp_address1            VARCHAR(100),
+    temp_address2            VARCHAR(100),
+    temp_address3            VARCHAR(100),
+    temp_city                VARCHAR(100),
+    temp_pincode             VARCHAR(100),
+    temp_tehsil_code         VARCHAR(100),
+    temp_dist_code           VARCHAR(100),
+    temp_state_code          VARCHAR(100),
+    temp_country_code        VARCHAR(100),
+    perm_address1            VARCHAR(100),
+    perm_address2            VARCHAR(100),
+    perm_address3            VARCHAR(100),
+    perm_city                VARCHAR(100),
+    perm_pincode             VARCHAR(100),
+    perm_tehsil_code         VARCHAR(100),
+    perm_dist_code           VARCHAR(100),
+    perm_state_code          VARCHAR(100),
+    perm_country_code        VARCHAR(100),
+    phone1                   VARCHAR(100),
+    phone2                   VARCHAR(100),
+    mobile                   VARCHAR(100),
+    emailid                  VARCHAR(100),
+    segment_code             VARCHAR(100),
+    pan                      VARCHAR(100),
+    masked_panextract        VARCHAR(100),
+    client_type              VARCHAR(100),
+    gross_annual_inc         NUMERIC(15,2),
+    marital_status           VARCHAR(100),
+    fathers_firstname        VARCHAR(100),
+    gender                   VARCHAR(100),
+    dob                      DATE,
+    occupation_code          VARCHAR(100),
+    qualification            VARCHAR(100),
+    pref_corresponce         VARCHAR(100),
+    ac_nominate_opt          VARCHAR(100),
+    nominee1_name            VARCHAR(100),
+    nominee1_dob             DATE,
+    nominee1_relship_code    VARCHAR(100),
+    nominee2_name            VARCHAR(100),
+    nominee2_dob             DATE,
+    nominee2_relship_code    VARCHAR(100),
+    nominee3_name            VARCHAR(100),
+    nominee3_dob             DATE,
+    nominee3_relship_code    VARCHAR(100),
+    guardian1_name           VARCHAR(100),
+    guardian1_dob            DATE,
+    guardian1_address1       VARCHAR(100),
+    guardian1_address2       VARCHAR(100),
+    guardian1_address3       VARCHAR(100),
+    guardian1_city           VARCHAR(100),
+    guardian1_pincode        VARCHAR(100),
+    guardian1_state          VARCHAR(100),
+    guardian1_tehsil         VARCHAR(100),
+    guardian1_dist           VARCHAR(100),
+    guardian1_pin            VARCHAR(100),
+    guardian1_pan            VARCHAR(100),
+    guardian1_rel            VARCHAR(100),
+    guardian2_name           VARCHAR(100),
+    guardian2_dob            DATE,
+    guardian2_address1       VARCHAR(100),
+    guardian2_address2       VARCHAR(100),
+    guardian2_address3       VARCHAR(100),
+    guardian2_city           VARCHAR(100),
+    guardian2_pincode        VARCHAR(100),
+    guardian2_state          VARCHAR(100),
+    guardian2_tehsil         VARCHAR(100),
+    guardian2_dist           VARCHAR(100),
+    guardian2_pin            VARCHAR(100),
+    guardian2_pan            VARCHAR(100),
+    guardian2_rel            VARCHAR(100),
+    guardian3_name           VARCHAR(100),
+    guardian3_dob            DATE,
+    guardian3_address1       VARCHAR(100),
+    guardian3_address2       VARCHAR(100),
+    guardian3_address3       VARCHAR(100),
+    guardian3_city           VARCHAR(100),
+    guardian3_pincode        VARCHAR(100),
+    guardian3_state          VARCHAR(100),
+    guardian3_tehsil         VARCHAR(100),
+    guardian3_dist           VARCHAR(100),
+    guardian3_pin            VARCHAR(100),
+    guardian3_pan            VARCHAR(100),
+    guardian3_rel            VARCHAR(100),
+    guardian_country_code    VARCHAR(100),
+    nominee1_per             VARCHAR(100),
+    nominee2_per             VARCHAR(100),
+    nominee3_per             VARCHAR(100),
+    nominee4_per             VARCHAR(100),
+    nominee5_per             VARCHAR(100),
+    odd_lot_demat            VARCHAR(100),
+    nominee1_mobile          VARCHAR(100),
+    group_id                 VARCHAR(100),
+    nominee2_mobile          VARCHAR(100),
+    aadhaar_no               VARCHAR(100)
+);
+
+CREATE TABLE ckycdetails (
+    firmnumber VARCHAR(10),
+    branchcode VARCHAR(20),
+    clientcode VARCHAR(20),
+    ckyc_id_no VARCHAR(20)
+);
+
+CREATE TABLE dbmltestekyclog (
+    firm_code             VARCHAR(10),
+    client_code           VARCHAR(20),
+    format_type           VARCHAR(10),
+    active_sheet_flag     VARCHAR(1),
+    active_sheet_document VARCHAR(100),
+    suspense_code         VARCHAR(20),
+    clustercode           VARCHAR(20)
+);
+
+-- The functions getDataforEsign calls. On Oracle they are PL/SQL functions of these names; these are
+-- their forms for the stand-in's database.
+-- the firm a client belongs to
+CREATE FUNCTION cf_bselcpa_fnum(p_clientcode VARCHAR) RETURNS VARCHAR LANGUAGE sql STABLE AS
+    'SELECT max(trim(firmnumber)) FROM clientmaster WHERE trim(clientcode) = trim(p_clientcode)';
+-- the segments a client trades in
+CREATE FUNCTION cf_getsegment_code(p_firm VARCHAR, p_clientcode VARCHAR) RETURNS VARCHAR LANGUAGE sql STABLE AS
+    'SELECT max(segment_code) FROM clientmaster WHERE trim(firmnumber) = trim(p_firm) AND trim(clientcode) = trim(p_clientcode)';
+-- Y when the client's cancelled cheque (its cluster) stands for another client of the firm too, else N
+CREATE FUNCTION cf_repeated_cancelledcheque(p_firm VARCHAR, p_client VARCHAR, p_segment VARCHAR, p_flag VARCHAR,
+    p_clientcode VARCHAR, p_option1 VARCHAR, p_option2 VARCHAR, p_clustercode VARCHAR) RETURNS VARCHAR LANGUAGE sql STABLE AS
+    'SELECT CASE WHEN EXISTS (SELECT 1 FROM dbmltestekyclog WHERE firm_code = p_firm AND clustercode = p_clustercode
+                                AND client_code <> p_client) THEN ''Y'' ELSE ''N'' END';

@@ -74,12 +74,12 @@ namespace Ekyc
                 string lcWalletid = string.Empty;
 
                 lcSql = "SELECT fa_url,fa_accesskey,fa_secretkey,fa_orgid,fa_walletid ";
-                lcSql += "FROM fpstamplog AS a INNER JOIN fpwallet AS b ";
+                lcSql += "FROM fpstamplog a INNER JOIN fpwallet b ";
                 lcSql += "ON a.fi_walletno = b.fi_walletno ";
-                lcSql += "WHERE a.fi_emailno = 706896612252 ORDER BY fi_logid DESC LIMIT 1";
+                lcSql += "WHERE a.fi_emailno = 706896612252 ORDER BY fi_logid DESC FETCH FIRST 1 ROWS ONLY";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 int rowsaffected = loLdcommon.moDataadapter.Fill(lcTbl);
-                if (loLdcommon.gcErrormessage.Substring(0, 2) == "ok")
+                if (loLdcommon.gcErrormessage.Substring(0, 2) == "OK")
                 {
                     if (lcTbl.Rows.Count > 0)
                     {
@@ -164,8 +164,8 @@ namespace Ekyc
                     lcSql = "INSERT INTO fpstamplog (fi_formcode,fa_refid,fa_documentid,fa_responsemessage,";
                     lcSql += "fa_status,fa_paymentstatus,fa_ccmstatus,fa_logstatus,fi_allocationid,fi_emailno,fi_walletno)";
                     lcSql += "VALUES ";
-                    lcSql += "(:formcode,:documentid,:responsemsg,";
-                    lcSql += "'','P','P','P','C',0,706896612252,0)";
+                    lcSql += "(:formcode,'',:documentid,:responsemsg,";
+                    lcSql += "'P','P','P','C',0,706896612252,0)";
                     command.CommandText = lcSql;
                     command.CommandType = CommandType.Text;
                     command.BindByName = true;
@@ -186,7 +186,7 @@ namespace Ekyc
                 {
                     loLdcommon.gcConn.Close();
                 }
-                loLdcommon.gcErrormessage = "ok";
+                loLdcommon.gcErrormessage = "OK";
                 return lcResponsemsg;
             }
             catch (Exception ex)

@@ -71,6 +71,7 @@ namespace EkycServices
             PanServices.Register(routes);
             FaceMatch.Register(routes);
             DigioKyc.Register(routes);
+            EStamp.Register(routes);
         }
 
         public string BaseUrl { get; private set; }

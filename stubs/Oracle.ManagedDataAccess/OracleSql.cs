@@ -211,17 +211,21 @@ namespace Oracle.ManagedDataAccess.Client
             while ((plus = Mask(sql).IndexOf("(+)", StringComparison.Ordinal)) >= 0)
             {
                 string masked = Mask(sql);
+                // the block is the innermost subquery "(SELECT ...)" around the (+), else the statement
                 int start = 0, end = masked.Length, depth = 0;
                 for (int i = plus - 1; i >= 0; i--)
                 {
                     if (masked[i] == ')') depth++;
-                    else if (masked[i] == '(' && depth-- == 0) { start = i + 1; break; }
-                }
-                depth = 0;
-                for (int i = start; i < masked.Length; i++)
-                {
-                    if (masked[i] == '(') depth++;
-                    else if (masked[i] == ')' && depth-- == 0) { end = i; break; }
+                    else if (masked[i] == '(' && depth-- == 0)
+                    {
+                        depth = 0;
+                        if (Regex.IsMatch(masked.Substring(i + 1), @"^\s*select\b", RegexOptions.IgnoreCase))
+                        {
+                            start = i + 1;
+                            end = Close(masked, i);
+                            break;
+                        }
+                    }
                 }
 
                 int from = TopLevel(masked, start, end, new Regex(@"\bfrom\b", RegexOptions.IgnoreCase));
@@ -279,7 +283,7 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 if (masked[i] == '(') depth++;
                 else if (masked[i] == ')') depth--;
-                else if (depth == 0)
+                else if (depth == 0 && (i == 0 || !char.IsLetterOrDigit(masked[i - 1]) && masked[i - 1] != '_'))
                 {
                     Match m = word.Match(masked, i, to - i);
                     if (m.Success && m.Index == i) return i;

@@ -48,14 +48,14 @@ namespace Ekyc
                 lcSql = lcSql + " B.GUARDIAN2_PINCODE AS GUARD2_PINCODE, B.GUARDIAN2_STATE AS GUARD2_STATE, B.GUARDIAN2_TEHSIL AS GUARD2_TEHSIL, B.GUARDIAN2_DIST AS GUARD2_DIST, B.GUARDIAN2_PIN AS GUARD2_PIN, B.GUARDIAN2_PAN AS GUARD2_PAN, B.GUARDIAN2_REL AS GUARD2_REL, B.GUARDIAN3_NAME, B.GUARDIAN3_DOB,  " + "\n";
                 lcSql = lcSql + " B.GUARDIAN3_ADDRESS1 AS GUARD3_ADD1, B.GUARDIAN3_ADDRESS2 AS GUARD3_ADD2, B.GUARDIAN3_ADDRESS3 AS GUARD3_ADD3, B.GUARDIAN3_CITY AS GUARD3_CITY, B.GUARDIAN3_PINCODE AS GUARD3_PINCODE, B.GUARDIAN3_STATE AS GUARD3_STATE,  " + "\n";
                 lcSql = lcSql + " B.GUARDIAN3_TEHSIL AS GUARD3_TEHSIL, B.GUARDIAN3_DIST AS GUARD3_DIST, B.GUARDIAN3_PIN AS GUARD3_PIN, B.GUARDIAN3_PAN AS GUARD3_PAN, B.GUARDIAN3_REL AS GUARD3_REL, B.GUARDIAN_COUNTRY_CODE AS GUARDCOUNTRY,  " + "\n";
-                lcSql = lcSql + " B.NOMINEE1_PER AS NOMINEE1, B.NOMINEE2_PER AS NOMINEE2, B.NOMINEE3_PER AS NOMINEE3, B.NOMINEE4_PER AS NOMINEE4, B.NOMINEE5_PER AS NOMINEE5, A.ODD_LOT_DEMAT AS ODD_LOT_ISSUANCE_OPTION, B.NOMINEE1_MOBILE, NOMINEE2_MOBILE," + "\n";
+                lcSql = lcSql + " B.NOMINEE1_PER AS NOMINEE1, B.NOMINEE2_PER AS NOMINEE2, B.NOMINEE3_PER AS NOMINEE3, B.NOMINEE4_PER AS NOMINEE4, B.NOMINEE5_PER AS NOMINEE5, A.ODD_LOT_DEMAT AS ODD_LOT_ISSUANCE_OPTION, B.NOMINEE1_MOBILE, B.NOMINEE2_MOBILE," + "\n";
                 lcSql = lcSql + " TO_CHAR(B.NOMINEE1_DOB,'DD-MM-YYYY') as NOMINEE1DOB,TO_CHAR(B.NOMINEE2_DOB,'DD-MM-YYYY') as NOMINEE2DOB, A.group_id AS groupid,A.SEGMENT_CODE  " + "\n";
                 lcSql = lcSql + " FROM ClientMaster  A, ClientMaster B, CkycDetails C" + "\n";
                 lcSql = lcSql + " WHERE TRIM (C.FIRMNUMBER(+)) = TRIM (A.FIRMNUMBER)  " + "\n";
                 lcSql = lcSql + " AND TRIM (C.BRANCHCODE(+)) = TRIM (A.BRANCHCODE)  " + "\n";
                 lcSql = lcSql + " AND TRIM (C.CLIENTCODE(+)) = TRIM (A.CLIENTCODE)  " + "\n";
                 lcSql = lcSql + " AND TRIM (A.FIRMNUMBER) = TRIM (B.FIRMNUMBER) " + "\n";
-                lcSql = lcSql + " AND TRIM (A.BRANCHCODE) = TRIM (B.BRANCHCODE)" + "\n";
+                lcSql = lcSql + " AND TRIM (A.BRANCHCODE) = TRIM (B.BRANCHCODE) AND A.CLIENTCODE = B.CLIENTCODE" + "\n";
                 lcSql = lcSql + " AND TRIM (A.CLIENTCODE) = :clientcode" + "\n";
                 lcSql = lcSql + " and trim(a.firmnumber) = cf_bselcpa_fnum( a.clientcode ) " + "\n";
 
@@ -103,9 +103,9 @@ namespace Ekyc
             catch (Exception loErr)
             {
                 int liLinenumber = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(loErr.StackTrace, "\\d+"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(loErr.StackTrace, ":line \\d+$"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(loErr.StackTrace, "\\d+").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(loErr.StackTrace, ":line \\d+$").Index > 0)
                     {
                         liLinenumber = Convert.ToInt32(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf("line", 0) + 6));
                     }
