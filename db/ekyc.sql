@@ -1445,3 +1445,60 @@ CREATE FUNCTION cf_repeated_cancelledcheque(p_firm VARCHAR, p_client VARCHAR, p_
     p_clientcode VARCHAR, p_option1 VARCHAR, p_option2 VARCHAR, p_clustercode VARCHAR) RETURNS VARCHAR LANGUAGE sql STABLE AS
     'SELECT CASE WHEN EXISTS (SELECT 1 FROM dbmltestekyclog WHERE firm_code = p_firm AND clustercode = p_clustercode
                                 AND client_code <> p_client) THEN ''Y'' ELSE ''N'' END';
+
+-- Existing clients and sub-brokers, of the e-KYC and of the CCM software (Ekycdata.Clientdetails)
+CREATE TABLE ekycclientmaster (
+    firmnumber     NUMERIC(5),
+    clientcode     VARCHAR(20),
+    clientname     VARCHAR(100),
+    pannumber      VARCHAR(10),
+    mobilenumber   VARCHAR(15),
+    emailaddress   VARCHAR(100),
+    emailccaddress VARCHAR(100),
+    branchcode     VARCHAR(20),
+    terminalnumber VARCHAR(20),
+    status         VARCHAR(1),
+    segments       VARCHAR(50),
+    createdon      DATE,
+    deleted        VARCHAR(1)
+);
+
+CREATE TABLE ccmclientmaster (
+    firmnumber     NUMERIC(5),
+    clientcode     VARCHAR(20),
+    clientname     VARCHAR(100),
+    pannumber      VARCHAR(10),
+    mobilenumber   VARCHAR(15),
+    emailaddress   VARCHAR(100),
+    emailccaddress VARCHAR(100),
+    branchcode     VARCHAR(20),
+    terminalnumber VARCHAR(20),
+    status         VARCHAR(1),
+    segments       VARCHAR(50),
+    createdon      DATE,
+    deleted        VARCHAR(1)
+);
+
+CREATE TABLE subbroker (
+    firmnumber    NUMERIC(5),
+    subbrokercode VARCHAR(20),
+    subbrokername VARCHAR(100),
+    schemecode    VARCHAR(20),
+    status        VARCHAR(1)
+);
+
+CREATE TABLE ccmsubbroker (
+    firmnumber    NUMERIC(5),
+    subbrokercode VARCHAR(20),
+    subbrokername VARCHAR(100),
+    schemecode    VARCHAR(20),
+    status        VARCHAR(1)
+);
+
+CREATE TABLE sbslab (
+    subbrokercode    VARCHAR(20),
+    slabfrom         NUMERIC(15,2),
+    slabto           NUMERIC(15,2),
+    brokeragepercent NUMERIC(7,4),
+    minbrokerage     NUMERIC(15,2)
+);

@@ -166,7 +166,7 @@ namespace Ekycdata
                     if (lomatch.Index > 0)
 
                     {
-                        lnlineno = Convert.ToInt32(lcex.StackTrace.Substring(lcex.StackTrace.IndexOf("search", 0) + 6));
+                        lnlineno = Convert.ToInt32(lcex.StackTrace.Substring(lcex.StackTrace.LastIndexOf(":line ") + 6));
 
                     }
                 }
@@ -272,7 +272,7 @@ namespace Ekycdata
                     if (lomatch.Index > 0)
 
                     {
-                        lnlineno = Convert.ToInt32(lcex.StackTrace.Substring(lcex.StackTrace.IndexOf("search", 0) + 6));
+                        lnlineno = Convert.ToInt32(lcex.StackTrace.Substring(lcex.StackTrace.LastIndexOf(":line ") + 6));
 
                     }
                 }
@@ -370,7 +370,7 @@ namespace Ekycdata
                     if (lomatch.Index > 0)
 
                     {
-                        lnlineno = Convert.ToInt32(lcex.StackTrace.Substring(lcex.StackTrace.IndexOf("search", 0) + 6));
+                        lnlineno = Convert.ToInt32(lcex.StackTrace.Substring(lcex.StackTrace.LastIndexOf(":line ") + 6));
 
                     }
                 }
@@ -446,7 +446,7 @@ namespace Ekycdata
                     if (lomatch.Index > 0)
 
                     {
-                        lnlineno = Convert.ToInt32(lcex.StackTrace.Substring(lcex.StackTrace.IndexOf("search", 0) + 6));
+                        lnlineno = Convert.ToInt32(lcex.StackTrace.Substring(lcex.StackTrace.LastIndexOf(":line ") + 6));
 
                     }
                 }
