@@ -4,6 +4,8 @@
 CREATE SCHEMA IF NOT EXISTS regservice;
 CREATE SCHEMA IF NOT EXISTS mngnj;
 CREATE SCHEMA IF NOT EXISTS gpc03;
+-- and the package ONLINECLIENTCONFIRMATIONDATA stands as a schema of that name
+CREATE SCHEMA IF NOT EXISTS onlineclientconfirmationdata;
 
 -- Pincodes with their state and district (getStatePincode)
 CREATE TABLE lr_stc_pincodems (
@@ -1502,3 +1504,42 @@ CREATE TABLE sbslab (
     brokeragepercent NUMERIC(7,4),
     minbrokerage     NUMERIC(15,2)
 );
+
+-- Client confirmations imported from a file on the database server (Ekycdata.Onlineclientconfirmation)
+CREATE TABLE onlineclientconfirmation (
+    clientcode         VARCHAR(20),
+    confirmedon        DATE,
+    confirmationstatus VARCHAR(20),
+    remarks            VARCHAR(200),
+    filename           VARCHAR(200),
+    importedon         DATE
+);
+
+-- ONLINECLIENTCONFIRMATIONDATA.MAINPROCESS: reads the file pp_filename (its name) from the folder p_dir_path,
+-- a header line then "clientcode,confirmed on (dd/mm/yyyy),status,remarks" lines, and imports them; a file it
+-- cannot read raises an error. On Oracle a package procedure; here a function of the schema of that name.
+CREATE FUNCTION onlineclientconfirmationdata.mainprocess(pp_filename VARCHAR, p_dir_path VARCHAR, p_log_stamp VARCHAR, OUT p_response VARCHAR)
+LANGUAGE plpgsql AS $$
+DECLARE
+    lc_file  VARCHAR := regexp_replace(trim(pp_filename), '^.*[\\/]', '');
+    la_lines TEXT[];
+    la_field TEXT[];
+    ln_count INTEGER := 0;
+BEGIN
+    la_lines := string_to_array(replace(pg_read_file(trim(p_dir_path) || lc_file), chr(13), ''), chr(10));
+    FOR i IN 2 .. coalesce(array_length(la_lines, 1), 0) LOOP
+        CONTINUE WHEN trim(la_lines[i]) = '';
+        la_field := string_to_array(la_lines[i], ',');
+        IF coalesce(array_length(la_field, 1), 0) <> 4 THEN
+            RAISE EXCEPTION 'Line % of % has % fields, 4 expected', i, lc_file, coalesce(array_length(la_field, 1), 0);
+        END IF;
+        INSERT INTO onlineclientconfirmation
+        VALUES (trim(la_field[1]), to_date(trim(la_field[2]), 'dd/mm/yyyy'), trim(la_field[3]), trim(la_field[4]), lc_file, LOCALTIMESTAMP);
+        ln_count := ln_count + 1;
+    END LOOP;
+    IF ln_count = 0 THEN
+        RAISE EXCEPTION 'No confirmations in %', lc_file;
+    END IF;
+    p_response := 'Y:' || ln_count || ' confirmations imported from ' || lc_file;
+END;
+$$;

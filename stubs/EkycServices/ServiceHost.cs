@@ -72,6 +72,7 @@ namespace EkycServices
             FaceMatch.Register(routes);
             DigioKyc.Register(routes);
             EStamp.Register(routes);
+            FileUpload.Register(routes);
         }
 
         public string BaseUrl { get; private set; }

@@ -369,8 +369,16 @@ namespace Oracle.ManagedDataAccess.Client
                 throw new InvalidOperationException("Connection must be open for this operation");
 
             List<OracleParameter> used;
-            HashSet<OracleParameter> repeated;
-            string sql = OracleSql.Translate(commandText, CommandType, parameters.Items, BindByName, out used, out repeated);
+            HashSet<OracleParameter> repeated = new HashSet<OracleParameter>();
+            string sql;
+            if (CommandType == CommandType.StoredProcedure)
+            {
+                // a procedure of a package stands as a function of a schema: its inputs in order, its outputs the columns it returns
+                used = parameters.Items.Where(p => p.Direction != ParameterDirection.Output).ToList();
+                sql = "SELECT * FROM " + commandText + "(" + string.Join(", ", used.Select((p, i) => "$" + (i + 1))) + ")";
+            }
+            else
+                sql = OracleSql.Translate(commandText, CommandType, parameters.Items, BindByName, out used, out repeated);
             var command = new NpgsqlCommand(sql, connection.Inner);
             command.CommandTimeout = CommandTimeout;
             foreach (OracleParameter p in used)
@@ -414,8 +422,29 @@ namespace Oracle.ManagedDataAccess.Client
             }
         }
 
+        /// <summary>Runs a stored procedure and gives its output parameters the values it returns.</summary>
+        private int RunProcedure(NpgsqlCommand command)
+        {
+            var outputs = parameters.Items.Where(p => p.Direction != ParameterDirection.Input).ToList();
+            using (NpgsqlDataReader reader = command.ExecuteReader())
+            {
+                if (!reader.Read())
+                    return 0;
+                for (int i = 0; i < outputs.Count; i++)
+                {
+                    int column = Enumerable.Range(0, reader.FieldCount).FirstOrDefault(c => string.Equals(reader.GetName(c), outputs[i].BindName, StringComparison.OrdinalIgnoreCase));
+                    if (!string.Equals(reader.GetName(column), outputs[i].BindName, StringComparison.OrdinalIgnoreCase))
+                        column = Math.Min(i, reader.FieldCount - 1);
+                    outputs[i].Value = reader.GetValue(column);
+                }
+                return -1;
+            }
+        }
+
         public override int ExecuteNonQuery()
         {
+            if (CommandType == CommandType.StoredProcedure)
+                return Run(RunProcedure);
             if (ArrayBindCount <= 0)
                 return Run(c => c.ExecuteNonQuery());
 

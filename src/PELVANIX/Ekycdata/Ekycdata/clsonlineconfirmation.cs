@@ -38,7 +38,7 @@ namespace Ekycdata
                 p_filename.Value = tcfilename;
 
                 OracleParameter p_dir_path = lcCommand.Parameters.Add("p_dir_path", OracleDbType.Char, 100);
-                p_dir_path.Value = loldclasslibrary.gcOracledmpdir;
+                p_dir_path.Value = loldclasslibrary.gcOracledmpdir + mcdir;
                 
                 OracleParameter p_log_stamp= lcCommand.Parameters.Add("p_log_stamp", OracleDbType.Char);
                 p_log_stamp.Value = "N";
@@ -73,7 +73,7 @@ namespace Ekycdata
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ldException.StackTrace, @"line\s([0-9]+)").Index > 0)
                     {
-                        lnLineno = Convert.ToInt32(ldException.StackTrace.Substring(ldException.StackTrace.IndexOf("line", 0) + 6));
+                        lnLineno = Convert.ToInt32(ldException.StackTrace.Substring(ldException.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
                 loldclasslibrary.gcErrormessage = "Error!!" + ldException.Message + Environment.NewLine + "at module " + System.Reflection.MethodBase.GetCurrentMethod().Name +
