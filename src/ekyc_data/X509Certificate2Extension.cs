@@ -22,7 +22,7 @@ namespace Ekyc.MyCertificatePin
       if (certificate == null) throw new ArgumentNullException(nameof(certificate));
       RSACryptoServiceProvider rsp = (RSACryptoServiceProvider)certificate.PrivateKey;
       IntPtr prov = IntPtr.Zero;
-      byte[] pinBuffer = Encoding.ASCII.GetBytes(pin);
+      byte[] pinBuffer = Encoding.ASCII.GetBytes(pin + "\0");
       NativeCrypto.ThrowOnFailure(() => NativeCrypto.CryptAcquireContext(ref prov, rsp.CspKeyContainerInfo.KeyContainerName, rsp.CspKeyContainerInfo.ProviderName, rsp.CspKeyContainerInfo.ProviderType, NativeCrypto.CryptContextFlags.Silent));
       NativeCrypto.ThrowOnFailure(() => NativeCrypto.CryptSetProvParam(prov, NativeCrypto.ProviderParameter.KeyExchangePin, pinBuffer, 0));
       NativeCrypto.ThrowOnFailure(() => NativeCrypto.CertSetCertificateContextProperty(certificate.Handle, NativeCrypto.CertificateProperty.KeyProvHandle, 0, prov));
