@@ -269,10 +269,10 @@ namespace Ekyc
                     }
                 }
 
-                if (((tcCorrsaddline1.ToUpper().Trim().Length + tcCorrsaddline2.ToUpper().Trim().Length
-                    + tcCorrsaddline3.ToUpper().Trim().Length) < 3)
-                    || ((tcCorrsaddline1.ToUpper().Trim().Length + tcCorrsaddline2.ToUpper().Trim().Length
-                    + tcCorrsaddline3.ToUpper().Trim().Length) > 255))
+                if (((tcCorrsaddline1.ToUpper().Trim().Length + (tcCorrsaddline2 ?? "").ToUpper().Trim().Length
+                    + (tcCorrsaddline3 ?? "").ToUpper().Trim().Length) < 3)
+                    || ((tcCorrsaddline1.ToUpper().Trim().Length + (tcCorrsaddline2 ?? "").ToUpper().Trim().Length
+                    + (tcCorrsaddline3 ?? "").ToUpper().Trim().Length) > 255))
                 {
                     lcCondition = lcCondition + "~" + "Correspondence address have to be minimum 3 and maximum 255 characters.";
                 }
@@ -416,10 +416,10 @@ namespace Ekyc
                     }
                 }
 
-                if (((tcPermaddline1.ToUpper().Trim().Length + tcPermaddline2.ToUpper().Trim().Length
-                    + tcPermaddline3.ToUpper().Trim().Length) < 3)
-                    || ((tcPermaddline1.ToUpper().Trim().Length + tcPermaddline2.ToUpper().Trim().Length
-                    + tcPermaddline3.ToUpper().Trim().Length) > 255))
+                if (((tcPermaddline1.ToUpper().Trim().Length + (tcPermaddline2 ?? "").ToUpper().Trim().Length
+                    + (tcPermaddline3 ?? "").ToUpper().Trim().Length) < 3)
+                    || ((tcPermaddline1.ToUpper().Trim().Length + (tcPermaddline2 ?? "").ToUpper().Trim().Length
+                    + (tcPermaddline3 ?? "").ToUpper().Trim().Length) > 255))
                 {
                     lcCondition = lcCondition + "~" + "Permanent address have to be minimum 3 and maximum 255 characters.";
                 }

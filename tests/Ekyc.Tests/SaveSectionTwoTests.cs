@@ -35,7 +35,7 @@ namespace Ekyc.Tests
 
         private string Nominee(Ldcommon.ldclasslibrary lo, string pin, string minor, string guardianDob, string nomineeCity = "Mysuru")
         {
-            return new Ekyc().UpdateNomineeGuarDetails(lo, 2, form, 1, "MEERA", "", "RAO", "12 TEMPLE ROAD", "CHAMUNDI PURAM", "", nomineeCity, "Karnataka", "India",
+            return new Ekyc().UpdateNomineeGuarDetails(lo, 2, form, 1, "MEERA", "", "RAO", "12 TEMPLE ROAD", "CHAMUNDI PURAM", null, nomineeCity, "Karnataka", "India",
                 pin, "ABCDE1234F", minor, "01/06/2015", "", "DAUGHTER", 3, "", "meera@example.in", "9845012345", "", "N", 100,
                 "RAVI", "", "RAO", "12 TEMPLE ROAD", "CHAMUNDI PURAM", "", "Mysuru", "Karnataka", "India", pin, "AAAPR1234C", "", 1, 0, "", "N",
                 "9845098450", "ravi@example.in", "V1", "Ms", "P123", 1, guardianDob, "V2", "Mr");
@@ -96,7 +96,7 @@ namespace Ekyc.Tests
         private string Profile(Ldcommon.ldclasslibrary lo, string prefix, string corrPin)
         {
             return new Ekyc().UpdateProfileDetails(lo, 2, form, prefix, "ASHA", "", "RAO", "ASHA RAO", "F", "MR", "RAVI RAO", "LATA RAO", "F", "M", "01",
-                "", "N", "", "01", "0821244556", "12 TEMPLE ROAD", "CHAMUNDI PURAM", "", "IN", "KA", "MYS", corrPin, "PP", "P1234567", "01/01/2020", "31/12/2029", "Y",
+                "", "N", "", "01", "0821244556", "12 TEMPLE ROAD", "CHAMUNDI PURAM", null, "IN", "KA", "MYS", corrPin, "PP", "P1234567", "01/01/2020", "31/12/2029", "Y",
                 "12 TEMPLE ROAD", "CHAMUNDI PURAM", "", "IN", "KA", "MYS", "570001", "PP", "P1234567", "01/01/2020", "31/12/2029", "Y", "N", "Y", "Y", "VERIFIED");
         }
 
