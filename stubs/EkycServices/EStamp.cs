@@ -9,8 +9,6 @@ namespace EkycServices
 {
     internal static class EStamp
     {
-        private static readonly Dictionary<string, byte[]> Documents = new Dictionary<string, byte[]>();
-
         public static void Register(Dictionary<string, Func<Call, Reply>> routes)
         {
             routes["/estamp/documents"] = Receive;
@@ -26,8 +24,8 @@ namespace EkycServices
             if (content.Length == 0 || string.IsNullOrWhiteSpace(Convert.ToString(details["signerName"])))
                 return Reply.Json(400, new Dictionary<string, object> { { "responseMsg", "Document and signer are needed" } });
             string id = "DOC" + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant();
-            lock (Documents)
-                Documents[id] = content;
+            lock (call.Host.Documents)
+                call.Host.Documents[id] = content;
             return Reply.Json(200, new Dictionary<string, object> { { "documentId", id }, { "responseMsg", "Document " + details["documentName"] + " received for stamping" } });
         }
 
@@ -37,8 +35,8 @@ namespace EkycServices
                 return Reply.Json(401, new Dictionary<string, object> { { "responseMsg", "Invalid access key" } });
             string id = call.Request.Url.AbsolutePath.Substring("/estamp/document/".Length);
             byte[] document;
-            lock (Documents)
-                Documents.TryGetValue(id, out document);
+            lock (call.Host.Documents)
+                call.Host.Documents.TryGetValue(id, out document);
             if (document == null)
                 return Reply.Json(404, new Dictionary<string, object> { { "responseMsg", "No such document" } });
 

@@ -56,6 +56,9 @@ namespace EkycServices
         private readonly Dictionary<string, Func<Call, Reply>> routes = new Dictionary<string, Func<Call, Reply>>(StringComparer.OrdinalIgnoreCase);
         private Thread thread;
 
+        /// <summary>Documents sent for e-stamping, by their id.</summary>
+        internal readonly Dictionary<string, byte[]> Documents = new Dictionary<string, byte[]>();
+
         /// <summary>KYC requests raised, by their id (each a field map the Digio endpoints read and change).</summary>
         internal readonly Dictionary<string, Dictionary<string, object>> KycRequests = new Dictionary<string, Dictionary<string, object>>();
 

@@ -378,7 +378,7 @@ namespace Oracle.ManagedDataAccess.Client
                 sql = "SELECT * FROM " + commandText + "(" + string.Join(", ", used.Select((p, i) => "$" + (i + 1))) + ")";
             }
             else
-                sql = OracleSql.Translate(commandText, CommandType, parameters.Items, BindByName, out used, out repeated);
+                sql = OracleSql.Translate(commandText, parameters.Items, BindByName, out used, out repeated);
             var command = new NpgsqlCommand(sql, connection.Inner);
             command.CommandTimeout = CommandTimeout;
             foreach (OracleParameter p in used)

@@ -3,7 +3,6 @@
 // PostgreSQL lacks is translated; orafce gives the Oracle functions (nvl, decode, add_months ...).
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -18,14 +17,8 @@ namespace Oracle.ManagedDataAccess.Client
         /// <summary>
         /// Translates one statement and numbers its placeholders $1, $2 ... in the order of 'used'.
         /// </summary>
-        public static string Translate(string sql, CommandType type, IList<OracleParameter> parameters, bool bindByName, out List<OracleParameter> used)
-        {
-            HashSet<OracleParameter> repeated;
-            return Translate(sql, type, parameters, bindByName, out used, out repeated);
-        }
-
-        /// <summary>As above; 'repeated' holds the parameters bound in more than one place.</summary>
-        public static string Translate(string sql, CommandType type, IList<OracleParameter> parameters, bool bindByName, out List<OracleParameter> used, out HashSet<OracleParameter> repeated)
+        /// <remarks>'repeated' holds the parameters bound in more than one place.</remarks>
+        public static string Translate(string sql, IList<OracleParameter> parameters, bool bindByName, out List<OracleParameter> used, out HashSet<OracleParameter> repeated)
         {
             var again = new HashSet<OracleParameter>();
             var bound = new List<OracleParameter>();
