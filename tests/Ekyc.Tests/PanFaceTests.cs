@@ -20,43 +20,19 @@ namespace Ekyc.Tests
             "pan|ABCDE1234F|ASHA RAO|15/08/1990|VALID|BLR",
         };
 
-        /// <summary>A value encrypted as the library's Decrypt expects: 3DES (ECB, PKCS7) with the MD5 of the key.</summary>
-        private static string Encrypt(string text, string key)
-        {
-            using (var md5 = MD5.Create())
-            using (var des = new TripleDESCryptoServiceProvider { Key = md5.ComputeHash(Encoding.UTF8.GetBytes(key)), Mode = CipherMode.ECB, Padding = PaddingMode.PKCS7 })
-            {
-                byte[] plain = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
-            }
-        }
-
-        private static void Run(string file, string arguments)
-        {
-            using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-            }
-        }
-
         [Fact]
         public void Decrypt_reads_what_was_encrypted_with_the_same_key()
         {
-            Assert.Equal("cert-pass", Ekyc.Decrypt(Encrypt("cert-pass", "ekyccertificate"), "ekyccertificate"));
-            Assert.ThrowsAny<CryptographicException>(() => Ekyc.Decrypt(Encrypt("cert-pass", "ekyccertificate"), "another key"));
+            Assert.Equal("cert-pass", Ekyc.Decrypt(Certificates.Encrypt("cert-pass"), "ekyccertificate"));
+            Assert.ThrowsAny<CryptographicException>(() => Ekyc.Decrypt(Certificates.Encrypt("cert-pass"), "another key"));
         }
 
         [Fact]
         public void The_vasLibrary_check_takes_a_signed_request_and_names_the_holder_s_city()
         {
             // the certificate the library signs with, in its folder under the name it joins with "\\"
-            string dir = Path.Combine(Path.GetTempPath(), "vascert" + Db.Unique(6));
-            Directory.CreateDirectory(dir);
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout " + dir + "/k.pem -out " + dir + "/c.pem -days 2 -subj /CN=vaslibrary");
-            Run("openssl", "pkcs12 -export -in " + dir + "/c.pem -inkey " + dir + "/k.pem -out " + dir + "/v.p12 -passout pass:cert-pass -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
-            File.Copy(dir + "/v.p12", AppDomain.CurrentDomain.BaseDirectory + "\\vaslibrary.p12", true);
+            string p12 = Certificates.Pkcs12("vaslibrary", "cert-pass");
+            File.Copy(p12, AppDomain.CurrentDomain.BaseDirectory + "\\vaslibrary.p12", true);
 
             using (var services = new Services(Registry))
             {
@@ -66,7 +42,7 @@ namespace Ekyc.Tests
                     "insert into agencymst (vaslibrarycode, gclanid, esignpassword, gauncertificatepath, lcdigitalsignature) values (:url, 'LAN01', :pass, 'AGENT', 'NO')",
                     "insert into facttabl values ('BLR', 'BENGALURU')",
                     "insert into errortable values ('NOTFOUND', 'PAN is not in the income tax records')",
-                }, "url", services.Url("vaslibrary/pan"), "pass", Encrypt("cert-pass", "ekyccertificate"));
+                }, "url", services.Url("vaslibrary/pan"), "pass", Certificates.Encrypt("cert-pass"));
 
                 var lo = Db.Open();
                 Assert.Equal("Y|BENGALURU|ASHA RAO|VALID|15/08/1990", new Ekyc().pancheckwithAPI(lo, 2, "abcde1234f", false));

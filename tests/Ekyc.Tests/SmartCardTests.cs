@@ -20,11 +20,7 @@ namespace Ekyc.Tests
         public SmartCardTests()
         {
             Environment.SetEnvironmentVariable("EKYC_TOKEN_PIN", "4321");
-            string dir = Path.Combine(Path.GetTempPath(), "token" + Db.Unique(6));
-            Directory.CreateDirectory(dir);
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout " + dir + "/k.pem -out " + dir + "/c.pem -days 2 -subj /CN=ekyc-token");
-            Run("openssl", "pkcs12 -export -in " + dir + "/c.pem -inkey " + dir + "/k.pem -out " + dir + "/t.p12 -passout pass:p -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
-            var withKey = new X509Certificate2(dir + "/t.p12", "p", X509KeyStorageFlags.Exportable);
+            var withKey = new X509Certificate2(Certificates.Pkcs12("ekyc-token", "p"), "p", X509KeyStorageFlags.Exportable);
 
             // Mono keeps a store certificate's key in a container named by the hash of its to-be-signed part
             byte[] raw = withKey.RawData;
@@ -56,15 +52,6 @@ namespace Ekyc.Tests
             return value;
         }
 
-        private static void Run(string file, string arguments)
-        {
-            using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                process.StandardError.ReadToEnd();
-                process.WaitForExit();
-            }
-        }
-
         private X509Certificate2 FromStore()
         {
             using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
@@ -82,16 +69,6 @@ namespace Ekyc.Tests
             Assert.Equal(unchecked((int)0x8010006B), refused.NativeErrorCode);
         }
 
-        private static string Encrypt(string text)
-        {
-            using (var md5 = MD5.Create())
-            using (var des = new TripleDESCryptoServiceProvider { Key = md5.ComputeHash(Encoding.UTF8.GetBytes("ekyccertificate")), Mode = CipherMode.ECB, Padding = PaddingMode.PKCS7 })
-            {
-                byte[] plain = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
-            }
-        }
-
         [Fact]
         public void The_PAN_check_signs_with_the_card_s_certificate()
         {
@@ -102,7 +79,7 @@ namespace Ekyc.Tests
                     "delete from agencymst", "delete from facttabl",
                     "insert into agencymst (vaslibrarycode, gccaadnumber, gclanid, esignpassword, gauncertificatepath, lcdigitalsignature) values (:url, :serial, 'LAN01', :pin, 'AGENT', 'YES')",
                     "insert into facttabl values ('BLR', 'BENGALURU')",
-                }, "url", services.Url("vaslibrary/pan"), "serial", certificate.SerialNumber, "pin", Encrypt("4321"));
+                }, "url", services.Url("vaslibrary/pan"), "serial", certificate.SerialNumber, "pin", Certificates.Encrypt("4321"));
 
                 var lo = Db.Open();
                 Assert.True(new Ekyc().pancheckwithAPI(lo, 2, "ABCDE1234F", false) == "Y|BENGALURU|ASHA RAO|VALID|15/08/1990", lo.gcErrormessage);
