@@ -313,12 +313,7 @@ CREATE TABLE payinchannels (
     title       VARCHAR(100)
 );
 
-CREATE TABLE express_paymentmodes (
-    code        VARCHAR(10),
-    description VARCHAR(100),
-    type        VARCHAR(10),
-    title       VARCHAR(100)
-);
+CREATE TABLE express_paymentmodes (LIKE payinchannels INCLUDING DEFAULTS);
 
 -- Branches: one table FIRM<firm number> per firm; FIRM1 for firm 1 (getBranchMaster)
 CREATE TABLE firm1 (
@@ -449,15 +444,7 @@ CREATE TABLE cdslfeesmaster (
     blocked         VARCHAR(1) DEFAULT 'N'
 );
 
-CREATE TABLE nsdlfeesmaster (
-    dpfirm          VARCHAR(10),
-    feescode        VARCHAR(20),
-    feesdescription VARCHAR(200),
-    feesamount      NUMERIC(15,2),
-    fromdate        DATE,
-    todate          DATE,
-    blocked         VARCHAR(1) DEFAULT 'N'
-);
+CREATE TABLE nsdlfeesmaster (LIKE cdslfeesmaster INCLUDING DEFAULTS);
 
 -- e-Sign, nominee proofs, help (src/Rec_ekyc/Commonclasses/Ekyc.cs)
 CREATE TABLE ekycesign (
@@ -707,15 +694,7 @@ CREATE TABLE ekycclilog (
     logdt          DATE
 );
 
-CREATE TABLE ekycclilogarchive (
-    firmnumber     VARCHAR(10),
-    clientcode     VARCHAR(20),
-    clientname     VARCHAR(100),
-    ipvstatus      VARCHAR(10),
-    docfetchstatus VARCHAR(10),
-    form_status    VARCHAR(20),
-    logdt          DATE
-);
+CREATE TABLE ekycclilogarchive (LIKE ekycclilog INCLUDING DEFAULTS);
 
 CREATE TABLE performclosing (
     firmnumber VARCHAR(10),
@@ -785,17 +764,7 @@ CREATE TABLE aomedit (
     logdt           DATE
 );
 
-CREATE TABLE aomeditarchive (
-    clientcode      VARCHAR(20),
-    mdocumenttype   VARCHAR(10),
-    documenttype    INTEGER,
-    afrom           VARCHAR(10),
-    apprvstatus     INTEGER,
-    acknowledgement INTEGER,
-    adirectupld     INTEGER,
-    reasoncode      VARCHAR(2),
-    logdt           DATE
-);
+CREATE TABLE aomeditarchive (LIKE aomedit INCLUDING DEFAULTS);
 
 CREATE TABLE usersverifylog (
     clientcode    VARCHAR(20),
@@ -1465,21 +1434,7 @@ CREATE TABLE ekycclientmaster (
     deleted        VARCHAR(1)
 );
 
-CREATE TABLE ccmclientmaster (
-    firmnumber     NUMERIC(5),
-    clientcode     VARCHAR(20),
-    clientname     VARCHAR(100),
-    pannumber      VARCHAR(10),
-    mobilenumber   VARCHAR(15),
-    emailaddress   VARCHAR(100),
-    emailccaddress VARCHAR(100),
-    branchcode     VARCHAR(20),
-    terminalnumber VARCHAR(20),
-    status         VARCHAR(1),
-    segments       VARCHAR(50),
-    createdon      DATE,
-    deleted        VARCHAR(1)
-);
+CREATE TABLE ccmclientmaster (LIKE ekycclientmaster INCLUDING DEFAULTS);
 
 CREATE TABLE subbroker (
     firmnumber    NUMERIC(5),
@@ -1489,13 +1444,7 @@ CREATE TABLE subbroker (
     status        VARCHAR(1)
 );
 
-CREATE TABLE ccmsubbroker (
-    firmnumber    NUMERIC(5),
-    subbrokercode VARCHAR(20),
-    subbrokername VARCHAR(100),
-    schemecode    VARCHAR(20),
-    status        VARCHAR(1)
-);
+CREATE TABLE ccmsubbroker (LIKE subbroker INCLUDING DEFAULTS);
 
 CREATE TABLE sbslab (
     subbrokercode    VARCHAR(20),

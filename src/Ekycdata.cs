@@ -229,11 +229,11 @@ namespace Ekyc
                     J7 += "                                           AND ( proedit_1.freezeformcode <> 'EKYC' ) ";
                     J7 += "                                           AND ( poa_1.clientcode IS NOT NULL ) ";
                     J7 += "                                           AND ( proedit_1.holdingtype NOT IN ( '31', '33', '34', '35' ) ) ";
-                                        J7 += "                                    UNION ";
+                    J7 += "                                    UNION ";
                     J7 += "                                    SELECT proedit_2.* ";
                     J7 += "                                    FROM   poaedit proedit_2 ";
                     J7 += "                                    WHERE  ( proedit_2.firmnumber = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "' ) ";
-                                        J7 += "                                           AND ( proedit_2.apprvstatus = 0 ) ";
+                    J7 += "                                           AND ( proedit_2.apprvstatus = 0 ) ";
                     J7 += "                                           AND ( Nvl(proedit_2.logdone, 0) = 1 ) ";
                     J7 += "                                           AND ( proedit_2.apprvdate <= (SELECT Max(logdt) ";
                     J7 += "                                                                         FROM   performclosingwindows ";

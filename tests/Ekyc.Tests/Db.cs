@@ -27,18 +27,33 @@ namespace Ekyc.Tests
             {
                 conn.Open();
                 foreach (string sql in statements)
-                {
-                    var cmd = new OracleCommand(sql, conn) { BindByName = true };
-                    for (int i = 0; i < binds.Length; i += 2)
-                        cmd.Parameters.Add(new OracleParameter((string)binds[i], binds[i + 1]));
-                    cmd.ExecuteNonQuery();
-                }
+                    Command(sql, conn, binds).ExecuteNonQuery();
             }
         }
 
         public static void Run(string sql, params object[] binds)
         {
             Run(new[] { sql }, binds);
+        }
+
+        /// <summary>The rows a query of the test's own reads, with its binds.</summary>
+        public static System.Data.DataTable Read(string sql, params object[] binds)
+        {
+            using (var conn = new OracleConnection(Connectionstring))
+            {
+                conn.Open();
+                var table = new System.Data.DataTable();
+                new OracleDataAdapter(Command(sql, conn, binds)).Fill(table);
+                return table;
+            }
+        }
+
+        private static OracleCommand Command(string sql, OracleConnection conn, object[] binds)
+        {
+            var cmd = new OracleCommand(sql, conn) { BindByName = true };
+            for (int i = 0; i < binds.Length; i += 2)
+                cmd.Parameters.Add(new OracleParameter((string)binds[i], binds[i + 1]));
+            return cmd;
         }
 
         /// <summary>The values of one column, in the order the rows come.</summary>

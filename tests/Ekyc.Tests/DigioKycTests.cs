@@ -86,11 +86,7 @@ namespace Ekyc.Tests
 
         private DataTable ReadLog(string code)
         {
-            var lo = Db.Open();
-            var table = new DataTable();
-            new Oracle.ManagedDataAccess.Client.OracleDataAdapter("select remarks from pens_av_act where linkcode = '" + code + "' and logtype = 'KYC-START'", lo.gcConn).Fill(table);
-            lo.gcConn.Close();
-            return table;
+            return Db.Read("select remarks from pens_av_act where linkcode = :code and logtype = 'KYC-START'", "code", code);
         }
 
         [Fact]

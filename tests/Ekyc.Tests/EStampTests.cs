@@ -12,15 +12,6 @@ namespace Ekyc.Tests
     {
         private readonly string u = Db.Unique(6);
 
-        private static DataTable Read(string sql)
-        {
-            var lo = Db.Open();
-            var table = new DataTable();
-            new Oracle.ManagedDataAccess.Client.OracleDataAdapter(sql, lo.gcConn).Fill(table);
-            lo.gcConn.Close();
-            return table;
-        }
-
         [Fact]
         public void A_document_is_stamped_then_downloaded_stored_and_logged()
         {
@@ -39,7 +30,7 @@ namespace Ekyc.Tests
                 string message = new Ekyc().getStampDocumentid(lo, u, "agreement.pdf", "asha@example.in", "9845012345", Convert.ToBase64String(pdf), "ASHA RAO");
                 Assert.True(message == "Document agreement.pdf received for stamping", lo.gcErrormessage);
                 Assert.Equal("OK", lo.gcErrormessage);
-                DataRow log = Read("select * from fpstamplog where fi_formcode = '" + u + "'").Rows.Cast<DataRow>().Single();
+                DataRow log = Db.Read("select * from fpstamplog where fi_formcode = '" + u + "'").Rows.Cast<DataRow>().Single();
                 Assert.Null(log["FA_REFID"] as string);
                 Assert.Equal(message, log["FA_RESPONSEMESSAGE"]);
                 string documentId = (string)log["FA_DOCUMENTID"];
@@ -52,10 +43,10 @@ namespace Ekyc.Tests
                 byte[] stamped = File.ReadAllBytes(folder + "\\C" + u + "_7.pdf");
                 Assert.Equal(pdf, stamped.Take(pdf.Length).ToArray());
                 Assert.Contains("e-Stamp " + documentId, Encoding.ASCII.GetString(stamped, pdf.Length, stamped.Length - pdf.Length));
-                DataRow stored = Read("select * from ekycdocstore where clientcode = 'C" + u + "'").Rows.Cast<DataRow>().Single();
+                DataRow stored = Db.Read("select * from ekycdocstore where clientcode = 'C" + u + "'").Rows.Cast<DataRow>().Single();
                 Assert.Equal(stamped, stored["DOCUMENT"]);
                 Assert.Equal("F1", stored["FIRMNUMBER"]);
-                DataRow logged = Read("select * from ekycstamplog where clientcode = 'C" + u + "'").Rows.Cast<DataRow>().Single();
+                DataRow logged = Db.Read("select * from ekycstamplog where clientcode = 'C" + u + "'").Rows.Cast<DataRow>().Single();
                 Assert.Equal(documentId, logged["FILENAME"]);
                 Assert.Equal("stamped", logged["SOURCEFOLDER"]);
 

@@ -119,13 +119,9 @@ namespace Ekyc.Tests
             var lo = Db.Open();
             Assert.Equal("Success", new Ekyc().Updateformstatus(lo, 2, u, "APPRVD"));
             Assert.Equal(ConnectionState.Closed, lo.gcConn.State);
-            lo = Db.Open();
-            lo.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter("select form_status, apprvdate from formstatus where formcode = '" + u + "'", lo.gcConn);
-            var stored = new DataTable();
-            lo.moDataadapter.Fill(stored);
+            DataTable stored = Db.Read("select form_status, apprvdate from formstatus where formcode = :u", "u", u);
             Assert.Equal("APPRVD", stored.Rows[0]["FORM_STATUS"]);
             Assert.NotEqual(System.DBNull.Value, stored.Rows[0]["APPRVDATE"]);
-            lo.gcConn.Close();
 
             lo = Db.Open();
             Assert.Null(new Ekyc().Updateformstatus(lo, 2, u, "DONE"));

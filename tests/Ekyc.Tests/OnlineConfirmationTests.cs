@@ -22,11 +22,7 @@ namespace Ekyc.Tests
 
         private static int Imported(string client)
         {
-            var lo = Db.Open();
-            var table = new DataTable();
-            new Oracle.ManagedDataAccess.Client.OracleDataAdapter("select * from onlineclientconfirmation where clientcode like '" + client + "%'", lo.gcConn).Fill(table);
-            lo.gcConn.Close();
-            return table.Rows.Count;
+            return Db.Read("select * from onlineclientconfirmation where clientcode like :client", "client", client + "%").Rows.Count;
         }
 
         private Ldcommon.ldclasslibrary Caller()

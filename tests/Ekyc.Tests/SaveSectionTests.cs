@@ -14,18 +14,6 @@ namespace Ekyc.Tests
             Db.Run("insert into ekyclogin (ekyclogin_no, client_name, firm_number) values (:f, 'ASHA RAO', 'F1')", "f", form);
         }
 
-        private static DataTable Read(string sql, params object[] binds)
-        {
-            var lo = Db.Open();
-            var cmd = new Oracle.ManagedDataAccess.Client.OracleCommand(sql, lo.gcConn) { BindByName = true };
-            for (int i = 0; i < binds.Length; i += 2)
-                cmd.Parameters.Add(new Oracle.ManagedDataAccess.Client.OracleParameter((string)binds[i], binds[i + 1]));
-            var table = new DataTable();
-            new Oracle.ManagedDataAccess.Client.OracleDataAdapter(cmd).Fill(table);
-            lo.gcConn.Close();
-            return table;
-        }
-
         [Fact]
         public void The_KYC_check_is_saved_then_updated()
         {
@@ -36,12 +24,12 @@ namespace Ekyc.Tests
 
             Assert.Equal("No. of Rows: ", new Ekyc().UpdateKYCCheckDetails(Db.Open(), 2, form, "ABCDE1234F", "16/08/1990", "N", "Y", "", "SELF", "SELF",
                 "Y", "I agree", "", "", "MYSURU", "Y", "Y", "Y"));
-            DataRow row = Read("select * from ekyckyccheck where formcode = :f", "f", form).Rows.Cast<DataRow>().Single();
+            DataRow row = Db.Read("select * from ekyckyccheck where formcode = :f", "f", form).Rows.Cast<DataRow>().Single();
             Assert.Equal(new System.DateTime(1990, 8, 16), row["BIRTHDATE"]);
             Assert.Equal("SELF", row["EMAILFAMILY"]);
             Assert.Equal("Y", row["ECONFIRMATION"]);
             Assert.Equal("MYSURU", row["CITYOFBIRTH"]);
-            Assert.Equal(2, System.Convert.ToInt32(Read("select currentstage from ekyclogin where ekyclogin_no = :f", "f", form).Rows[0][0]));
+            Assert.Equal(2, System.Convert.ToInt32(Db.Read("select currentstage from ekyclogin where ekyclogin_no = :f", "f", form).Rows[0][0]));
         }
 
         [Fact]
@@ -70,17 +58,17 @@ namespace Ekyc.Tests
                 "10/04/2026", "MYSURU", "BYSELF", "10/04/2026", "", "", "", "Y", 2, 5, "E", 1, BankRow + "|BR2~SBIN0000456~SBI~NET~N~30012345678~Current~~~KARNATAKA~570002~MYSURU~MYSURU");
             Assert.True(saved == "200:Success!", lo.gcErrormessage);
 
-            DataRow income = Read("select * from ekyclogin where ekyclogin_no = :f", "f", form).Rows[0];
+            DataRow income = Db.Read("select * from ekyclogin where ekyclogin_no = :f", "f", form).Rows[0];
             Assert.Equal("29ABCDE1234F1Z5", income["GSTNUMBER"]);
             Assert.Equal("BO", income["AUTHORIZATIONTYPE"]);
             Assert.Equal(1500000m, income["NETWORTH"]);
             Assert.Equal(new System.DateTime(2026, 3, 31), income["NETWORTHDATE"]);
-            Assert.Equal(new[] { "30012345678", "50100012345678" }, Db.Column(Read("select accountnumber from ekycbankdetails where formcode = :f order by 1", "f", form), "ACCOUNTNUMBER"));
-            Assert.Equal(",PERSONAL,ADDRESS,BANK,INCOME,NOMINEE,KYC", Read("select chg_description from gpc03.login_user_dtl where formcode = :f", "f", form).Rows[0][0]);
+            Assert.Equal(new[] { "30012345678", "50100012345678" }, Db.Column(Db.Read("select accountnumber from ekycbankdetails where formcode = :f order by 1", "f", form), "ACCOUNTNUMBER"));
+            Assert.Equal(",PERSONAL,ADDRESS,BANK,INCOME,NOMINEE,KYC", Db.Read("select chg_description from gpc03.login_user_dtl where formcode = :f", "f", form).Rows[0][0]);
 
             // the same account again updates its row
             new Ekyc().UpdateBankIncomeDetails(Db.Open(), 2, form, "", "POA", "", "N", "F", "3", 0, "", "R", "R", "", "", "OTHERS", "", "", "", "", "N", 0, 0, "", 1, BankRow.Replace("HDFC BANK", "HDFC BANK LTD"));
-            Assert.Equal(new[] { "HDFC BANK LTD" }, Db.Column(Read("select bankname from ekycbankdetails where formcode = :f and accountnumber = '50100012345678'", "f", form), "BANKNAME"));
+            Assert.Equal(new[] { "HDFC BANK LTD" }, Db.Column(Db.Read("select bankname from ekycbankdetails where formcode = :f and accountnumber = '50100012345678'", "f", form), "BANKNAME"));
         }
 
         [Fact]
@@ -97,7 +85,7 @@ namespace Ekyc.Tests
             Assert.Null(new Ekyc().UpdateBankIncomeDetails(lo, 2, form, "", "", "", "N", "F", "3", 0, "", "R", "R", "", "", "BYSELF", "", "", "", "", "N", 0, 0, "", 1,
                 BankRow.Replace("50100012345678", "5010-0012").Replace("9845012345", "98450@12345")));
             Assert.Equal("204:~Account Number Should be a Numbers @", lo.gcErrormessage);
-            Assert.Empty(Read("select * from ekycbankdetails where formcode = :f", "f", form).Rows);
+            Assert.Empty(Db.Read("select * from ekycbankdetails where formcode = :f", "f", form).Rows);
 
             lo = Db.Open();
             Assert.Null(new Ekyc().UpdateBankIncomeDetails(lo, 2, "NO" + form, "", "", "", "", "", "", 0, "", "", "", "", "", "BYSELF", "", "", "", "", "", 0, 0, "", 0, ""));
@@ -133,12 +121,12 @@ namespace Ekyc.Tests
             string saved = new Ekyc().UpdateSegmentDPDetails(lo, 2, form, dp, "Y", "N", "N", "Y", "N", "Y", dp + "~12345678~Y", "N", "CDSL", "N", form, "N", "N");
             Assert.True(saved == "No. of Rows: ", lo.gcErrormessage);
 
-            DataRow row = Read("select * from ekyclogin where ekyclogin_no = :f", "f", form).Rows[0];
+            DataRow row = Db.Read("select * from ekyclogin where ekyclogin_no = :f", "f", form).Rows[0];
             Assert.Equal("Y", row["EQUITYFLAG"]);
             Assert.Equal("E", row["SEGACTFLAG"]);
             Assert.Equal(dp, row["INTRODUCERCODE"]);
             Assert.Equal(3, System.Convert.ToInt32(row["CURRENTSTAGE"]));
-            DataRow account = Read("select * from ekycdpdetails where formcode = :f", "f", form).Rows.Cast<DataRow>().Single();
+            DataRow account = Db.Read("select * from ekycdpdetails where formcode = :f", "f", form).Rows.Cast<DataRow>().Single();
             Assert.Equal("12345678", account["CLIENTID"]);
             Assert.Equal("Y", account["DPVALIDFLAG"]);
         }
@@ -169,8 +157,8 @@ namespace Ekyc.Tests
         {
             var lo = Db.Open();
             Assert.Equal("No. of Rows: ", new Ekyc().UpdateRejectionDetails(lo, 2, form, "1~N~ok|2~Y~Photo is blurred", false));
-            Assert.Equal(new[] { "N", "Y" }, Db.Column(Read("select rejected from ekycrejection where formcode = :f order by point", "f", form), "REJECTED"));
-            Assert.Equal("R", Read("select clientstatus from ekyclogin where ekyclogin_no = :f", "f", form).Rows[0][0]);
+            Assert.Equal(new[] { "N", "Y" }, Db.Column(Db.Read("select rejected from ekycrejection where formcode = :f order by point", "f", form), "REJECTED"));
+            Assert.Equal("R", Db.Read("select clientstatus from ekyclogin where ekyclogin_no = :f", "f", form).Rows[0][0]);
 
             lo = Db.Open();
             Assert.Null(new Ekyc().UpdateRejectionDetails(lo, 2, form, "3~X~unclear", false));

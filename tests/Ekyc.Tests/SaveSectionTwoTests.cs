@@ -10,17 +10,6 @@ namespace Ekyc.Tests
     {
         private readonly string form = Db.Unique(8);
 
-        private static DataTable Read(string sql, string form)
-        {
-            var lo = Db.Open();
-            var cmd = new Oracle.ManagedDataAccess.Client.OracleCommand(sql, lo.gcConn) { BindByName = true };
-            cmd.Parameters.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("f", form));
-            var table = new DataTable();
-            new Oracle.ManagedDataAccess.Client.OracleDataAdapter(cmd).Fill(table);
-            lo.gcConn.Close();
-            return table;
-        }
-
         private void NomineeMasters(string pin)
         {
             Db.Run(new[]
@@ -51,19 +40,19 @@ namespace Ekyc.Tests
             Assert.Equal("OK", Nominee(lo, pin, "Y", "15/08/1980"));
             Assert.True(lo.gcErrormessage == "OK", lo.gcErrormessage);
 
-            DataRow row = Read("select * from ekycnominee where formcode = :f", form).Rows.Cast<DataRow>().Single();
+            DataRow row = Db.Read("select * from ekycnominee where formcode = :f", "f", form).Rows.Cast<DataRow>().Single();
             Assert.Equal("MEERA", row["NOMINEENAME"]);
             Assert.Equal(new System.DateTime(2015, 6, 1), row["MINORDATEOFBIRTH"]);
             Assert.Equal("RAVI", row["GUARDIANFIRSTNAME"]);
             Assert.Equal(new System.DateTime(1980, 8, 15), row["GUARDIANDOB"]);
             Assert.Equal(100, System.Convert.ToInt32(row["NOMINEESHAREPERCENT"]));
-            DataRow income = Read("select * from income where formcode = :f", form).Rows[0];
+            DataRow income = Db.Read("select * from income where formcode = :f", "f", form).Rows[0];
             Assert.Equal("1", income["VALMODE"]);
             Assert.Equal(0, System.Convert.ToInt32(income["GUARVALIDATION"]));
 
             // saved again, the same nominee number is updated
             Assert.Equal("OK", Nominee(Db.Open(), pin, "Y", "15/08/1981"));
-            Assert.Equal(new System.DateTime(1981, 8, 15), Read("select guardiandob from ekycnominee where formcode = :f", form).Rows.Cast<DataRow>().Single()[0]);
+            Assert.Equal(new System.DateTime(1981, 8, 15), Db.Read("select guardiandob from ekycnominee where formcode = :f", "f", form).Rows.Cast<DataRow>().Single()[0]);
         }
 
         [Fact]
@@ -76,7 +65,7 @@ namespace Ekyc.Tests
             Assert.Null(Nominee(lo, pin, "Y", "15/08/2015", "Hassan"));
             Assert.StartsWith("P2271:Error for Nominee:1 is Invalid pincode for State KARNATAKA City HASSAN and Pincode " + pin, lo.gcErrormessage);
             Assert.EndsWith("~Nominee Guardian DOB should be >= 18 years 15/08/2015", lo.gcErrormessage);
-            Assert.Empty(Read("select * from ekycnominee where formcode = :f", form).Rows);
+            Assert.Empty(Db.Read("select * from ekycnominee where formcode = :f", "f", form).Rows);
         }
 
         private void ProfileMasters()
@@ -108,14 +97,14 @@ namespace Ekyc.Tests
             var lo = Db.Open();
             Assert.True(Profile(lo, "MS", "570001") == "Success", lo.gcErrormessage);
 
-            DataRow row = Read("select * from ekycprofile where formcode = :f", form).Rows.Cast<DataRow>().Single();
+            DataRow row = Db.Read("select * from ekycprofile where formcode = :f", "f", form).Rows.Cast<DataRow>().Single();
             Assert.Equal("ASHA", row["FIRSTNAME"]);
             Assert.Equal("MYS", row["CORRSADDCITY"]);
             Assert.Equal("VERIFIED", row["DIGILOCKERSTATUS"]);
-            Assert.Equal(System.DateTime.Today, Read("select profcompltdt from afmastt where formcode = :f", form).Rows[0][0]);
+            Assert.Equal(System.DateTime.Today, Db.Read("select profcompltdt from afmastt where formcode = :f", "f", form).Rows[0][0]);
 
             Assert.Equal("Success", Profile(Db.Open(), "MRS", "570001"));
-            Assert.Equal("MRS", Read("select prefix from ekycprofile where formcode = :f", form).Rows.Cast<DataRow>().Single()[0]);
+            Assert.Equal("MRS", Db.Read("select prefix from ekycprofile where formcode = :f", "f", form).Rows.Cast<DataRow>().Single()[0]);
         }
 
         [Fact]
@@ -127,7 +116,7 @@ namespace Ekyc.Tests
             Assert.Null(Profile(lo, "SIR", "110001"));
             Assert.StartsWith("Error: Invalid title received.~", lo.gcErrormessage);
             Assert.Contains("Correspondence pincode", lo.gcErrormessage);
-            Assert.Empty(Read("select * from ekycprofile where formcode = :f", form).Rows);
+            Assert.Empty(Db.Read("select * from ekycprofile where formcode = :f", "f", form).Rows);
         }
 
         [Fact]
@@ -142,17 +131,17 @@ namespace Ekyc.Tests
             var lo = Db.Open();
             Assert.True(new Ekyc().UpdateDocumentDetails(lo, 2, form, folder, "SUBJIDT~1~pan.jpg~20260101|PHOTO~2~photo.jpg~20260102") == "Success", lo.gcErrormessage);
 
-            DataTable documents = Read("select * from ekyc_documents where form_code = :f order by cdocumentid", form);
+            DataTable documents = Db.Read("select * from ekyc_documents where form_code = :f order by cdocumentid", "f", form);
             Assert.Equal(new[] { "SUBJIDT", "PHOTO" }, Db.Column(documents, "DOCUMENT"));
             Assert.Equal(new byte[] { 4, 5 }, documents.Rows[1]["A_FILES"]);
             Assert.Equal("F1", documents.Rows[0]["FIRM_NUMBER"]);
-            DataRow copy = Read("select * from ekyc_photocopy where form_code = :f", form).Rows.Cast<DataRow>().Single();
+            DataRow copy = Db.Read("select * from ekyc_photocopy where form_code = :f", "f", form).Rows.Cast<DataRow>().Single();
             Assert.Equal("SUBJIDT", copy["PROOF_CODE"]);
             Assert.Equal(new byte[] { 1, 2, 3 }, copy["PHOTOCOPY"]);
 
             lo = Db.Open();
             Assert.Equal("Success", new Ekyc().DeleteDocuments(lo, 2, form, 1));
-            Assert.Equal(new[] { "PHOTO" }, Db.Column(Read("select document from ekyc_documents where form_code = :f", form), "DOCUMENT"));
+            Assert.Equal(new[] { "PHOTO" }, Db.Column(Db.Read("select document from ekyc_documents where form_code = :f", "f", form), "DOCUMENT"));
 
             lo = Db.Open();
             Assert.Null(new Ekyc().UpdateDocumentDetails(lo, 2, form, folder, "PHOTO~3~missing.jpg~x"));
