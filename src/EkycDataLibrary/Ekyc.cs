@@ -92,7 +92,7 @@ namespace Ekyc
                 request.Accept = "application/json";
                 request.KeepAlive = true;
                 using (Stream body = request.GetRequestStream()) { body.Write(data, 0, data.Length); }
-                string result = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8).ReadToEnd().ToString();
+                string result; using (var lpReader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8)) result = lpReader.ReadToEnd().ToString();
                 return JsonStringToDataTable(result, true);
                 }
             catch (Exception e)
@@ -201,7 +201,7 @@ namespace Ekyc
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 var ms = new System.IO.MemoryStream();
                 var ResponseStream = response.GetResponseStream();
-                ResponseStream.CopyTo(ms);
+                using (response) ResponseStream.CopyTo(ms);
                 //saving file to file system
                 byte[] imgData = ms.ToArray();
                 Directory.CreateDirectory(Path.GetDirectoryName(tcFilepath + "\\" + lcfileName));
@@ -362,7 +362,7 @@ namespace Ekyc
                 stream.Write(data, 0, data.Length);
                 stream.Close();
                 request.KeepAlive = true;
-                string result = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8).ReadToEnd().ToString();
+                string result; using (var lpReader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8)) result = lpReader.ReadToEnd().ToString();
                 DataTable result1 = JsonStringToDataTable(result,false);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {

@@ -59,6 +59,26 @@ namespace Ekyc.Tests
         }
 
         [Fact]
+        public void Three_bank_checks_in_one_program_all_answer()
+        {
+            using (var services = new Services(Registry))
+            {
+                Digio(services);
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                for (int call = 1; call <= 3; call++)
+                {
+                    var lo = Db.Open();
+                    lo.gcFirmnumber = firm;
+                    string reference;
+                    DataTable found = new Ekyc().getbankresponce(lo, "50100012345678", "HDFC0000123", "ASHA RAO", "10.1.1.1", out reference);
+                    Assert.True(found != null, "call " + call + ": " + lo.gcErrormessage);
+                }
+                // a reply left open holds one of the host's two connections until it times out
+                Assert.True(watch.Elapsed.TotalSeconds < 30, "three calls took " + watch.Elapsed);
+            }
+        }
+
+        [Fact]
         public void NSDL_checks_a_signed_request_and_IMPS_tells_its_status_by_reference()
         {
             using (var services = new Services(Registry))

@@ -14,8 +14,6 @@ namespace Ekyc.Tests
 
         public Services(params string[] records)
         {
-            // as a web host does: more than .NET's two connections a host (some replies are never closed by the library)
-            ServicePointManager.DefaultConnectionLimit = 50;
             File.WriteAllLines(registry, records);
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
