@@ -94,8 +94,9 @@ namespace EkycServices
         private static Reply ImpsStatus(Call call)
         {
             var request = call.Json();
-            string maker = Field(request, "makerScheme");
-            if (maker != call.Registry.Setting("imps.makerscheme") || Field(request, "sourceSystemId") != call.Registry.Setting("imps.sourcesystem"))
+            // the maker scheme is the token's key, held by both sides and never sent
+            string maker = call.Registry.Setting("imps.makerscheme");
+            if (Field(request, "sourceSystemId") != call.Registry.Setting("imps.sourcesystem"))
                 return Reply.Json(401, new Dictionary<string, object> { { "status", "FAILED" }, { "respCode", "UNKNOWN_SCHEME" } });
             string signed = Field(request, "sourceSystemId") + Field(request, "checkerScheme") + Field(request, "transTyp") + Field(request, "chanTxnRefId");
             if (Hmac(maker, signed) != Field(request, "token"))

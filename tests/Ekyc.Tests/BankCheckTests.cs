@@ -96,6 +96,11 @@ namespace Ekyc.Tests
                 Assert.Equal("SUCCESS", status.Rows[0]["status"]);
                 Assert.Equal("ASHA RAO", status.Rows[0]["nameAsPerBank"]);
                 Assert.Equal("NOT_FOUND", new Ekyc().getIMPSstatusenquiry(Db.Open(), "01012000000000", "U2").Rows[0]["status"]);
+                // the token is made with the maker scheme both sides hold; one made with another key is refused
+                Db.Run("update ekycparam set param_value = 'MAKER8' where param_name = 'IMPSSTSENQMAKERSCID'");
+                lo = Db.Open();
+                Assert.Null(new Ekyc().getIMPSstatusenquiry(lo, reference, "U3"));
+                Assert.Contains("(401)", lo.gcErrormessage);
 
                 Nsdl(services, "wrong-key");
                 lo = Db.Open();

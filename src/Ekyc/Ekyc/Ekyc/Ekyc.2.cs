@@ -167,7 +167,7 @@ namespace Ekyc
                 lcRequest = "{";
                 lcRequest = lcRequest + "\"sourceSystemId\":\"" + lcSourceSysId.Trim() + "\",";
                 lcRequest = lcRequest + "\"checkerScheme\":\"" + lcCheckerScId.Trim() + "\",";
-                lcRequest += "\"makerScheme\":\"" + lcMakerScId.Trim() + "\",";
+                lcRequest += "\"makerScheme\":\"\",";
                 lcRequest = lcRequest + "\"transTyp\":\"" + lcDummyVariable.Trim() + "\",";
                 lcRequest = lcRequest + "\"chanTxnRefId\":\"" + tcChantxnrefno.Trim() + "\",";
                 lcRequest = lcRequest + "\"userTxnRefId\":\"" + tcUsrtxnrefno.Trim() + "\"";
