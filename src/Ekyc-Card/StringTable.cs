@@ -165,8 +165,8 @@ namespace App.Crypto
 
             // getStampPDFDownload: the wallet's download URL and key, the stamped PDF stored and its log
             { 151615, "SELECT b.fa_downloadurl DOWNLOADURL," },
-            { 151694, " b.fa_accesskey SIGNERREQID FROM fpstamplog a INNER JOIN fpwallet b ON a.fi_walletno = b.fi_walletno" },
-            { 154007, " WHERE a.fi_emailno = 706896612252" },
+            { 151694, " b.fa_accesskey SIGNERREQID FROM fpstamplog a JOIN fpwallet b USING (fi_walletno) WHERE a.fi_emailno = 706896612252" },
+            { 154007, " ORDER BY a.fi_logid DESC" },
             { 151937, " FETCH FIRST 1 ROWS ONLY" },
             { 151988, "DOWNLOADURL" },
             { 152013, "SIGNERREQID" },

@@ -20,8 +20,11 @@ namespace Ekyc.Tests
                 Db.Run(new[]
                 {
                     "delete from fpwallet", "delete from fpstamplog", "delete from ekycintgmaster",
+                    // the wallet was renewed: stamping and download both take the newest one logged
+                    "insert into fpwallet values (4, :up, :base, 'access-8', 'secret-8', 'ORG1', 'W4')",
                     "insert into fpwallet values (5, :up, :base, 'access-9', 'secret-9', 'ORG1', 'W5')",
-                    "insert into fpstamplog (fi_logid, fi_emailno, fi_walletno) values (1, 706896612252, 5)",
+                    "insert into fpstamplog (fi_logid, fi_emailno, fi_walletno) values (1, 706896612252, 4)",
+                    "insert into fpstamplog (fi_logid, fi_emailno, fi_walletno) values (2, 706896612252, 5)",
                     "insert into ekycintgmaster values ('Firmnumber', 'F1')",
                 }, "up", services.Url("estamp/documents"), "base", services.Url("estamp").TrimEnd('/'));
 
