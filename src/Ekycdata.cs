@@ -215,7 +215,7 @@ namespace Ekyc
                     J7 += "                m.validateddate                                poavalidateddate, ";
                     J7 += "                Decode(p.apprvstatus, 0, 'POA SETUP', '')      status";
                     J7 += "         FROM     (SELECT p.* ";
-                    J7 += "                    FROM   (SELECT proedit_1nd.firmnumber, ";
+                    J7 += "                    FROM   (SELECT proedit_1nd.firmnumber, proedit_1nd.clientcode, proedit_1nd.nomineeno, ";
                     J7 += "                                Max(proedit_1nd.poaedit) proedit ";
                     J7 += "                            FROM   (SELECT proedit_1.* ";
                     J7 += "                                    FROM   poaedit proedit_1 ";
@@ -244,9 +244,9 @@ namespace Ekyc
                     J7 += "                                                                                AND ( validated = 1 ";
                     J7 += "                                                                                       AND ( cancelled <> 1 ";
                     J7 += "                                                                                              OR cancelled IS NULL ) ))) ) proedit_1nd ";
-                    J7 += "                            GROUP  BY proedit_1nd.firmnumber) proedit_2nd, ";
+                    J7 += "                            GROUP  BY proedit_1nd.firmnumber, proedit_1nd.clientcode, proedit_1nd.nomineeno) proedit_2nd, ";
                     J7 += "                           poaedit p ";
-                    J7 += "                    WHERE  ( p.firmnumber = proedit_2nd.firmnumber ) ";
+                    J7 += "                    WHERE  ( p.firmnumber = proedit_2nd.firmnumber AND p.clientcode = proedit_2nd.clientcode AND p.nomineeno = proedit_2nd.nomineeno ) ";
                     J7 += "                           AND ( p.poaedit = proedit_2nd.proedit ) ";
                     J7 += "                           AND ( p.firmnumber = '" + loLdcommon.gcFirmnumber.Replace("'", "''") + "' )) p ";
                     J7 += "                LEFT OUTER JOIN poa m ";

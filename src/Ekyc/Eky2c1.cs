@@ -97,7 +97,7 @@ namespace Ekyc
                 {
                     loDatatable = new System.Data.DataTable();
                     lcSqlStatement = string.Empty;
-                    lcSqlStatement = "Select Count(1) As Id from Icresidualcodes Where Upper(Trim(Residualcode)) = UPPER('" + EscapeSqlLiteral(tcNomineeresidualcode.Trim()) + "')";
+                    lcSqlStatement = "Select 1 As Id from Icresidualcodes Where Upper(Trim(Residualcode)) = UPPER('" + EscapeSqlLiteral(tcNomineeresidualcode.Trim()) + "')";
                     lcSqlStatement = lcSqlStatement + " And Valid = '0'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                     int ret = loLdcommon.moDataadapter.Fill(loDatatable);
@@ -107,7 +107,7 @@ namespace Ekyc
                 {
                     loDatatable = new System.Data.DataTable();
                     lcSqlStatement = string.Empty;
-                    lcSqlStatement = "Select Count(1) As Id from Icrelationshipcodespi Where Code = " + tnNomineerelationcode.ToString().Trim();
+                    lcSqlStatement = "Select 1 As Id from Icrelationshipcodespi Where Code = " + tnNomineerelationcode.ToString().Trim();
                     lcSqlStatement = lcSqlStatement + " And Valid = '0'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                     int ret = loLdcommon.moDataadapter.Fill(loDatatable);
@@ -192,7 +192,7 @@ namespace Ekyc
                     {
                         loDatatable = new System.Data.DataTable();
                         lcSqlStatement = string.Empty;
-                        lcSqlStatement = "Select Count(1) As Id from Icresidualcodes Where Upper(Trim(Residualcode)) = UPPER('" + EscapeSqlLiteral(tcNmguardianresidualcode.Trim()) + "')";
+                        lcSqlStatement = "Select 1 As Id from Icresidualcodes Where Upper(Trim(Residualcode)) = UPPER('" + EscapeSqlLiteral(tcNmguardianresidualcode.Trim()) + "')";
                         lcSqlStatement = lcSqlStatement + " And Valid = '0'";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                         int ret7 = loLdcommon.moDataadapter.Fill(loDatatable);
@@ -202,7 +202,7 @@ namespace Ekyc
                     {
                         loDatatable = new System.Data.DataTable();
                         lcSqlStatement = string.Empty;
-                        lcSqlStatement = "Select Count(1) As Id from Icrelationshipcodespi Where Code = " + System.Convert.ToString(tnNmguardianrelationcode).Trim();
+                        lcSqlStatement = "Select 1 As Id from Icrelationshipcodespi Where Code = " + System.Convert.ToString(tnNmguardianrelationcode).Trim();
                         lcSqlStatement = lcSqlStatement + " And Valid = '0'";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                         int ret8 = loLdcommon.moDataadapter.Fill(loDatatable);

@@ -122,7 +122,7 @@ namespace Ekyc
             Sqlstr0 = (Sqlstr0 + StringTable.Decode(9030)) + EscapeSqlLiteral(tcPannumber) + StringTable.Decode(9095);
             Sqlstr0 = (Sqlstr0 + StringTable.Decode(9102)) + EscapeSqlLiteral(tcIsUSCitizen) + StringTable.Decode(9095);
             Sqlstr0 = (Sqlstr0 + StringTable.Decode(9167)) + EscapeSqlLiteral(tcIsKRAVerified) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9232)) + str2 + StringTable.Decode(9095);
+            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9232)) + EscapeSqlLiteral(tcKraresponse) + StringTable.Decode(9095);
             Sqlstr0 = (Sqlstr0 + StringTable.Decode(9293)) + EscapeSqlLiteral(tcMobileFamily) + StringTable.Decode(9095);
             Sqlstr0 = (Sqlstr0 + StringTable.Decode(9356)) + EscapeSqlLiteral(tcEmailFamily) + StringTable.Decode(9095);
             Sqlstr0 = (Sqlstr0 + StringTable.Decode(9417)) + EscapeSqlLiteral(tcConsentforEsign) + StringTable.Decode(9095);
@@ -138,7 +138,7 @@ namespace Ekyc
             Sqlstr0 = Sqlstr0 + StringTable.Decode(10045);
             Sqlstr0 = Sqlstr0 + StringTable.Decode(10313);
             Sqlstr0 = Sqlstr0 + StringTable.Decode(10601);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(10630)) + EscapeSqlLiteral(tcBirthdate) + StringTable.Decode(10697) + EscapeSqlLiteral(tcPannumber) + StringTable.Decode(7438) + EscapeSqlLiteral(tcIsUSCitizen) + StringTable.Decode(7438) + EscapeSqlLiteral(tcIsKRAVerified) + StringTable.Decode(7447) + str2 + StringTable.Decode(7447) + EscapeSqlLiteral(tcMobileFamily) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEmailFamily) + StringTable.Decode(7447) + EscapeSqlLiteral(tcConsentforEsign) + StringTable.Decode(9095);
+            Sqlstr0 = (Sqlstr0 + StringTable.Decode(10630)) + EscapeSqlLiteral(tcBirthdate) + StringTable.Decode(10697) + EscapeSqlLiteral(tcPannumber) + StringTable.Decode(7438) + EscapeSqlLiteral(tcIsUSCitizen) + StringTable.Decode(7438) + EscapeSqlLiteral(tcIsKRAVerified) + StringTable.Decode(7447) + EscapeSqlLiteral(tcKraresponse) + StringTable.Decode(7447) + EscapeSqlLiteral(tcMobileFamily) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEmailFamily) + StringTable.Decode(7447) + EscapeSqlLiteral(tcConsentforEsign) + StringTable.Decode(9095);
             Sqlstr0 = (Sqlstr0 + StringTable.Decode(10736)) + EscapeSqlLiteral(tcConsentline) + StringTable.Decode(7447) + EscapeSqlLiteral(tcMobileFamilypername) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEmailFamilypername) + StringTable.Decode(7447) + EscapeSqlLiteral(tcCityofbirth) + StringTable.Decode(7447) + EscapeSqlLiteral(tcAuthforInterExch) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEconfirmation) + StringTable.Decode(7447) + EscapeSqlLiteral(tcAuthforFundSecurities) + StringTable.Decode(10759);
           }
           loSqlcmd.CommandText = Sqlstr0;

@@ -112,6 +112,28 @@ namespace Ekyc.Tests
         }
 
         [Fact]
+        public void Each_application_of_a_firm_reads_its_own_latest_nominee()
+        {
+            Application("C" + u, u, "F" + u);
+            Db.Run(new[]
+            {
+                "insert into users (firmnumber, clientcode, formcode, clienttype) values (:firm, :client, :client, 'USER')",
+                "insert into poaedit (poaedit, firmnumber, clientcode, nomineeno, nomineename, apprvstatus, logdone, freezeformcode, holdingtype, mholdingtype, percentageholding) "
+                    + "values (10, :firm, :client, 1, 'RAVI RAO', 0, 0, 'WEB', '27', '27', 100)",
+                "insert into poa (poaedit, firmnumber, clientcode, nomineeno, poatype, authappstatus) values (10, :firm, :client, 1, 0, 0)",
+            }, "firm", "F" + u, "client", "D" + u);
+
+            foreach (var application in new[] { new[] { u, "MEERA RAO" }, new[] { "D" + u, "RAVI RAO" } })
+            {
+                var lo = Db.Open();
+                lo.gcFirmnumber = "F" + u;
+                DataSet poa = new Ekyc().getEkycData(lo, 2, 7, "", "", application[0]);
+                Assert.True(poa != null, lo.gcErrormessage);
+                Assert.Equal(new[] { application[1] }, Db.Column(poa.Tables[0], "NOMINEENAME"));
+            }
+        }
+
+        [Fact]
         public void The_form_status_takes_only_the_known_statuses()
         {
             Db.Run("insert into formstatus (formcode, form_status) values (:u, 'RAISED')", "u", u);

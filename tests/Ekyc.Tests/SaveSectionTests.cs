@@ -22,11 +22,12 @@ namespace Ekyc.Tests
                 "Y", "I agree", "", "MEERA RAO", "MYSURU", "Y", "N", "Y"));
             Assert.True(lo.gcErrormessage == "OK", lo.gcErrormessage);
 
-            Assert.Equal("No. of Rows: ", new Ekyc().UpdateKYCCheckDetails(Db.Open(), 2, form, "ABCDE1234F", "16/08/1990", "N", "Y", "", "SELF", "SELF",
+            Assert.Equal("No. of Rows: ", new Ekyc().UpdateKYCCheckDetails(Db.Open(), 2, form, "ABCDE1234F", "16/08/1990", "N", "Y", "KRA'S RECORD FOUND", "SELF", "SELF",
                 "Y", "I agree", "", "", "MYSURU", "Y", "Y", "Y"));
             DataRow row = Db.Read("select * from ekyckyccheck where formcode = :f", "f", form).Rows.Cast<DataRow>().Single();
             Assert.Equal(new System.DateTime(1990, 8, 16), row["BIRTHDATE"]);
             Assert.Equal("SELF", row["EMAILFAMILY"]);
+            Assert.Equal("KRA'S RECORD FOUND", row["KRARESPONSE"]);
             Assert.Equal("Y", row["ECONFIRMATION"]);
             Assert.Equal("MYSURU", row["CITYOFBIRTH"]);
             Assert.Equal(2, System.Convert.ToInt32(Db.Read("select currentstage from ekyclogin where ekyclogin_no = :f", "f", form).Rows[0][0]));

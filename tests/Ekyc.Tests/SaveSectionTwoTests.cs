@@ -19,13 +19,14 @@ namespace Ekyc.Tests
                 "insert into icstatecodes values ('KA', 'KARNATAKA', '0')",
                 "insert into cdslstates values ('KA', 'KARNATAKA')",
                 "insert into cdslpincodes (pincode, city, district, statecode) values (:pin, 'MYSURU', 'MYSURU', 'KA')",
+                "delete from icrelationshipcodespi", "insert into icrelationshipcodespi values (1, '0')", "insert into icrelationshipcodespi values (3, '0')",
             }, "f", form, "pin", pin);
         }
 
-        private string Nominee(Ldcommon.ldclasslibrary lo, string pin, string minor, string guardianDob, string nomineeCity = "Mysuru")
+        private string Nominee(Ldcommon.ldclasslibrary lo, string pin, string minor, string guardianDob, string nomineeCity = "Mysuru", int relationCode = 3)
         {
             return new Ekyc().UpdateNomineeGuarDetails(lo, 2, form, 1, "MEERA", "", "RAO", "12 TEMPLE ROAD", "CHAMUNDI PURAM", null, nomineeCity, "Karnataka", "India",
-                pin, "ABCDE1234F", minor, "01/06/2015", "", "DAUGHTER", 3, "", "meera@example.in", "9845012345", "", "N", 100,
+                pin, "ABCDE1234F", minor, "01/06/2015", "", "DAUGHTER", relationCode, "", "meera@example.in", "9845012345", "", "N", 100,
                 "RAVI", "", "RAO", "12 TEMPLE ROAD", "CHAMUNDI PURAM", "", "Mysuru", "Karnataka", "India", pin, "AAAPR1234C", "", 1, 0, "", "N",
                 "9845098450", "ravi@example.in", "V1", "Ms", "P123", 1, guardianDob, "V2", "Mr");
         }
@@ -56,14 +57,15 @@ namespace Ekyc.Tests
         }
 
         [Fact]
-        public void A_nominee_outside_the_pin_s_city_or_with_a_young_guardian_is_refused()
+        public void A_nominee_outside_the_pin_s_city_of_an_unknown_relation_or_with_a_young_guardian_is_refused()
         {
             string pin = "5" + System.Math.Abs(form.GetHashCode() % 100000).ToString("D5");
             NomineeMasters(pin);
 
             var lo = Db.Open();
-            Assert.Null(Nominee(lo, pin, "Y", "15/08/2015", "Hassan"));
-            Assert.StartsWith("P2271:Error for Nominee:1 is Invalid pincode for State KARNATAKA City HASSAN and Pincode " + pin, lo.gcErrormessage);
+            Assert.Null(Nominee(lo, pin, "Y", "15/08/2015", "Hassan", 9));
+            Assert.StartsWith("P2271:Error for Nominee:1 is Invalid nominee individual  relationship code for Nominee", lo.gcErrormessage);
+            Assert.Contains("Invalid pincode for State KARNATAKA City HASSAN and Pincode " + pin, lo.gcErrormessage);
             Assert.EndsWith("~Nominee Guardian DOB should be >= 18 years 15/08/2015", lo.gcErrormessage);
             Assert.Empty(Db.Read("select * from ekycnominee where formcode = :f", "f", form).Rows);
         }
@@ -120,7 +122,7 @@ namespace Ekyc.Tests
         }
 
         [Fact]
-        public void Documents_are_stored_copied_as_photocopies_and_deleted()
+        public void Documents_are_stored_copied_as_photocopies_replaced_and_deleted()
         {
             Db.Run("insert into ekyc_details (form_code, app_no, firm_number, first_name) values (:f, 'APP1', 'F1', 'asha')", "f", form);
             string folder = Path.Combine(Path.GetTempPath(), "ekycdocs" + form);
@@ -139,9 +141,19 @@ namespace Ekyc.Tests
             Assert.Equal("SUBJIDT", copy["PROOF_CODE"]);
             Assert.Equal(new byte[] { 1, 2, 3 }, copy["PHOTOCOPY"]);
 
+            // the address proof, then a new file for it: each proof keeps its own photocopy row
+            File.WriteAllBytes(Path.Combine(folder, "address.jpg"), new byte[] { 6 });
+            File.WriteAllBytes(Path.Combine(folder, "address2.jpg"), new byte[] { 7, 8 });
+            Assert.Equal("Success", new Ekyc().UpdateDocumentDetails(Db.Open(), 2, form, folder, "SUBJADD~3~address.jpg~20260103"));
+            lo = Db.Open();
+            Assert.True(new Ekyc().UpdateDocumentDetails(lo, 2, form, folder, "SUBJADD~3~address2.jpg~20260104") == "Success", lo.gcErrormessage);
+            DataTable copies = Db.Read("select * from ekyc_photocopy where form_code = :f order by proof_code", "f", form);
+            Assert.Equal(new[] { "SUBJADD", "SUBJIDT" }, Db.Column(copies, "PROOF_CODE"));
+            Assert.Equal(new byte[] { 7, 8 }, copies.Rows[0]["PHOTOCOPY"]);
+
             lo = Db.Open();
             Assert.Equal("Success", new Ekyc().DeleteDocuments(lo, 2, form, 1));
-            Assert.Equal(new[] { "PHOTO" }, Db.Column(Db.Read("select document from ekyc_documents where form_code = :f", "f", form), "DOCUMENT"));
+            Assert.Equal(new[] { "PHOTO", "SUBJADD" }, Db.Column(Db.Read("select document from ekyc_documents where form_code = :f order by cdocumentid", "f", form), "DOCUMENT"));
 
             lo = Db.Open();
             Assert.Null(new Ekyc().UpdateDocumentDetails(lo, 2, form, folder, "PHOTO~3~missing.jpg~x"));
