@@ -107,8 +107,8 @@ namespace Ekyc
                     if (System.Text.RegularExpressions.Regex.Match(
                         loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)).Index > 0)
                     {
-                        lnLine = Convert.ToInt32(loError.StackTrace.Substring(
-                            loError.StackTrace.IndexOf(global::App.Crypto.StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(loError.StackTrace.Substring(
+                            loError.StackTrace.LastIndexOf(global::App.Crypto.StringTable.Decode(1715)) + 6), out lnLine);
                     }
                 }
                 loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1728) + loError.Message +
@@ -231,8 +231,8 @@ namespace Ekyc
                     if (System.Text.RegularExpressions.Regex.Match(
                         loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)).Index > 0)
                     {
-                        lnLine = Convert.ToInt32(loError.StackTrace.Substring(
-                            loError.StackTrace.IndexOf(global::App.Crypto.StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(loError.StackTrace.Substring(
+                            loError.StackTrace.LastIndexOf(global::App.Crypto.StringTable.Decode(1715)) + 6), out lnLine);
                     }
                 }
                 loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1728) + loError.Message +
@@ -446,8 +446,8 @@ namespace Ekyc
                     if (System.Text.RegularExpressions.Regex.Match(
                         loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)).Index > 0)
                     {
-                        lnLine = Convert.ToInt32(loError.StackTrace.Substring(
-                            loError.StackTrace.IndexOf(global::App.Crypto.StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(loError.StackTrace.Substring(
+                            loError.StackTrace.LastIndexOf(global::App.Crypto.StringTable.Decode(1715)) + 6), out lnLine);
                     }
                 }
                 loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1728) + loError.Message +

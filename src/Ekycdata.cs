@@ -416,7 +416,7 @@ namespace Ekyc
                 if (Regex.IsMatch(err.StackTrace, @":line \d+$"))
                 {
                     if (Regex.Match(err.StackTrace, @":line \d+$").Index > 0)
-                        linenum = Convert.ToInt32(err.StackTrace.Substring(err.StackTrace.IndexOf("line") + 6));
+                        int.TryParse(err.StackTrace.Substring(err.StackTrace.LastIndexOf(":line ") + 6), out linenum);
                 }
                 loLdcommon.gcErrormessage = "Error: " + err.Message + Environment.NewLine + "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number: " + linenum.ToString();
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
@@ -529,7 +529,7 @@ namespace Ekyc
                 if (Regex.IsMatch(err.StackTrace, @":line \d+$"))
                 {
                     if (Regex.Match(err.StackTrace, @":line \d+$").Index > 0)
-                        linenum = Convert.ToInt32(err.StackTrace.Substring(err.StackTrace.IndexOf("line") + 6));
+                        int.TryParse(err.StackTrace.Substring(err.StackTrace.LastIndexOf(":line ") + 6), out linenum);
                 }
                 if (oraTrans != null)
                 {
@@ -615,7 +615,7 @@ namespace Ekyc
                 if (Regex.IsMatch(err.StackTrace, @":line \d+$"))
                 {
                     if (Regex.Match(err.StackTrace, @":line \d+$").Index > 0)
-                        linenum = Convert.ToInt32(err.StackTrace.Substring(err.StackTrace.IndexOf("line") + 6));
+                        int.TryParse(err.StackTrace.Substring(err.StackTrace.LastIndexOf(":line ") + 6), out linenum);
                 }
                 loLdcommon.gcErrormessage = "Error: " + err.Message + Environment.NewLine + "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number: " + linenum.ToString();
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)

@@ -313,7 +313,7 @@ namespace Ekyc
             }
             catch (Exception loError)
             {
-                int LineNumber = 0; if (Regex.IsMatch(loError.StackTrace, @":line \d+$")) { if (Regex.Match(loError.StackTrace, @":line \d+$").Index > 0) { LineNumber = Convert.ToInt32(loError.StackTrace.Substring(loError.StackTrace.IndexOf(":line", 0) + 6)); } }
+                int LineNumber = 0; if (Regex.IsMatch(loError.StackTrace, @":line \d+$")) { if (Regex.Match(loError.StackTrace, @":line \d+$").Index > 0) { int.TryParse(loError.StackTrace.Substring(loError.StackTrace.LastIndexOf(":line") + 6), out LineNumber); } }
                 if (oTransaction != null)
                 { oTransaction.Rollback(); }
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)

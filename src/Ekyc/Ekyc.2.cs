@@ -171,7 +171,7 @@ namespace Ekyc
         int lnErrorLine = 0;
         if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line \d+$"))
           if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
-            lnErrorLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+            int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out lnErrorLine);
         if (loTransaction != null)
         {
           if (loTransaction.Connection != null)
@@ -257,7 +257,7 @@ namespace Ekyc
         int lnErrorLine = 0;
         if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line \d+$"))
           if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
-            lnErrorLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+            int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out lnErrorLine);
         if (loTransaction != null)
           loTransaction.Rollback();
         if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -357,7 +357,7 @@ namespace Ekyc
         int lnErrorLine = 0;
         if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line \d+$"))
           if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
-            lnErrorLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+            int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out lnErrorLine);
         if (loTransaction != null)
           loTransaction.Rollback();
         if (loLdcommon.gcConn.State == ConnectionState.Open)

@@ -80,7 +80,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        stackLineNumber = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(lo_Err.StackTrace.Substring(lo_Err.StackTrace.LastIndexOf(@":line ") + 6), out stackLineNumber);
                     }
                 }
                 loLdcommon.gcErrormessage = "SP - " + lo_Err.Message + Environment.NewLine + "Method :" + MethodBase.GetCurrentMethod().Name + " Linenumber :" + stackLineNumber.ToString();
@@ -179,7 +179,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        stackLineNumber = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(lo_Err.StackTrace.Substring(lo_Err.StackTrace.LastIndexOf(@":line ") + 6), out stackLineNumber);
                     }
                 }
                 loLdcommon.gcErrormessage = "SP - " + lo_Err.Message + Environment.NewLine + "Method :" + MethodBase.GetCurrentMethod().Name + " Linenumber :" + stackLineNumber.ToString();
@@ -280,7 +280,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        stackLineNumber = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(lo_Err.StackTrace.Substring(lo_Err.StackTrace.LastIndexOf(@":line ") + 6), out stackLineNumber);
                     }
                 }
                 loLdcommon.gcErrormessage = "SP - " + lo_Err.Message + Environment.NewLine + "Method :" + MethodBase.GetCurrentMethod().Name + " Linenumber :" + stackLineNumber.ToString();
@@ -348,7 +348,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        stackLineNumber = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(lo_Err.StackTrace.Substring(lo_Err.StackTrace.LastIndexOf(@":line ") + 6), out stackLineNumber);
                     }
                 }
                 loLdcommon.gcErrormessage = "SP - " + lo_Err.Message + Environment.NewLine + "Method :" + MethodBase.GetCurrentMethod().Name + " Linenumber :" + stackLineNumber.ToString();
@@ -401,7 +401,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        stackLineNumber = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(lo_Err.StackTrace.Substring(lo_Err.StackTrace.LastIndexOf(@":line ") + 6), out stackLineNumber);
                     }
                 }
                 loLdcommon.gcErrormessage = "SP - " + lo_Err.Message + Environment.NewLine + "Method :" + MethodBase.GetCurrentMethod().Name + " Linenumber :" + stackLineNumber.ToString();
@@ -453,7 +453,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        stackLineNumber = Convert.ToInt32(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(lo_Err.StackTrace.Substring(lo_Err.StackTrace.LastIndexOf(@":line ") + 6), out stackLineNumber);
                     }
                 }
                 loLdcommon.gcErrormessage = "SP - " + lo_Err.Message + Environment.NewLine + "Method :" + MethodBase.GetCurrentMethod().Name + " Linenumber :" + stackLineNumber.ToString();

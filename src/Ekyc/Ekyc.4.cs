@@ -227,7 +227,7 @@ namespace Ekyc
 
                         if (System.Text.RegularExpressions.Regex.Match(loException.StackTrace, "line [1-9]").Index > 0)
                         {
-                            lnline = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 6));
+                            int.TryParse(loException.StackTrace.Substring(loException.StackTrace.LastIndexOf(":line ") + 6), out lnline);
                         }
                     }
                     catch (Exception)
@@ -411,7 +411,7 @@ namespace Ekyc
                     {
                         if (System.Text.RegularExpressions.Regex.Match(loException.StackTrace, "line [1-9]").Index > 0)
                         {
-                            lnline = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 6));
+                            int.TryParse(loException.StackTrace.Substring(loException.StackTrace.LastIndexOf(":line ") + 6), out lnline);
                         }
                     }
                     catch (Exception)

@@ -56,7 +56,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(ex.StackTrace, "(?<=:line)(.*)").Index > 0)
                     {
-                        llLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out llLineno);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error Message : " + ex.Message + Environment.NewLine + " Method Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number : " + llLineno.ToString();
@@ -117,7 +117,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(ex.StackTrace, "(?<=:line)(.*)").Index > 0)
                     {
-                        llLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out llLineno);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error Message : " + ex.Message + Environment.NewLine + " Method Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number : " + llLineno.ToString();
@@ -195,7 +195,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(ex.StackTrace, "(?<=:line)(.*)").Index > 0)
                     {
-                        llLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out llLineno);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error Message : " + ex.Message + Environment.NewLine + " Method Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number : " + llLineno.ToString();
@@ -274,7 +274,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(ex.StackTrace, "(?<=:line)(.*)").Index > 0)
                     {
-                        llLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out llLineno);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error Message : " + ex.Message + Environment.NewLine + " Method Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number : " + llLineno.ToString();
@@ -328,7 +328,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(ex.StackTrace, "(?<=:line)(.*)").Index > 0)
                     {
-                        llLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out llLineno);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error Message : " + ex.Message + Environment.NewLine + " Method Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number : " + llLineno.ToString();
@@ -378,7 +378,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(ex.StackTrace, "(?<=:line)(.*)").Index > 0)
                     {
-                        llLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out llLineno);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error Message : " + ex.Message + Environment.NewLine + " Method Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number : " + llLineno.ToString();
@@ -466,7 +466,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(ex.StackTrace, "(?<=:line)(.*)").Index > 0)
                     {
-                        llLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out llLineno);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error Message : " + ex.Message + Environment.NewLine + " Method Name : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number : " + llLineno.ToString();

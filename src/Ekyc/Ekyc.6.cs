@@ -97,7 +97,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(e1.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        StackTraceLineno = Convert.ToInt32(e1.StackTrace.Substring(e1.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(e1.StackTrace.Substring(e1.StackTrace.LastIndexOf(":line ") + 6), out StackTraceLineno);
                     }
                 }
 
@@ -233,7 +233,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(e1.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        StackTraceLineno = Convert.ToInt32(e1.StackTrace.Substring(e1.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(e1.StackTrace.Substring(e1.StackTrace.LastIndexOf(":line ") + 6), out StackTraceLineno);
                     }
                 }
 
@@ -420,7 +420,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(e1.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        StackTraceLineno = Convert.ToInt32(e1.StackTrace.Substring(e1.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(e1.StackTrace.Substring(e1.StackTrace.LastIndexOf(":line ") + 6), out StackTraceLineno);
                     }
                 }
 

@@ -143,7 +143,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(e.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
-                        _Line = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out _Line);
                     }
                 }
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
@@ -224,7 +224,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(e.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
-                        _Line = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out _Line);
                     }
                 }
                 loLdcommon.gcErrormessage = StringTable.Decode(1728) + e.Message + System.Environment.NewLine + StringTable.Decode(1775) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + _Line.ToString();
@@ -411,7 +411,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(e.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
-                        _Line = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out _Line);
                     }
                 }
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)

@@ -102,7 +102,7 @@ namespace Ekyc
                     {
                     if (Regex.Match(e.StackTrace, @"line\s\d+").Index > 0)
                         {
-                        lnLineNumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf("line", 0) + 6));
+                        int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line ") + 6), out lnLineNumber);
                         }
                     }
                 loLdcommon.gcErrormessage = "ErrorMessage:" + e.Message + Environment.NewLine + "Function:" + System.Reflection.MethodBase.GetCurrentMethod().Name + " Program:EkycDataLibrary" + " Linenumber:" + lnLineNumber.ToString();
@@ -217,7 +217,7 @@ namespace Ekyc
                     {
                     if (Regex.Match(e.StackTrace, @"line\s\d+").Index > 0)
                         {
-                        lnLineNumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf("line", 0) + 6));
+                        int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line ") + 6), out lnLineNumber);
                         }
                     }
                 loLdcommon.gcErrormessage = "ErrorMessage:" + e.Message + Environment.NewLine + "Function:" + System.Reflection.MethodBase.GetCurrentMethod().Name + " Program:EkycDataLibrary" + " Linenumber:" + lnLineNumber.ToString();
@@ -377,7 +377,7 @@ namespace Ekyc
                     {
                     if (Regex.Match(e.StackTrace, @"line\s\d+").Index > 0)
                         {
-                        lnLineNumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf("line", 0) + 6));
+                        int.TryParse(e.StackTrace.Substring(e.StackTrace.LastIndexOf(":line ") + 6), out lnLineNumber);
                         }
                     }
                 if (loLdcommon.gcConn.State == ConnectionState.Open)

@@ -347,7 +347,7 @@ namespace Ekyc
 	{
 	if (Regex.Match(loEx.StackTrace, StringTable.Decode(1704)).Index > 0)
 	{
-	lnErrorlineno = Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+	int.TryParse(loEx.StackTrace.Substring(loEx.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out lnErrorlineno);
 	}
 	}
 	if (loTrn != null)

@@ -196,7 +196,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(ex.StackTrace, "Class.vb:").Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("Class.vb:", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line ") + 6), out lnLinenumber);
                     }
                 }
                 loLdcommon.gcErrormessage = ex.Message + Environment.NewLine + " Error in:" + MethodInfo.GetCurrentMethod().Name + " So reference Row :" + lnLinenumber.ToString();

@@ -674,7 +674,7 @@ namespace Ekyc
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loEe.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        line = Convert.ToInt32(loEe.StackTrace.Substring(loEe.StackTrace.IndexOf(":line") + 6));
+                        int.TryParse(loEe.StackTrace.Substring(loEe.StackTrace.LastIndexOf(":line") + 6), out line);
                     }
                 }
                 if (loTransaction != null)

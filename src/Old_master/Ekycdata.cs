@@ -71,7 +71,7 @@ namespace Ekyc
                 if (System.Text.RegularExpressions.Regex.IsMatch(leError.StackTrace, @":line\s\d+$"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(leError.StackTrace, @":line\s\d+$").Index > 0)
-                        lnerrornumber = Convert.ToInt32(leError.StackTrace.Substring(leError.StackTrace.IndexOf(":line") + 6));
+                        int.TryParse(leError.StackTrace.Substring(leError.StackTrace.LastIndexOf(":line") + 6), out lnerrornumber);
                 }
 
                 loLdcommon.gcErrormessage = "Error - " + leError.Message + Environment.NewLine + "Method Name - " + System.Reflection.MethodBase.GetCurrentMethod().Name + ":" + lnerrornumber.ToString();
@@ -162,7 +162,7 @@ namespace Ekyc
                 if (System.Text.RegularExpressions.Regex.IsMatch(leError.StackTrace, @":line\s\d+$"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(leError.StackTrace, @":line\s\d+$").Index > 0)
-                        lnerrornumber = Convert.ToInt32(leError.StackTrace.Substring(leError.StackTrace.IndexOf(":line") + 6));
+                        int.TryParse(leError.StackTrace.Substring(leError.StackTrace.LastIndexOf(":line") + 6), out lnerrornumber);
                 }
 
                 loLdcommon.gcErrormessage = "Error - " + leError.Message + Environment.NewLine + "Method Name - " + System.Reflection.MethodBase.GetCurrentMethod().Name + ":" + lnerrornumber.ToString();
@@ -240,7 +240,7 @@ namespace Ekyc
                 if (System.Text.RegularExpressions.Regex.IsMatch(leError.StackTrace, @":line\s\d+$"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(leError.StackTrace, @":line\s\d+$").Index > 0)
-                        lnerrornumber = Convert.ToInt32(leError.StackTrace.Substring(leError.StackTrace.IndexOf(":line") + 6));
+                        int.TryParse(leError.StackTrace.Substring(leError.StackTrace.LastIndexOf(":line") + 6), out lnerrornumber);
                 }
 
                 loLdcommon.gcErrormessage = "Error - " + leError.Message + Environment.NewLine + "Method Name - " + System.Reflection.MethodBase.GetCurrentMethod().Name + ":" + lnerrornumber.ToString();
@@ -336,7 +336,7 @@ namespace Ekyc
                 if (System.Text.RegularExpressions.Regex.IsMatch(leError.StackTrace, @":line\s\d+$"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(leError.StackTrace, @":line\s\d+$").Index > 0)
-                        lnerrornumber = Convert.ToInt32(leError.StackTrace.Substring(leError.StackTrace.IndexOf(":line") + 6));
+                        int.TryParse(leError.StackTrace.Substring(leError.StackTrace.LastIndexOf(":line") + 6), out lnerrornumber);
                 }
 
                 loLdcommon.gcErrormessage = "Error - " + leError.Message + Environment.NewLine + "Method Name - " + System.Reflection.MethodBase.GetCurrentMethod().Name + ":" + lnerrornumber.ToString();
@@ -460,7 +460,7 @@ namespace Ekyc
                 if (System.Text.RegularExpressions.Regex.IsMatch(leError.StackTrace, @":line\s\d+$"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(leError.StackTrace, @":line\s\d+$").Index > 0)
-                        lnerrornumber = Convert.ToInt32(leError.StackTrace.Substring(leError.StackTrace.IndexOf(":line") + 6));
+                        int.TryParse(leError.StackTrace.Substring(leError.StackTrace.LastIndexOf(":line") + 6), out lnerrornumber);
                 }
 
                 loLdcommon.gcErrormessage = "Error - " + leError.Message + Environment.NewLine + "Method Name - " + System.Reflection.MethodBase.GetCurrentMethod().Name + ":" + lnerrornumber.ToString();

@@ -175,7 +175,7 @@ namespace Ekyc
                 if (Regex.IsMatch(ex.StackTrace, StringTable.Decode(1704)))
                 {
                     if (Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
-                        linenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out linenumber);
                 }
                 loLdcommon.gcErrormessage = StringTable.Decode(1728) + ex.Message + Environment.NewLine + StringTable.Decode(1775) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + linenumber.ToString();
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, oldcString);
@@ -256,7 +256,7 @@ namespace Ekyc
                 if (Regex.IsMatch(ex.StackTrace, StringTable.Decode(1704)))
                 {
                     if (Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
-                        linenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out linenumber);
                 }
                 loLdcommon.gcErrormessage = StringTable.Decode(1728) + ex.Message + Environment.NewLine + StringTable.Decode(1775) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + linenumber.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)

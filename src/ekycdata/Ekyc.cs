@@ -356,7 +356,7 @@ namespace Ekyc
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line [0-9]+$"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line [0-9]+$").Index > 0)
-                        linenumber_Y = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line ") + 6), out linenumber_Y);
                 }
                 if (lotrans != null)
                 {

@@ -63,7 +63,7 @@ namespace Ekyc
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out lnLinenumber);
                     }
                 }
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -188,7 +188,7 @@ namespace Ekyc
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out lnLinenumber);
                     }
                 }
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -243,7 +243,7 @@ namespace Ekyc
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out lnLinenumber);
                     }
                 }
                 loLdcommon.gcErrormessage = StringTable.Decode(1728) + ex.Message + Environment.NewLine + StringTable.Decode(1775) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + Convert.ToString(lnLinenumber);
@@ -310,7 +310,7 @@ namespace Ekyc
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out lnLinenumber);
                     }
                 }
                 loLdcommon.gcErrormessage = StringTable.Decode(1728) + ex.Message + Environment.NewLine + StringTable.Decode(1775) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + Convert.ToString(lnLinenumber);

@@ -107,7 +107,7 @@ namespace Ekyc
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loErr.StackTrace, ":line \\d+$").Index > 0)
                     {
-                        liLinenumber = Convert.ToInt32(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf("line", 0) + 6));
+                        int.TryParse(loErr.StackTrace.Substring(loErr.StackTrace.LastIndexOf(":line ") + 6), out liLinenumber);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + loErr.Message + System.Environment.NewLine + "Method Name:" + System.Reflection.MethodBase.GetCurrentMethod().Name + " , Linenumber:" + liLinenumber.ToString();

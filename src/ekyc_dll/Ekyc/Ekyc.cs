@@ -171,7 +171,7 @@ namespace Ekyc
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
-                        PointunderCatch = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Decode(1715), 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out PointunderCatch);
                     }
                 }
 

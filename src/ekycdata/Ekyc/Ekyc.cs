@@ -155,7 +155,7 @@ namespace Ekyc
                     if (System.Text.RegularExpressions.Regex.Match(lo_e.StackTrace, @"line\s\d+").Index > 0)
                     {
                         //Get Line number
-                        iRowNumber = Convert.ToInt32(lo_e.StackTrace.Substring(lo_e.StackTrace.IndexOf("line", 0) + 6));
+                        int.TryParse(lo_e.StackTrace.Substring(lo_e.StackTrace.LastIndexOf(":line ") + 6), out iRowNumber);
                     }
                 }
 
@@ -371,7 +371,7 @@ namespace Ekyc
                     if (System.Text.RegularExpressions.Regex.Match(lo_e.StackTrace, @"line\s\d+").Index > 0)
                     {
                         //Get Line number
-                        iRowNumber = Convert.ToInt32(lo_e.StackTrace.Substring(lo_e.StackTrace.IndexOf("line", 0) + 6));
+                        int.TryParse(lo_e.StackTrace.Substring(lo_e.StackTrace.LastIndexOf(":line ") + 6), out iRowNumber);
                     }
                 }
 

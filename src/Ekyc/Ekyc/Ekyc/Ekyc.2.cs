@@ -215,7 +215,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        int.TryParse(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6), @"^\d+").Value, out lnLineno);
+                        int.TryParse(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6), @"^\d+").Value, out lnLineno);
                     }
                 }
                 if (loLdcommon.gcConn.State == ConnectionState.Open) //To close connection after process completion

@@ -110,7 +110,7 @@ namespace Ekyc
                 if (Regex.IsMatch(ex.StackTrace, ":line \\d+$"))
                 {
                     if (Regex.Match(ex.StackTrace, ":line \\d+$").Index > 0)
-                        lnIndex_Start = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out lnIndex_Start);
                 }
                 loLdcommon.gcErrormessage = "Error  : " + ex.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + ", Error at Line No : " + lnIndex_Start.ToString();
                 if (loOrTransaction != null && loOrTransaction.Connection != null)
@@ -205,7 +205,7 @@ namespace Ekyc
                 if (Regex.IsMatch(ex.StackTrace, ":line \\d+$"))
                 {
                     if (Regex.Match(ex.StackTrace, ":line \\d+$").Index > 0)
-                        lnIndex_Start = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out lnIndex_Start);
                 }
                 loLdcommon.gcErrormessage = "Error  : " + ex.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + ", Error at Line No : " + lnIndex_Start.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -322,7 +322,7 @@ namespace Ekyc
                 if (Regex.IsMatch(ex.StackTrace, ":line \\d+$"))
                 {
                     if (Regex.Match(ex.StackTrace, ":line \\d+$").Index > 0)
-                        lnIndex_Start = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out lnIndex_Start);
                 }
                 loLdcommon.gcErrormessage = "Error  : " + ex.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + ", Error at Line No : " + lnIndex_Start.ToString();
 
@@ -440,7 +440,7 @@ namespace Ekyc
                 if (Regex.IsMatch(ex.StackTrace, ":line \\d+$"))
                 {
                     if (Regex.Match(ex.StackTrace, ":line \\d+$").Index > 0)
-                        lnIndex_Start = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line") + 6), out lnIndex_Start);
                 }
                 loLdcommon.gcErrormessage = "Error  : " + ex.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + ", Error at Line No : " + lnIndex_Start.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)

@@ -73,7 +73,7 @@ namespace Ekycdata
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ldException.StackTrace, @"line\s([0-9]+)").Index > 0)
                     {
-                        lnLineno = Convert.ToInt32(ldException.StackTrace.Substring(ldException.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(ldException.StackTrace.Substring(ldException.StackTrace.LastIndexOf(":line ") + 6), out lnLineno);
                     }
                 }
                 loldclasslibrary.gcErrormessage = "Error!!" + ldException.Message + Environment.NewLine + "at module " + System.Reflection.MethodBase.GetCurrentMethod().Name +

@@ -69,7 +69,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(memErr.StackTrace, @":line \d+$").Index > 0)
                     {
-                        lcErrorLine = Convert.ToString(memErr.StackTrace.Substring(memErr.StackTrace.IndexOf(@":line ", 0) + 6));
+                        lcErrorLine = Convert.ToString(memErr.StackTrace.Substring(memErr.StackTrace.LastIndexOf(@":line ") + 6));
                     }
                 }
                 loLdcommon.gcErrormessage = "828~" + memErr.Message + Environment.NewLine + " Error In Method :" + MethodBase.GetCurrentMethod().Name + " Line No :" + lcErrorLine;
@@ -384,7 +384,7 @@ namespace Ekyc
                 {
                     if (Regex.Match(memErr.StackTrace, @":line \d+$").Index > 0)
                     {
-                        lnErrorLine = Convert.ToInt32(memErr.StackTrace.Substring(memErr.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(memErr.StackTrace.Substring(memErr.StackTrace.LastIndexOf(@":line ") + 6), out lnErrorLine);
                     }
                 }
                 if (myTransaction != null)
