@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
@@ -71,8 +72,7 @@ namespace Ekyc
                         lcrun += global::App.Crypto.StringTable.Decode(36213);
                         lcrun += global::App.Crypto.StringTable.Decode(36264);
                         lcrun += global::App.Crypto.StringTable.Decode(36321);
-                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36521) + tcFormcode +
-                            global::App.Crypto.StringTable.Decode(2207);
+                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36521);
                     }
                     else
                     {
@@ -83,9 +83,9 @@ namespace Ekyc
                         lcrun += global::App.Crypto.StringTable.Decode(36264);
                         lcrun = lcrun + global::App.Crypto.StringTable.Decode(36715) + tcSendEmailotp.ToString() +
                             global::App.Crypto.StringTable.Decode(36754);
-                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36521) + tcFormcode +
-                           global::App.Crypto.StringTable.Decode(2207);
+                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36521);
                     }
+                    loCmd.Parameters.Add(new OracleParameter("formcode", tcFormcode.PadRight(10, ' ')));
                 }
                 loCmd.CommandText = lcrun;
                 loCmd.CommandType = CommandType.Text;
@@ -179,8 +179,9 @@ namespace Ekyc
                     }
                     return null;
                 }
-                lcrun = global::App.Crypto.StringTable.Decode(37067) + tcFormcode + global::App.Crypto.StringTable.Decode(2207);
+                lcrun = global::App.Crypto.StringTable.Decode(37067);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcrun, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("formcode", tcFormcode.PadRight(10, ' ')));
                 loLdcommon.moDataadapter.Fill(loDtotptime);
                 if (loDtotptime.Rows.Count > 0)
                 {
@@ -192,6 +193,10 @@ namespace Ekyc
                     {
                         lcErrorMessages += global::App.Crypto.StringTable.Decode(37386);
                     }
+                }
+                else
+                {
+                    lcErrorMessages += global::App.Crypto.StringTable.Decode(37314) + global::App.Crypto.StringTable.Decode(37386);
                 }
                 if (!string.IsNullOrWhiteSpace(lcErrorMessages))
                 {
@@ -209,7 +214,8 @@ namespace Ekyc
                 if (tnAngleselection == 2)
                 {
                     lcrun = global::App.Crypto.StringTable.Decode(37429) + tcConfirmotp.ToString() + global::App.Crypto.StringTable.Decode(37524);
-                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(37579) + tcConfirmEmailotp.ToString() + global::App.Crypto.StringTable.Decode(37636) + tcFormcode + global::App.Crypto.StringTable.Decode(2207);
+                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(37579) + tcConfirmEmailotp.ToString() + global::App.Crypto.StringTable.Decode(37636);
+                    loCmd.Parameters.Add(new OracleParameter("formcode", tcFormcode.PadRight(10, ' ')));
                     loCmd.CommandText = lcrun;
                     loCmd.CommandType = CommandType.Text;
                     loCmd.BindByName = true;
@@ -296,6 +302,7 @@ namespace Ekyc
         {
             string lcrun = string.Empty;
             DataTable loDT = new DataTable();
+            List<OracleParameter> loParameters = new List<OracleParameter>();
             if (loLdcommon.gcConn.State != ConnectionState.Open)
             {
                 loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1);
@@ -344,27 +351,32 @@ namespace Ekyc
                             lcrun += global::App.Crypto.StringTable.Decode(41913);
                             if (!string.IsNullOrEmpty(tcFormcode))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42020) + tcFormcode + global::App.Crypto.StringTable.Decode(2207);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42020);
+                                loParameters.Add(new OracleParameter("formcode", tcFormcode.PadRight(10, ' ')));
                             }
                             if (!string.IsNullOrEmpty(tcUserid))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095) + tcUserid + global::App.Crypto.StringTable.Decode(2207);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095);
+                                loParameters.Add(new OracleParameter("userid", tcUserid));
                             }
                             if (!string.IsNullOrEmpty(tcCurrentstage))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42178) + tcCurrentstage;
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42178);
+                                loParameters.Add(new OracleParameter("currentstage", tcCurrentstage));
                             }
                             if (!string.IsNullOrEmpty(tcClientstatus))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42259) + tcClientstatus.Replace(global::App.Crypto.StringTable.Decode(32872), global::App.Crypto.StringTable.Decode(7447)) +
-                                    global::App.Crypto.StringTable.Decode(7501);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42259);
+                                loParameters.Add(new OracleParameter("clientstatus", tcClientstatus));
                             }
                             if (!string.IsNullOrEmpty(tdStartequestdate))
                             {
                                 if (!string.IsNullOrEmpty(tdEndrequestdate))
                                 {
-                                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(42350) + tdStartequestdate.ToString().Trim() + global::App.Crypto.StringTable.Decode(42540);
-                                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(42573) + tdEndrequestdate.ToString().Trim() + global::App.Crypto.StringTable.Decode(42540);
+                                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(42350);
+                                    loParameters.Add(new OracleParameter("startdate", tdStartequestdate.ToString().Trim()));
+                                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(42573);
+                                    loParameters.Add(new OracleParameter("enddate", tdEndrequestdate.ToString().Trim()));
                                 }
                             }
                             if (tcpendingtoacopen.ToString().Trim() == global::App.Crypto.StringTable.Decode(8363))
@@ -374,7 +386,8 @@ namespace Ekyc
                             }
                             if (!string.IsNullOrEmpty(tcFirmnumber))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985) + tcFirmnumber + global::App.Crypto.StringTable.Decode(2207);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985);
+                                loParameters.Add(new OracleParameter("firmnumber", tcFirmnumber));
                             }
                             break;
                         case 2:
@@ -383,11 +396,13 @@ namespace Ekyc
                             lcrun += global::App.Crypto.StringTable.Decode(43186);
                             if (!string.IsNullOrEmpty(tcUserid))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095) + tcUserid + global::App.Crypto.StringTable.Decode(2207);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095);
+                                loParameters.Add(new OracleParameter("userid", tcUserid));
                             }
                             if (!string.IsNullOrEmpty(tcClientstatus))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265) + tcClientstatus + global::App.Crypto.StringTable.Decode(2207);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265);
+                                loParameters.Add(new OracleParameter("clientstatus", tcClientstatus));
                             }
                             if (tcpendingtoacopen.ToString().Trim() == global::App.Crypto.StringTable.Decode(8363))
                             {
@@ -396,7 +411,8 @@ namespace Ekyc
                             }
                             if (!string.IsNullOrEmpty(tcFirmnumber))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985) + tcFirmnumber + global::App.Crypto.StringTable.Decode(2207);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985);
+                                loParameters.Add(new OracleParameter("firmnumber", tcFirmnumber));
                             }
                             break;
                         case 3:
@@ -405,11 +421,13 @@ namespace Ekyc
                             lcrun += global::App.Crypto.StringTable.Decode(43186);
                             if (!string.IsNullOrEmpty(tcUserid))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095) + tcUserid + global::App.Crypto.StringTable.Decode(2207);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095);
+                                loParameters.Add(new OracleParameter("userid", tcUserid));
                             }
                             if (!string.IsNullOrEmpty(tcClientstatus))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265) + tcClientstatus + global::App.Crypto.StringTable.Decode(2207);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265);
+                                loParameters.Add(new OracleParameter("clientstatus", tcClientstatus));
                             }
                             if (tcpendingtoacopen.ToString().Trim() == global::App.Crypto.StringTable.Decode(8363))
                             {
@@ -418,11 +436,13 @@ namespace Ekyc
                             }
                             if (!string.IsNullOrEmpty(tcFirmnumber))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985) + tcFirmnumber + global::App.Crypto.StringTable.Decode(2207);
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985);
+                                loParameters.Add(new OracleParameter("firmnumber", tcFirmnumber));
                             }
                             if (!string.IsNullOrEmpty(tcCurrentstage))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42178) + tcCurrentstage;
+                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42178);
+                                loParameters.Add(new OracleParameter("currentstage", tcCurrentstage));
                             }
                             lcrun += global::App.Crypto.StringTable.Decode(43546);
                             break;                
@@ -431,6 +451,8 @@ namespace Ekyc
                     }              
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcrun, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                loLdcommon.moDataadapter.SelectCommand.Parameters.AddRange(loParameters.ToArray());
                 loLdcommon.moDataadapter.Fill(loDT);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {

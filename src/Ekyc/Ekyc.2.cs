@@ -235,9 +235,9 @@ namespace Ekyc
         OracleCommand loInsert = loLdcommon.gcConn.CreateCommand();
         loTransaction = loLdcommon.gcConn.BeginTransaction();
         loInsert.Transaction = loTransaction;
+        lcSqlcmd = "";
         if (tnAngleselection == 2)
         {
-          lcSqlcmd = "";
           lcSqlcmd = lcSqlcmd + StringTable.Decode(34498);
           lcSqlcmd = lcSqlcmd + StringTable.Decode(34565) + tcFormcode.Replace("'", "''") + StringTable.Decode(1114);
           lcSqlcmd = lcSqlcmd + StringTable.Decode(34646) + tnDcoumentid.ToString();
@@ -337,6 +337,7 @@ namespace Ekyc
         OracleCommand loInsert = loLdcommon.gcConn.CreateCommand();
         loTransaction = loLdcommon.gcConn.BeginTransaction();
         loInsert.Transaction = loTransaction;
+        lcSqlcmd = "";
         if (tnAngleselection == 2)
         {
           lcSqlcmd = StringTable.Decode(35921) + tcUsername.Replace("'", "''") + StringTable.Decode(1114);

@@ -80,6 +80,10 @@ namespace Ekyc.Tests
             Assert.Equal("Error at Server Script : Mobile OTP mismatch~Email OTP mismatch", lo.gcErrormessage);
 
             lo = Db.Open();
+            Assert.Null(new Ekyc().Confirmotp(lo, 2, "N" + u, 123456, 654321));
+            Assert.Equal("Error at Server Script : Mobile OTP mismatch~Email OTP mismatch", lo.gcErrormessage);
+
+            lo = Db.Open();
             Assert.Null(new Ekyc().Updateotp(lo, 2, "", 1, 1));
             Assert.Equal("Error at Server Script : Form code is blank", lo.gcErrormessage);
         }
@@ -107,6 +111,10 @@ namespace Ekyc.Tests
 
             DataTable pending = new Ekyc().getEkycloginDetails(Db.Open(), 2, 1, "U" + u, "", "", "", "", "Y", "", firm);
             Assert.Equal(new[] { "FIRST" }, Db.Column(pending, "CLIENT_NAME"));
+
+            Db.Run("update ekyclogin set assigneduser = :usr where ekyclogin_no = :u || '3'", "u", u, "usr", "D'" + u);
+            DataTable quoted = new Ekyc().getEkycloginDetails(Db.Open(), 2, 1, "D'" + u, "S", "", "", "", "", "", firm);
+            Assert.Equal(new[] { "THIRD" }, Db.Column(quoted, "CLIENT_NAME"));
 
             DataTable count = new Ekyc().getEkycloginDetails(Db.Open(), 2, 2, "", "S", "", "", "", "", "", firm);
             Assert.Equal("1", count.Rows[0]["APPLICATIONS"].ToString());

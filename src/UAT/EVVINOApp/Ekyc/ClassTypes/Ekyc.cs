@@ -234,6 +234,7 @@ namespace Ekyc
                         if (string.IsNullOrWhiteSpace(tcClientname))
                         {
                             lccheckValid += "Enter Clientname" + "~";
+                            tcClientname = string.Empty;
                         }
                         string station = string.Empty;
                         station = checkspecialchar(tcClientname.Trim(), "");
@@ -329,6 +330,7 @@ namespace Ekyc
                 OracleCommand loComm = loLdcommon.gcConn.CreateCommand();
                 myTransaction = loLdcommon.gcConn.BeginTransaction();
                 loComm.Transaction = myTransaction;
+                lcsql = "";
                 if (tnAngleselection == 2 && tnOption == 1)
                 {
                     if (Msg == "Y")
