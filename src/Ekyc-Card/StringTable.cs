@@ -103,7 +103,7 @@ namespace App.Crypto
             { 166655, " WHERE nvl(c.deleted, 'N') = 'N'" },
             { 166764, " AND c.clientcode IS NOT NULL" },
             { 166857, " AND nvl(c.status, 'A') <> 'C'" },
-            { 166972, " AND c.firmnumber=" },
+            { 166972, " AND c.firmnumber = :firmnumber" },
             { 167035, " AND c.clientname IS NOT NULL" },
             { 167167, " AND length(trim(c.clientcode)) > 0" },
             { 167276, " AND" },
@@ -135,7 +135,7 @@ namespace App.Crypto
             { 169735, ", c.mobilenumber" },
             { 169796, " FROM ccmclientmaster c" },
             { 169863, " FROM ekycclientmaster c" },
-            { 169912, " WHERE nvl(c.deleted, 'N') = 'N' AND c.firmnumber=" },
+            { 169912, " WHERE nvl(c.deleted, 'N') = 'N' AND c.firmnumber = :firmnumber" },
             { 170073, " UNION" },
             { 170096, " SELECT e.clientcode, e.clientname," },
             { 170185, " e.terminalnumber, e.firmnumber," },
@@ -646,7 +646,7 @@ namespace App.Crypto
             { 151053, " AND h.helptopic IS NOT NULL" },
             { 151130, " AND h.helptext IS NOT NULL" },
             { 151217, " AND h.firmnumber = '" },
-            { 151292, " AND h.helpcode = '" },
+            { 151292, " AND h.helpcode = :helpcode" },
             { 151361, " ORDER BY h.helporder, h.helpcode" },
 
             // checkDuplicateDPid

@@ -435,7 +435,7 @@ namespace Ekyc
             }
             try
             {
-                lcSqlstr = "Select Cast(Row_Number()over(order by STATE) as int) as SrNo,state as statename,cast(STATE as int) as statecode from statelist  ";
+                lcSqlstr = "Select Cast(Row_Number()over(order by STATE) as int) as SrNo,state as statename,STATE as statecode from statelist  ";
                 
                 lcSqlstr += " where STATE is not null Group by STATE";
              

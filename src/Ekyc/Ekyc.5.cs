@@ -179,7 +179,7 @@ namespace Ekyc
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSQL, loLdcommon.gcConn);
                 if ((!String.IsNullOrEmpty(tcResidualcode)))
                 {
-                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("residualcode", tcResidualcode.Trim()));
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("residualcode", tcResidualcode.Trim().ToUpper()));
                 }
                 int i = loLdcommon.moDataadapter.Fill(ldt);
 

@@ -388,7 +388,7 @@ namespace Ekyc
                 {
                     lcSql = " SELECT IM.IFSC, NVL(IM.MICR_CODE,'') MICR_CODE, NVL(IM.BANK_CODE,'') BANK_CODE, NVL(IM.BANK,'') BANK, NVL(IM.BRANCH_FAX_NUM,'') BRANCH_FAX, NVL(IM.BRANCH_NAME,'') BRANCH_NAME ";
                     lcSql += " FROM ifsc_master IM ";
-                    lcSql += " WHERE SYSDATE BETWEEN NVL(IM.effective_from,SYSDATE) AND SYSDATE ";
+                    lcSql += " WHERE SYSDATE BETWEEN NVL(IM.effective_from,SYSDATE) AND NVL(IM.effective_to,SYSDATE) ";
                     if (!string.IsNullOrWhiteSpace(tcIfSCcode))
                     {
                         lcSql = lcSql + " AND IM.ifsc = :tcIfSCcode";
@@ -402,7 +402,7 @@ namespace Ekyc
                     lcSql = " WITH x ";
                     lcSql += " AS(SELECT * ";
                     lcSql += " FROM ifsc_master IM ";
-                    lcSql += " WHERE SYSDATE BETWEEN NVL(IM.effective_from,SYSDATE) AND SYSDATE) ";
+                    lcSql += " WHERE SYSDATE BETWEEN NVL(IM.effective_from,SYSDATE) AND NVL(IM.effective_to,SYSDATE)) ";
                     lcSql += " SELECT ifsc_master.IFSC, ifsc_master.BRANCH_FAX_NUM BRANCH_FAX, ifsc_master.BRANCH_NAME, ifsc_master.BRANCH_STATE, ifsc_master.MICR_CODE, ifsc_master.BANK_CODE, ifsc_master.BANK, ifsc_master.AC_NEFT_OPERATION_DT, ifsc_master.AC_RTGS_OPERATION_DT, ifsc_master.AC_IMPS_OPERATION_DT, ";
                     lcSql += " ifsc_master.AC_UPI_OPERATION_DT, ifsc_master.NEFT,ifsc_master.RTGS,ifsc_master.IMPS,ifsc_master.UPI,ifsc_master.EFFECTIVE_FROM,ifsc_master.EFFECTIVE_TO, ctrl_read_cts_bankdetails.INSTITUTION_CODE CTRL_INSTITUTION_CODE ";
                     lcSql += " FROM ifsc_master ";
@@ -410,7 +410,7 @@ namespace Ekyc
                     lcSql += " FROM ctrl_read_cts_bankdetails CTS ";
                     lcSql += " INNER JOIN x IM ON trim(IM.MICR_CODE) = lpad(trim(CTS.INSTITUTION_CODE),9,'0') ";
                     lcSql = lcSql + " WHERE CTS.DIRECTION_CODE" + lccc + "N' AND lpad(trim(CTS.INSTITUTION_CODE),9,'0') <> '000000000' GROUP BY IM.ifsc) ctrl_read_cts_bankdetails ON ifsc_master.ifsc = ctrl_read_cts_bankdetails.ifsc ";
-                    lcSql += " WHERE SYSDATE BETWEEN NVL(ifsc_master.effective_from,SYSDATE) AND SYSDATE ";
+                    lcSql += " WHERE SYSDATE BETWEEN NVL(ifsc_master.effective_from,SYSDATE) AND NVL(ifsc_master.effective_to,SYSDATE) ";
                     if (!string.IsNullOrWhiteSpace(tcIfSCcode))
                     {
                         lcSql = lcSql + " AND ifsc_master.ifsc = :tcIfSCcode";

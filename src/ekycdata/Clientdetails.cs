@@ -95,7 +95,7 @@ namespace Ekycdata
                     lcSql = lcSql + StringTable.Decode(166764);
                 }
                 lcSql = lcSql + StringTable.Decode(166857);
-                lcSql = lcSql + StringTable.Decode(166972) + tcfirmnumber;
+                lcSql = lcSql + StringTable.Decode(166972);
                 lcSql = lcSql + StringTable.Decode(167035);
                 lcSql = lcSql + StringTable.Decode(167167);
                 lcSql = lcSql + StringTable.Decode(167276) + lccondition;
@@ -118,7 +118,7 @@ namespace Ekycdata
                     lcSql = lcSql + StringTable.Decode(168620);
                     lcSql = lcSql + StringTable.Decode(168681);
                     lcSql = lcSql + StringTable.Decode(168762);
-                    lcSql = lcSql + " and  firmnumber=" + tcfirmnumber;
+                    lcSql = lcSql + " and  firmnumber=:ccmfirmnumber";
                     lcSql = lcSql + StringTable.Decode(168914);
                     lcSql = lcSql + StringTable.Decode(169066);
                     if (!string.IsNullOrEmpty(tcPannumber))
@@ -133,10 +133,20 @@ namespace Ekycdata
                     {
                         lcSql = lcSql + StringTable.Decode(169344) + tcEmailaddress.Replace("'", "''") + StringTable.Decode(1114);
                     }
+                    if (!string.IsNullOrEmpty(tcEmailcc))
+                    {
+                        lcSql = lcSql + " and emailccaddress='" + tcEmailcc.Replace("'", "''") + "'";
+                    }
                 }
 
                 WriteToErrorLog(MethodBase.GetCurrentMethod().Name, "", loldCommon.gcErrormessage, loldCommon.gcFirmnumber, lcSql, loldCommon);
                 gldaSelect = new OracleDataAdapter(lcSql, loldCommon.gcConn);
+                gldaSelect.SelectCommand.BindByName = true;
+                gldaSelect.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", tcfirmnumber));
+                if (tbccmsoftware)
+                {
+                    gldaSelect.SelectCommand.Parameters.Add(new OracleParameter("ccmfirmnumber", tcfirmnumber));
+                }
                 gldaSelect.Fill(dt);
                 if (dt.Rows.Count == 0)
                 {
@@ -211,7 +221,7 @@ namespace Ekycdata
                 {
                     lcSql = lcSql + StringTable.Decode(169863);
                 }
-                lcSql = lcSql + StringTable.Decode(169912) + tcfirmnumber;
+                lcSql = lcSql + StringTable.Decode(169912);
                 if (!string.IsNullOrWhiteSpace(tcClientcode))
                 {
                     lcSql = lcSql + " and  clientcode='" + tcClientcode.Replace("'", "''") + "'";
@@ -228,7 +238,7 @@ namespace Ekycdata
                     lcSql = lcSql + StringTable.Decode(170262);
                     lcSql = lcSql + StringTable.Decode(170339);
                     lcSql = lcSql + StringTable.Decode(170412);
-                    lcSql = lcSql + " and  firmnumber=" + tcfirmnumber;
+                    lcSql = lcSql + " and  firmnumber=:ccmfirmnumber";
                     lcSql = lcSql + StringTable.Decode(170535);
                     if (!string.IsNullOrWhiteSpace(tcClientcode))
                     {
@@ -243,6 +253,12 @@ namespace Ekycdata
 
                 WriteToErrorLog(MethodBase.GetCurrentMethod().Name, "", loldCommon.gcErrormessage, loldCommon.gcFirmnumber, lcSql, loldCommon);
                 gldaSelect = new OracleDataAdapter(lcSql, loldCommon.gcConn);
+                gldaSelect.SelectCommand.BindByName = true;
+                gldaSelect.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", tcfirmnumber));
+                if (tbccmsoftware)
+                {
+                    gldaSelect.SelectCommand.Parameters.Add(new OracleParameter("ccmfirmnumber", tcfirmnumber));
+                }
                 gldaSelect.Fill(dt);
                 if (dt.Rows.Count == 0)
                 {

@@ -18,7 +18,7 @@ namespace Ekyc.Tests
             Db.Run(new[]
             {
                 "insert into ekycclientmaster (firmnumber, clientcode, clientname, pannumber, mobilenumber, emailaddress, terminalnumber) values (:firm, :u || '1', 'ASHA RAO', 'ABCDE1234F', '9845000001', 'asha@example.in', 'T1')",
-                "insert into ekycclientmaster (firmnumber, clientcode, clientname, pannumber, mobilenumber, emailaddress, terminalnumber) values (:firm, :u || '2', 'ASHA RAO HUF', 'ABCDE1234F', '9845000002', 'huf@example.in', 'T2')",
+                "insert into ekycclientmaster (firmnumber, clientcode, clientname, pannumber, mobilenumber, emailaddress, terminalnumber, emailccaddress) values (:firm, :u || '2', 'ASHA RAO HUF', 'ABCDE1234F', '9845000002', 'huf@example.in', 'T2', 'cc@example.in')",
                 "insert into ekycclientmaster (firmnumber, clientcode, clientname, pannumber, mobilenumber, status) values (:firm, :u || '3', 'CLOSED ONE', 'ABCDE1234F', '9845000003', 'C')",
                 "insert into ccmclientmaster (firmnumber, clientcode, clientname, pannumber, mobilenumber) values (:firm, :u || '9', 'ASHA R', 'ABCDE1234F', '9845000009')",
             }, "firm", int.Parse(firm), "u", u);
@@ -37,6 +37,7 @@ namespace Ekyc.Tests
 
             DataTable fromCcm = new Clientdetails().Ekyc_clientinformation("ABCDE1234F", "", "", "", true, Db.Open(), firm, true);
             Assert.Equal(new[] { u + "1", u + "2", u + "9" }, Db.Column(fromCcm, "CLIENTCODE").OrderBy(x => x).ToArray());
+            Assert.Equal(new[] { u + "2" }, Db.Column(new Clientdetails().Ekyc_clientinformation("", "", "", "cc@example.in", true, Db.Open(), firm, true), "CLIENTCODE"));
 
             lo = Db.Open();
             Assert.Null(new Clientdetails().Ekyc_clientinformation("", "", "nobody@example.in", "", true, lo, firm));

@@ -98,6 +98,9 @@ namespace Ekyc.Tests
 
             DataTable master = new Ekyc().getStatemasterdetails(Db.Open(), "INDIA");
             Assert.Equal(new[] { "27", "29" }, Db.Column(master, "STATECODE"));
+
+            Db.Run(new[] { "delete from statelist", "insert into statelist values ('KARNATAKA')", "insert into statelist values ('GOA')" });
+            Assert.Equal(new[] { "GOA", "KARNATAKA" }, Db.Column(new Ekyc().getStatemasterdetails(Db.Open(), "INDIA"), "STATENAME"));
         }
 
         [Fact]
@@ -132,6 +135,7 @@ namespace Ekyc.Tests
             Db.Run("update euinmst set nrioptionflag = 'Y'");
             Assert.Equal(new[] { "R01", "R02" }, Db.Column(new Ekyc().getNomineeResidualcode(Db.Open(), ""), "ISOKRARESIDUAL"));
             Assert.Equal(new[] { "R02" }, Db.Column(new Ekyc().getNomineeResidualcode(Db.Open(), "NON RESIDENT"), "ISOKRARESIDUAL"));
+            Assert.Equal(new[] { "R02" }, Db.Column(new Ekyc().getNomineeResidualcode(Db.Open(), "Non Resident"), "ISOKRARESIDUAL"));
             Assert.Equal(new[] { "NR" }, Db.Column(new Ekyc().getNomineeRelationcode(Db.Open(), "2"), "ISOKRACODE"));
 
             DataTable parameters = new Ekyc().getEkycParameter(Db.Open());

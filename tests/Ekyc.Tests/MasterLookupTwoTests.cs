@@ -66,6 +66,7 @@ namespace Ekyc.Tests
             {
                 "insert into ifsc_master (ifsc, micr_code, bank, branch_name, effective_from) values (:ifsc, :micr, 'HDFC BANK', 'MG ROAD', sysdate - 10)",
                 "insert into ifsc_master (ifsc, micr_code, bank, branch_name, effective_from) values ('HDFC1' || :u, null, 'HDFC BANK', 'LATER', sysdate + 10)",
+                "insert into ifsc_master (ifsc, micr_code, bank, branch_name, effective_from, effective_to) values ('HDFC2' || :u, null, 'HDFC BANK', 'CLOSED', sysdate - 10, sysdate - 1)",
                 "insert into ctrl_read_cts_bankdetails values (:micr, 'N')",
             }, "ifsc", ifsc, "micr", micr, "u", u);
 
@@ -82,6 +83,7 @@ namespace Ekyc.Tests
             lo = Db.Open();
             Assert.Null(new Ekyc().getNewEkycIFSCmaster(lo, "HDFC1" + u));
             Assert.Equal("IFSC is invalid or not yet updated", lo.gcErrormessage);
+            Assert.Null(new Ekyc().getNewEkycIFSCmaster(Db.Open(), "HDFC2" + u));
         }
 
         [Fact]

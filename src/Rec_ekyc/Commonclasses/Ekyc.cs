@@ -285,10 +285,14 @@ namespace Ekyc
                 lcSql = lcSql + StringTable.Decode(151217) + SqlQuote(lcFirmnumber) + StringTable.Decode(1114);
                 if (tcOption != string.Empty)
                 {
-                    lcSql = lcSql + StringTable.Decode(151292) + tcOption + StringTable.Decode(2207);
+                    lcSql = lcSql + StringTable.Decode(151292);
                 }
                 lcSql = lcSql + StringTable.Decode(151361);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
+                if (tcOption != string.Empty)
+                {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("helpcode", tcOption));
+                }
                 loLdcommon.moDataadapter.Fill(lodtHelp);
                 if (lodtHelp.Rows.Count == 0)
                 {

@@ -53,6 +53,7 @@ namespace Ekycdata
             catch (OracleException oacceptExc)
             {
                 string strReturnval = "Oracle Sql error. Code:" + oacceptExc.ErrorCode.ToString() + "Msg:" + oacceptExc.Message;
+                loldclasslibrary.gcErrormessage = strReturnval;
 
                 if (loConTran != null)
                 {
