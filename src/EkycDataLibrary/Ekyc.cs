@@ -148,7 +148,7 @@ namespace Ekyc
                 string lcfileName;
                 string lcToken = string.Empty;
                 DateTime ldToday = System.DateTime.Now;
-                lcfileName = lcurl + ldToday.ToString("yyyyMMddhhmmss") + "_KYCdownload.zip";
+                lcfileName = lcurl + ldToday.ToString("yyyyMMddHHmmss") + "_KYCdownload.zip";
                 dtDigiodetails = getDigiodetails(loLdcommon, string.IsNullOrWhiteSpace(loLdcommon.gcFirmnumber),false);
                 if (loLdcommon.gcErrormessage.Substring(0, 2) == "OK")
                    {

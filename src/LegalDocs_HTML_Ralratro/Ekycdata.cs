@@ -114,7 +114,7 @@ namespace Ekyc
                 lcRequestbody = "{";
                 lcRequestbody += "\"companyId\": \"India\",";
                 lcRequestbody += "\"documentDetails\": {";
-                lcRequestbody = lcRequestbody + "  \"documentName\": \"" + EscapeJsonValue(tcFilename) + "\",";
+                lcRequestbody = lcRequestbody + "  \"documentName\": \"" + EscapeJsonValue(lcFilename) + "\",";
                 lcRequestbody = lcRequestbody + "  \"documentContent\": \"" + EscapeJsonValue(tcFiledata) + "\",";
                 lcRequestbody += "  \"signatureCoordinates\": {";
                 lcRequestbody = lcRequestbody + "   \"llx\": \"879\",";
@@ -176,6 +176,7 @@ namespace Ekyc
                     command.Parameters.Add(new OracleParameter("responsemsg", lcResponsemsg));
                     int lnResult = command.ExecuteNonQuery();
                     transaction.Commit();
+                    loLdcommon.gcErrormessage = "OK";
                 }
                 else
                 {
@@ -186,7 +187,6 @@ namespace Ekyc
                 {
                     loLdcommon.gcConn.Close();
                 }
-                loLdcommon.gcErrormessage = "OK";
                 return lcResponsemsg;
             }
             catch (Exception ex)

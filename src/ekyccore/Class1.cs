@@ -121,7 +121,7 @@ namespace Ekyc
                 cmd.Transaction = oTrans;
                 const int iModule_Type = 99;
                 oldcString = StringTable.Decode(154191);
-                oldcString = oldcString + StringTable.Decode(154262) + gcFirmnumber + StringTable.Decode(154295) + tcClientcode + StringTable.Decode(154334) + tnEkycDocumentno.ToString() + StringTable.Decode(154369) + iModule_Type.ToString() + StringTable.Decode(154410) + filename + StringTable.Decode(154505);
+                oldcString = oldcString + StringTable.Decode(154262) + StringTable.Decode(154295) + StringTable.Decode(154334) + tnEkycDocumentno.ToString() + StringTable.Decode(154369) + iModule_Type.ToString() + StringTable.Decode(154410) + StringTable.Decode(154505);
                 oldcString += StringTable.Decode(154576);
                 oldcString += StringTable.Decode(154886);
                 oldcString += StringTable.Decode(154931);
@@ -140,12 +140,15 @@ namespace Ekyc
                 cmd.Parameters.Clear();
                 oParafile.Value = bytes;
                 cmd.Parameters.Add(oParafile);
+                cmd.Parameters.Add(new OracleParameter("firmnumber", gcFirmnumber));
+                cmd.Parameters.Add(new OracleParameter("clientcode", tcClientcode));
+                cmd.Parameters.Add(new OracleParameter("filename", filename));
                 cmd.ExecuteNonQuery();
 
                 oldcString = StringTable.Decode(153028);
-                oldcString = oldcString + StringTable.Decode(25716) + tcClientcode + StringTable.Decode(155565) + tnEkycDocumentno.ToString() + StringTable.Decode(155596) + tcDocumentID + StringTable.Decode(155637);
-                oldcString = oldcString + StringTable.Decode(2207) + sDataPath + StringTable.Decode(155684);
-                oldcString = oldcString + StringTable.Decode(155777) + sSourceFolder + StringTable.Decode(155842) + sFilename + StringTable.Decode(155905);
+                oldcString = oldcString + StringTable.Decode(155565) + tnEkycDocumentno.ToString() + StringTable.Decode(155596) + StringTable.Decode(155637);
+                oldcString = oldcString + StringTable.Decode(155684);
+                oldcString = oldcString + StringTable.Decode(155777) + StringTable.Decode(155842) + StringTable.Decode(155905);
                 oldcString += StringTable.Decode(156043);
                 oldcString += StringTable.Decode(153292);
                 oldcString += StringTable.Decode(17784);
@@ -155,8 +158,13 @@ namespace Ekyc
                 oldcString += StringTable.Decode(33870);
                 oldcString += StringTable.Decode(156472);
                 oldcString += StringTable.Decode(27376);
-                oldcString = oldcString + StringTable.Decode(27407) + tcClientcode + StringTable.Decode(97116) + tnEkycDocumentno.ToString() + StringTable.Decode(156784);
+                oldcString += StringTable.Decode(156784);
                 cmd.Parameters.Clear();
+                cmd.Parameters.Add(new OracleParameter("clientcode", tcClientcode));
+                cmd.Parameters.Add(new OracleParameter("documentid", tcDocumentID));
+                cmd.Parameters.Add(new OracleParameter("datapath", sDataPath));
+                cmd.Parameters.Add(new OracleParameter("sourcefolder", sSourceFolder));
+                cmd.Parameters.Add(new OracleParameter("filename", sFilename));
                 cmd.CommandText = oldcString;
                 cmd.CommandType = CommandType.Text;
                 cmd.BindByName = true;
@@ -212,23 +220,28 @@ namespace Ekyc
                 #region
                 if (tnAngleselection == 1)
                 {
-                    oldcString = StringTable.Decode(157036) + tcClientcode + StringTable.Decode(6950);
-                    oldcString = oldcString + StringTable.Decode(157170) + loLdcommon.gcFirmnumber + StringTable.Decode(1114);
-                    oldcString = oldcString + StringTable.Decode(157231) + tcDpcode + StringTable.Decode(157294) + tcDpid + StringTable.Decode(157355);
+                    oldcString = StringTable.Decode(157036);
+                    oldcString = oldcString + StringTable.Decode(157170);
+                    oldcString = oldcString + StringTable.Decode(157231) + StringTable.Decode(157294);
                 }
                 else
                 {
                     oldcString = StringTable.Decode(157376);
-                    oldcString = oldcString + StringTable.Decode(157646) + tcClientcode + StringTable.Decode(1114);
-                    oldcString = oldcString + StringTable.Decode(157725) + loLdcommon.gcFirmnumber + StringTable.Decode(1114);
+                    oldcString = oldcString + StringTable.Decode(157646);
+                    oldcString = oldcString + StringTable.Decode(157725);
                     oldcString += StringTable.Decode(157806);
                     oldcString += StringTable.Decode(157950);
-                    oldcString = oldcString + StringTable.Decode(158126) + tcDpcode + StringTable.Decode(158213) + tcDpid + StringTable.Decode(157355);
+                    oldcString = oldcString + StringTable.Decode(158126) + StringTable.Decode(158213);
                 }
                 #endregion
 
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(oldcString, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("clientcode", tnAngleselection == 1 ? tcClientcode : tcClientcode.PadRight(10, ' ')));
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("dpcode", tcDpcode));
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("dpid", tcDpid));
                 DataTable dtBarcodeinfo = new DataTable();
                 loLdcommon.moDataadapter.Fill(dtBarcodeinfo);
                 string tcResult = string.Empty;
