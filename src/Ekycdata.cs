@@ -152,9 +152,9 @@ namespace Ekyc
                     J7 += "                Nvl(p.valuecheckstatus, 0)                     valuecheckstatus, ";
                     J7 += "                Nvl(p.apprvstatus, 0)                          apprvstatus, ";
                     J7 += "                m.authappstatus, ";
-                    J7 += "                0                                              poatype, ";
+                    J7 += "                m.poatype, ";
                     J7 += "                p.percentageholding, ";
-                    J7 += "                '                   '                          poaname, ";
+                    J7 += "                m.poaname, ";
                     J7 += "                p.mholdingtype, ";
                     J7 += "                Sum(Nvl(proedit, Nvl(p.percentageholding, 0))) newpercentageholding, ";
                     J7 += "                CASE ";

@@ -63,7 +63,7 @@ namespace Ekyc
                 { if (!string.IsNullOrWhiteSpace(tcNomineeaddress3)) { if (tcNomineeaddress2.ToUpper().Trim() == tcNomineeaddress3.ToUpper().Trim()) { lcErrormsg = lcErrormsg + "~" + "Nominee address2 cant be same as Nominee address3"; } } }
                 if (!string.IsNullOrWhiteSpace(tcNomineeaddress1) && !string.IsNullOrWhiteSpace(tcNomineeaddress3))
                 { if (tcNomineeaddress1.ToUpper().Trim() == tcNomineeaddress3.ToUpper().Trim()) { lcErrormsg = lcErrormsg + "~" + "Nominee address1 cant be same as Nominee address3"; } }
-                if ((tcNomineeaddress1.ToUpper().Trim().Length + (tcNomineeaddress2 ?? "").ToUpper().Trim().Length + (tcNomineeaddress3 ?? "").ToUpper().Trim().Length) < 3 || (tcNomineeaddress1.ToUpper().Trim().Length + (tcNomineeaddress2 ?? "").ToUpper().Trim().Length + (tcNomineeaddress3 ?? "").ToUpper().Trim().Length) > 255) { lcErrormsg = lcErrormsg + "~" + "Address should consist atleast 3 Alphabetical characters. Total length should be less than 255"; }
+                if (((tcNomineeaddress1 ?? "").ToUpper().Trim().Length + (tcNomineeaddress2 ?? "").ToUpper().Trim().Length + (tcNomineeaddress3 ?? "").ToUpper().Trim().Length) < 3 || ((tcNomineeaddress1 ?? "").ToUpper().Trim().Length + (tcNomineeaddress2 ?? "").ToUpper().Trim().Length + (tcNomineeaddress3 ?? "").ToUpper().Trim().Length) > 255) { lcErrormsg = lcErrormsg + "~" + "Address should consist atleast 3 Alphabetical characters. Total length should be less than 255"; }
                 if ((!string.IsNullOrWhiteSpace(tcNomineeaddress1) && tcNomineeaddress1.All(char.IsDigit)) || (!string.IsNullOrWhiteSpace(tcNomineeaddress2) && tcNomineeaddress2.All(char.IsDigit)) || (!string.IsNullOrWhiteSpace(tcNomineeaddress3) && tcNomineeaddress3.All(char.IsDigit)))
                 { lcErrormsg = lcErrormsg + "~" + "Address numeric validation is failed. Address atleast should have one alphabetical character"; }
                 if (string.IsNullOrWhiteSpace(tcNomineecity)) { lcErrormsg = lcErrormsg + "~" + "Nominee city not available in the system. Values cant be null"; }
@@ -71,7 +71,7 @@ namespace Ekyc
                 if (string.IsNullOrWhiteSpace(tcNomineecountry)) { lcErrormsg = lcErrormsg + "~" + "Nominee country not available in the system. Values cant be null"; }
                 loDatatable = new System.Data.DataTable();
                 lcSqlStatement = "Select Rownum As Id,Zipcode from (";
-                lcSqlStatement += "Select Zipcode from Icpostalcodes Where upper(Trim(Country)) = upper(Trim('" + EscapeSqlLiteral(tcNomineecountry.PadRight(50, ' ').ToUpper()) + "'))";
+                lcSqlStatement += "Select Zipcode from Icpostalcodes Where upper(Trim(Country)) = upper(Trim('" + EscapeSqlLiteral((tcNomineecountry ?? "").PadRight(50, ' ').ToUpper()) + "'))";
                 lcSqlStatement += ") where rownum=1";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                 int ret1 = loLdcommon.moDataadapter.Fill(loDatatable);
@@ -84,7 +84,7 @@ namespace Ekyc
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
                 int ret2 = loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid State for Nominee"; }
-                if (tcNomineecountry.Trim().ToUpper() == "INDIA")
+                if ((tcNomineecountry ?? "").Trim().ToUpper() == "INDIA")
                 {
                     if ((tcNomineepin.ToString().Length != 6) || (tcNomineepin.ToString().Replace("?", "").Length == 0))
                     { lcErrormsg = lcErrormsg + "~" + "Pin code cant be invalid for India"; }
@@ -250,13 +250,13 @@ namespace Ekyc
                 #region
                 oTransaction = loLdcommon.gcConn.BeginTransaction();
                 oAdcmd.Transaction = oTransaction;
+                lcSqlStatement = "";
                 if (tnAngleselection == 2)
                 {
                     string lcFieldend = StringTable.Decode(92613);
                     string lcValuestart = StringTable.Decode(97121);
                     string lcValuesep = StringTable.Decode(7447);
                     string lcValueend = StringTable.Decode(97116);
-                    lcSqlStatement = "";
                     lcSqlStatement += StringTable.Decode(92151);
                     lcSqlStatement = lcSqlStatement + StringTable.Decode(17676) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(92226) + tnNomineeno.ToString() + StringTable.Decode(92257);
                     lcSqlStatement += StringTable.Decode(92316);

@@ -138,13 +138,13 @@ namespace Ekyc
                 }
 
                 lcErrormsg = string.Empty;
-                lcErrormsg = checkspecialchar(tcFatherspousename.Trim(), "");
+                lcErrormsg = checkspecialchar((tcFatherspousename ?? "").Trim(), "");
                 if (!string.IsNullOrWhiteSpace(lcErrormsg))
                 {
                     lcCondition = lcCondition + "~" + lcErrormsg;
                 }
                 lcErrormsg = string.Empty;
-                lcErrormsg = checkspecialchar(tcMothersname.Trim(), "");
+                lcErrormsg = checkspecialchar((tcMothersname ?? "").Trim(), "");
                 if (!string.IsNullOrWhiteSpace(lcErrormsg))
                 {
                     lcCondition = lcCondition + "~" + lcErrormsg;
@@ -269,9 +269,9 @@ namespace Ekyc
                     }
                 }
 
-                if (((tcCorrsaddline1.ToUpper().Trim().Length + (tcCorrsaddline2 ?? "").ToUpper().Trim().Length
+                if ((((tcCorrsaddline1 ?? "").ToUpper().Trim().Length + (tcCorrsaddline2 ?? "").ToUpper().Trim().Length
                     + (tcCorrsaddline3 ?? "").ToUpper().Trim().Length) < 3)
-                    || ((tcCorrsaddline1.ToUpper().Trim().Length + (tcCorrsaddline2 ?? "").ToUpper().Trim().Length
+                    || (((tcCorrsaddline1 ?? "").ToUpper().Trim().Length + (tcCorrsaddline2 ?? "").ToUpper().Trim().Length
                     + (tcCorrsaddline3 ?? "").ToUpper().Trim().Length) > 255))
                 {
                     lcCondition = lcCondition + "~" + "Correspondence address have to be minimum 3 and maximum 255 characters.";
@@ -297,7 +297,7 @@ namespace Ekyc
                     lcCondition = lcCondition + "~" + "Correspondence country is not received.";
                 }
 
-                if (tcCorrsaddcountry.Trim().ToUpper() == "IN")
+                if ((tcCorrsaddcountry ?? "").Trim().ToUpper() == "IN")
                 {
                     if (!string.IsNullOrWhiteSpace(tcCorrsaddstate))
                     {
@@ -343,7 +343,7 @@ namespace Ekyc
                     lcCondition = lcCondition + "~" + "Correspondence country is incorrect.";
                 }
 
-                if (tcCorrsaddcountry.Trim().ToUpper() == "IN")
+                if ((tcCorrsaddcountry ?? "").Trim().ToUpper() == "IN")
                 {
                     if ((tcCorrsaddpin.ToString().Length != 6) || (tcCorrsaddpin.ToString().Replace("0", "").Length == 0))
                     {
@@ -416,9 +416,9 @@ namespace Ekyc
                     }
                 }
 
-                if (((tcPermaddline1.ToUpper().Trim().Length + (tcPermaddline2 ?? "").ToUpper().Trim().Length
+                if ((((tcPermaddline1 ?? "").ToUpper().Trim().Length + (tcPermaddline2 ?? "").ToUpper().Trim().Length
                     + (tcPermaddline3 ?? "").ToUpper().Trim().Length) < 3)
-                    || ((tcPermaddline1.ToUpper().Trim().Length + (tcPermaddline2 ?? "").ToUpper().Trim().Length
+                    || (((tcPermaddline1 ?? "").ToUpper().Trim().Length + (tcPermaddline2 ?? "").ToUpper().Trim().Length
                     + (tcPermaddline3 ?? "").ToUpper().Trim().Length) > 255))
                 {
                     lcCondition = lcCondition + "~" + "Permanent address have to be minimum 3 and maximum 255 characters.";
@@ -443,7 +443,7 @@ namespace Ekyc
                     lcCondition = lcCondition + "~" + "Permanent country is not received.";
                 }
                 loDatatable = new System.Data.DataTable();
-                if (tcPermaddcountry.Trim().ToUpper() == "IN")
+                if ((tcPermaddcountry ?? "").Trim().ToUpper() == "IN")
                 {
                     lcSql = "select statecode from gsstatet";
                     lcSql = lcSql + " where countrycode = 'IN'";
@@ -481,7 +481,7 @@ namespace Ekyc
                     lcCondition = lcCondition + "~" + "Permanent country is incorrect.";
                 }
 
-                if (tcPermaddcountry.Trim().ToUpper() == "IN")
+                if ((tcPermaddcountry ?? "").Trim().ToUpper() == "IN")
                 {
                     if ((tcPermaddpin.ToString().Length != 6) || (tcPermaddpin.ToString().Replace("0", "").Length == 0))
                     {

@@ -269,6 +269,10 @@ namespace Ekyc
                                 lcSqlstr = lcSqlstr + StringTable.Decode(24879) + SqlText(lcAccountFacility) + StringTable.Decode(1114);
                                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                                 loLdcommon.moDataadapter.Fill(loTable);
+                                if (loTable.Rows.Count == 0)
+                                {
+                                    lcError += "~Please Enter Valid Account Facility";
+                                }
 
 
                                 if (lcAccountCategory != ("Savings") && lcAccountCategory != "Current" && lcAccountCategory != "NRE")
@@ -284,6 +288,10 @@ namespace Ekyc
                                 lcSqlstr = lcSqlstr + StringTable.Decode(25292) + SqlText(lcBranch) + StringTable.Decode(1114);
                                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                                 loLdcommon.moDataadapter.Fill(loTable);
+                                if (loTable.Rows.Count == 0)
+                                {
+                                    lcError += "~Please Enter Valid Branch";
+                                }
 
 
                                 lcErrormessage = checkspecialchar(lcBankIfsc.Trim(), StringTable.Decode(25422));

@@ -40,10 +40,10 @@ namespace Ekyc.Tests
                 "insert into docupoalog (clientcode, clienttype, documenttype, mdocumenttype, screenname, documentname, openedit, logdt) values (:client, 'USER', 'P', 'D1', 'KYC', 'PAN', 1, sysdate)",
                 "insert into poaedit (poaedit, firmnumber, clientcode, nomineeno, nomineename, apprvstatus, logdone, freezeformcode, holdingtype, mholdingtype, percentageholding) "
                     + "values (9, :firm, :client, 1, 'MEERA RAO', 0, 0, 'WEB', '27', '27', 100)",
-                "insert into poa (poaedit, firmnumber, clientcode, nomineeno, poatype, authappstatus) values (9, :firm, :client, 1, 0, 0)",
+                "insert into poa (poaedit, firmnumber, clientcode, nomineeno, poatype, authappstatus) values (9, :firm, :client, 1, 3, 0)",
                 "insert into holdtype values ('27', 'SOLE')",
                 "delete from entitytype",
-                "insert into entitytype values (0, 'EPOA', 5, 'DDPI')",
+                "insert into entitytype values (3, 'EPOA', 5, 'DDPI')",
                 "insert into entitytype values (5, 'SPOA', null, 'SPECIAL')",
             }, "firm", firm, "client", client, "form", form, "br", "B" + u);
         }
@@ -81,6 +81,8 @@ namespace Ekyc.Tests
             Assert.Equal("MEERA RAO", j7["NOMINEENAME"]);
             Assert.Equal("SOLE", j7["HOLDDESC"]);
             Assert.Equal("Y", j7["VALUECHECK_G"]);
+            Assert.Equal("DDPI", j7["DESCRIPTION"]);
+            Assert.Equal("SPECIAL", j7["TYPE"]);
 
             Assert.Empty(new Ekyc().getEkycData(Db.Open(), 2, 0, "", "", "NO" + u).Tables[1].Rows);
         }

@@ -12,6 +12,12 @@ namespace Ekyc.Tests
         public SaveSectionTests()
         {
             Db.Run("insert into ekyclogin (ekyclogin_no, client_name, firm_number) values (:f, 'ASHA RAO', 'F1')", "f", form);
+            Db.Run(new[]
+            {
+                "delete from ekycbankfacility", "delete from bankbranchmaster",
+                "insert into ekycbankfacility (code, description) values ('NET', 'NET BANKING')",
+                "insert into bankbranchmaster values ('BR1', 'MYSURU')", "insert into bankbranchmaster values ('BR2', 'MANDYA')",
+            });
         }
 
         [Fact]
@@ -87,6 +93,11 @@ namespace Ekyc.Tests
                 BankRow.Replace("50100012345678", "5010-0012").Replace("9845012345", "98450@12345")));
             Assert.Equal("204:~Account Number Should be a Numbers @", lo.gcErrormessage);
             Assert.Empty(Db.Read("select * from ekycbankdetails where formcode = :f", "f", form).Rows);
+
+            lo = Db.Open();
+            Assert.Null(new Ekyc().UpdateBankIncomeDetails(lo, 2, form, "", "", "", "N", "F", "3", 0, "", "R", "R", "", "", "BYSELF", "", "", "", "", "N", 0, 0, "", 1,
+                BankRow.Replace("~NET~", "~FAX~").Replace("BR1~", "BR9~")));
+            Assert.Equal("204:~Please Enter Valid Account Facility~Please Enter Valid Branch", lo.gcErrormessage);
 
             lo = Db.Open();
             Assert.Null(new Ekyc().UpdateBankIncomeDetails(lo, 2, "NO" + form, "", "", "", "", "", "", 0, "", "", "", "", "", "BYSELF", "", "", "", "", "", 0, 0, "", 0, ""));

@@ -120,6 +120,7 @@ namespace Ekyc
                                 }
                                 return null;
                             }
+                            lcQuery = string.Empty;
                             if (tnAngleselection == 2)
                             {
                                 lcQuery = StringTable.Decode(85596);
