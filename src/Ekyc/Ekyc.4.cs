@@ -324,18 +324,17 @@ namespace Ekyc
 
                 System.Drawing.Image i1 = System.Drawing.Image.FromFile(FileRepository1);
                 System.Drawing.Image i2 = System.Drawing.Image.FromFile(FileRepository2);
-                if (i1.Height < 200)
-                {
-                    if (i1.Width < 200)
-                    {
-                        lcString += "Image Resolution must be 200px X 200px .~";
-                    }
-                }
-
-                if (i2.Height < 200 && i2.Width < 200)
+                if (i1.Height < 200 || i1.Width < 200)
                 {
                     lcString += "Image Resolution must be 200px X 200px .~";
                 }
+
+                if (i2.Height < 200 || i2.Width < 200)
+                {
+                    lcString += "Image Resolution must be 200px X 200px .~";
+                }
+                i1.Dispose();
+                i2.Dispose();
 
                 if (!string.IsNullOrWhiteSpace(lcString))
                 {

@@ -313,7 +313,7 @@ namespace Ekyc
                 }
                 else
                 {
-                    dt = getDigiodetails(loLdcommon, tbIgnorefirm);
+                    dt = getDigiodetails(loLdcommon, tbIgnorefirm, lbCalledfromccm);
                     if (dt != null && dt.Rows.Count > 0)
                     {
                         RequestedDate = Convert.ToString(dt.Rows[0][StringTable.Decode(160226)]);
@@ -396,6 +396,7 @@ namespace Ekyc
                                 }
                             }
                         }
+                        throw;
                     }
                 }
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)

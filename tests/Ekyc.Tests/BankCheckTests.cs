@@ -56,6 +56,13 @@ namespace Ekyc.Tests
                 Assert.Null(new Ekyc().getbankresponce(lo, "99999", "HDFC0000123", "ASHA RAO", "10.1.1.1", out reference));
                 Assert.Equal("Error at Server Script : Account 99999 not found at HDFC0000123", lo.gcErrormessage);
             }
+
+            // the service is down: no reply at all
+            var down = Db.Open();
+            down.gcFirmnumber = firm;
+            string none;
+            Assert.Null(new Ekyc().getbankresponce(down, "50100012345678", "HDFC0000123", "ASHA RAO", "10.1.1.1", out none));
+            Assert.NotEqual("OK", down.gcErrormessage);
         }
 
         [Fact]
