@@ -85,7 +85,7 @@ namespace Ekyc
                             global::App.Crypto.StringTable.Decode(36754);
                         lcrun = lcrun + global::App.Crypto.StringTable.Decode(36521);
                     }
-                    loCmd.Parameters.Add(new OracleParameter("formcode", tcFormcode.PadRight(10, ' ')));
+                    AddSqlParameter(loCmd, "formcode", tcFormcode.PadRight(10, ' '));
                 }
                 loCmd.CommandText = lcrun;
                 loCmd.CommandType = CommandType.Text;
@@ -181,7 +181,7 @@ namespace Ekyc
                 }
                 lcrun = global::App.Crypto.StringTable.Decode(37067);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcrun, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("formcode", tcFormcode.PadRight(10, ' ')));
+                AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "formcode", tcFormcode.PadRight(10, ' '));
                 loLdcommon.moDataadapter.Fill(loDtotptime);
                 if (loDtotptime.Rows.Count > 0)
                 {
@@ -215,7 +215,7 @@ namespace Ekyc
                 {
                     lcrun = global::App.Crypto.StringTable.Decode(37429) + tcConfirmotp.ToString() + global::App.Crypto.StringTable.Decode(37524);
                     lcrun = lcrun + global::App.Crypto.StringTable.Decode(37579) + tcConfirmEmailotp.ToString() + global::App.Crypto.StringTable.Decode(37636);
-                    loCmd.Parameters.Add(new OracleParameter("formcode", tcFormcode.PadRight(10, ' ')));
+                    AddSqlParameter(loCmd, "formcode", tcFormcode.PadRight(10, ' '));
                     loCmd.CommandText = lcrun;
                     loCmd.CommandType = CommandType.Text;
                     loCmd.BindByName = true;

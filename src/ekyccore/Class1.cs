@@ -140,9 +140,9 @@ namespace Ekyc
                 cmd.Parameters.Clear();
                 oParafile.Value = bytes;
                 cmd.Parameters.Add(oParafile);
-                cmd.Parameters.Add(new OracleParameter("firmnumber", gcFirmnumber));
-                cmd.Parameters.Add(new OracleParameter("clientcode", tcClientcode));
-                cmd.Parameters.Add(new OracleParameter("filename", filename));
+                AddSqlParameter(cmd, "firmnumber", gcFirmnumber);
+                AddSqlParameter(cmd, "clientcode", tcClientcode);
+                AddSqlParameter(cmd, "filename", filename);
                 cmd.ExecuteNonQuery();
 
                 oldcString = StringTable.Decode(153028);
@@ -160,11 +160,11 @@ namespace Ekyc
                 oldcString += StringTable.Decode(27376);
                 oldcString += StringTable.Decode(156784);
                 cmd.Parameters.Clear();
-                cmd.Parameters.Add(new OracleParameter("clientcode", tcClientcode));
-                cmd.Parameters.Add(new OracleParameter("documentid", tcDocumentID));
-                cmd.Parameters.Add(new OracleParameter("datapath", sDataPath));
-                cmd.Parameters.Add(new OracleParameter("sourcefolder", sSourceFolder));
-                cmd.Parameters.Add(new OracleParameter("filename", sFilename));
+                AddSqlParameter(cmd, "clientcode", tcClientcode);
+                AddSqlParameter(cmd, "documentid", tcDocumentID);
+                AddSqlParameter(cmd, "datapath", sDataPath);
+                AddSqlParameter(cmd, "sourcefolder", sSourceFolder);
+                AddSqlParameter(cmd, "filename", sFilename);
                 cmd.CommandText = oldcString;
                 cmd.CommandType = CommandType.Text;
                 cmd.BindByName = true;
@@ -237,11 +237,10 @@ namespace Ekyc
 
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(oldcString, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
-                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("clientcode", tnAngleselection == 1 ? tcClientcode : tcClientcode.PadRight(10, ' ')));
-                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
-                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("dpcode", tcDpcode));
-                loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("dpid", tcDpid));
+                AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "clientcode", tnAngleselection == 1 ? tcClientcode : tcClientcode.PadRight(10, ' '));
+                AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "firmnumber", loLdcommon.gcFirmnumber);
+                AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "dpcode", tcDpcode);
+                AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "dpid", tcDpid);
                 DataTable dtBarcodeinfo = new DataTable();
                 loLdcommon.moDataadapter.Fill(dtBarcodeinfo);
                 string tcResult = string.Empty;

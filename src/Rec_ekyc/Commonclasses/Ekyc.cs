@@ -291,7 +291,7 @@ namespace Ekyc
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 if (tcOption != string.Empty)
                 {
-                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("helpcode", tcOption));
+                    AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "helpcode", tcOption);
                 }
                 loLdcommon.moDataadapter.Fill(lodtHelp);
                 if (lodtHelp.Rows.Count == 0)
