@@ -39,7 +39,7 @@ CREATE TABLE av_invalid_pan_admin (
     multiplepan VARCHAR(10)
 );
 
--- Masters: banks, DPs, introducers, schemes, states (src/Ekyc/Ekyc.3.cs)
+-- Masters: banks, DPs, introducers, schemes, states (src/Ekyc/Ekyc.Masters.cs)
 CREATE TABLE bankmaster (
     bankcode           VARCHAR(20),
     bankname           VARCHAR(100),
@@ -83,7 +83,7 @@ CREATE TABLE statelist (
     state VARCHAR(50)
 );
 
--- KRA codes and e-KYC settings (src/Ekyc/Ekyc.5.cs)
+-- KRA codes and e-KYC settings (src/Ekyc/Ekyc.KraNomineeMasters.cs)
 CREATE TABLE kracountrymaster (
     countrykey  NUMERIC(10),
     countrydesc VARCHAR(50),
@@ -129,7 +129,7 @@ CREATE TABLE ccmstatemaster (
     filler2   VARCHAR(10)
 );
 
--- Cities, statuses, proofs, nationality, codes (src/Ekyc/Ekyc/Ekyc/Ekyc.cs)
+-- Cities, statuses, proofs, nationality, codes (src/Ekyc/Ekyc.ProfileMasters.cs)
 CREATE TABLE countrymaster (
     countrycode VARCHAR(10),
     countryname VARCHAR(100)
@@ -177,7 +177,7 @@ CREATE TABLE codemaster (
     basicfield VARCHAR(500)
 );
 
--- Codes, IFSC, DP and KYC masters (src/Old_master/Ekycdata.cs, src/Eklib1.0/Ekycdata/Ekyc.cs)
+-- Codes, IFSC, DP and KYC masters (src/Ekyc/Ekyc.PersonalMasters.cs, src/Ekyc/Ekyc.NsdlPennyDrop.cs)
 CREATE TABLE individual_ekyc_codes (
     document_type   VARCHAR(1),
     short_code      VARCHAR(10),
@@ -305,7 +305,7 @@ CREATE TABLE kycmaster (
     lokra1   INTEGER
 );
 
--- Pay-in channels (getAddresstype, src/Ekycdata.cs)
+-- Pay-in channels (getAddresstype, src/Ekyc/Ekyc.EkycData.cs)
 CREATE TABLE payinchannels (
     code        VARCHAR(10),
     description VARCHAR(100),
@@ -351,7 +351,7 @@ CREATE TABLE ekycmapping (
     branch          VARCHAR(10)
 );
 
--- Applications and their family declarations (src/ekycdata/Ekyc/Ekyc.cs)
+-- Applications and their family declarations (src/Ekyc/Ekyc.FamilyContacts.cs)
 CREATE TABLE ekycform (
     firm_no       VARCHAR(10),
     pan_no        VARCHAR(10),
@@ -446,7 +446,7 @@ CREATE TABLE cdslfeesmaster (
 
 CREATE TABLE nsdlfeesmaster (LIKE cdslfeesmaster INCLUDING DEFAULTS);
 
--- e-Sign, nominee proofs, help (src/Rec_ekyc/Commonclasses/Ekyc.cs)
+-- e-Sign, nominee proofs, help (src/Ekyc/Ekyc.Lookups.cs)
 CREATE TABLE ekycesign (
     formcode    CHAR(10),
     documentid  VARCHAR(100),
@@ -581,7 +581,7 @@ CREATE TABLE ekycdpdetails (
     dpvalidflag VARCHAR(1)
 );
 
--- An application's client record and the sets read with it (getEkycData, Updateformstatus; src/Ekycdata.cs)
+-- An application's client record and the sets read with it (getEkycData, Updateformstatus; src/Ekyc/Ekyc.EkycData.cs)
 CREATE TABLE settings (
     settingheading VARCHAR(100),
     optioncode     VARCHAR(20),
@@ -1190,7 +1190,7 @@ CREATE TABLE ekycparam (
     param_value VARCHAR(300)
 );
 
--- PAN checks and face match (src/Ekyc/Ekyc.4.cs): the agency's vasLibrary settings, cities, error texts
+-- PAN checks and face match (src/Ekyc/Ekyc.PanImageCheck.cs): the agency's vasLibrary settings, cities, error texts
 CREATE TABLE agencymst (
     vaslibrarycode      VARCHAR(300),
     gccaadnumber        VARCHAR(50),
@@ -1212,7 +1212,7 @@ CREATE TABLE errortable (
     gcerrormsg VARCHAR(300)
 );
 
--- DigiLocker KYC requests: the header the caller's program writes, and the activation log (src/Ekyc/Ekyc.6.cs, src/Masters)
+-- DigiLocker KYC requests: the header the caller's program writes, and the activation log (src/Ekyc/Ekyc.PincodePanDigilocker.cs, src/Ekyc/Ekyc.DigilockerRequests.cs)
 CREATE TABLE itr3_ekyc_header (
     itr3_ekyc_header_doc_id INTEGER,
     identifier_value        VARCHAR(100),

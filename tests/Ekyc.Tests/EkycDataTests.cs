@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Ekyc.Tests
 {
-    /// <summary>Reading an application's sets and setting its status (src/Ekycdata.cs).</summary>
+    /// <summary>Reading an application's sets and setting its status (src/Ekyc/Ekyc.EkycData.cs).</summary>
     public class EkycDataTests
     {
         private readonly string u = Db.Unique(6);

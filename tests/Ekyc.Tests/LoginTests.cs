@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Ekyc.Tests
 {
-    /// <summary>Logins, OTPs, the list of applications and assigning a user (src/UAT, src/Ekyc.cs, src/Ekyc/Ekyc.2.cs).</summary>
+    /// <summary>Logins, OTPs, the list of applications and assigning a user (src/Ekyc/Ekyc.Login.cs, Ekyc.Otp.cs, Ekyc.Documents.cs).</summary>
     public class LoginTests
     {
         private readonly string u = Db.Unique(6);

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Ekyc.Tests
 {
-    /// <summary>Master look-ups of src/Ekyc/Ekyc.3.cs, src/Ekyc/Ekyc.5.cs and src/Ekyc/Ekyc/Ekyc/Ekyc.cs.</summary>
+    /// <summary>Master look-ups of src/Ekyc/Ekyc.Masters.cs, Ekyc.KraNomineeMasters.cs and Ekyc.ProfileMasters.cs.</summary>
     public class MasterLookupTests
     {
         private readonly string u = Db.Unique(6);

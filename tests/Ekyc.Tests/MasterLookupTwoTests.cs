@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Ekyc.Tests
 {
-    /// <summary>Master look-ups of src/Old_master, src/Eklib1.0, src/Ekycdata.cs, src/UAT and src/ekycdata/Ekyc.</summary>
+    /// <summary>Master look-ups of src/Ekyc/Ekyc.PersonalMasters.cs, Ekyc.NsdlPennyDrop.cs, Ekyc.EkycData.cs, Ekyc.Login.cs and Ekyc.FamilyContacts.cs.</summary>
     public class MasterLookupTwoTests
     {
         private readonly string u = Db.Unique(6);

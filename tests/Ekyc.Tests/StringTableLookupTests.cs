@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Ekyc.Tests
 {
-    /// <summary>Look-ups whose SQL is in StringTable: src/Ekyc/Ekyc.7.cs, src/Rec_ekyc, src/ekyccore.</summary>
+    /// <summary>Look-ups whose SQL is in StringTable: src/Ekyc/Ekyc.DigioBankCheck.cs, Ekyc.Lookups.cs, Ekyc.StampPdf.cs.</summary>
     public class StringTableLookupTests
     {
         private readonly string u = Db.Unique(6);
