@@ -2,8 +2,6 @@ namespace Ekyc
 {
     using App.Crypto;
     using Ldcommon;
-    using Microsoft.VisualBasic;
-    using Microsoft.VisualBasic.CompilerServices;
     using Oracle.ManagedDataAccess.Client;
     using System;
     using System.Data;
@@ -17,8 +15,7 @@ namespace Ekyc
     {
       public string UpdateKYCCheckDetails(ldclasslibrary loLdcommon, int tnAngleselection, string tcFormcode, string tcPannumber, string tcBirthdate, string tcIsUSCitizen, string tcIsKRAVerified, string tcKraresponse, string tcMobileFamily, string tcEmailFamily, string tcConsentforEsign, string tcConsentline, string tcMobileFamilypername, string tcEmailFamilypername, string tcCityofbirth, string tcAuthforInterExch, string tcEconfirmation, string tcAuthforFundSecurities)
       {
-        string Sqlstr0 = string.Empty;
-        string str2 = string.Empty;
+        string lcSql = string.Empty;
         OracleTransaction oracleTransaction = null;
         if (loLdcommon.gcConn.State != ConnectionState.Open)
         {
@@ -36,71 +33,69 @@ namespace Ekyc
         }
         try
         {
-          string str3 = string.Empty;
-          string str4 = string.Empty;
+          string lcErrormessages = string.Empty;
           DataTable loTemptable = new DataTable();
           if (string.IsNullOrWhiteSpace(tcFormcode))
           {
-            str3 = str3 + StringTable.Decode(7553);
+            lcErrormessages += StringTable.Decode(7553);
           }
           else
           {
-            Sqlstr0 = string.Empty;
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(7612)) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(2207);
-            loLdcommon.moDataadapter = new OracleDataAdapter(Sqlstr0, loLdcommon.gcConn);
-            int num1 = loLdcommon.moDataadapter.Fill(loTemptable);
+            lcSql = StringTable.Decode(7612) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(2207);
+            loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
+            loLdcommon.moDataadapter.Fill(loTemptable);
             if (loTemptable.Rows.Count == 0)
             {
-              str3 = str3 + StringTable.Decode(7735);
+              lcErrormessages += StringTable.Decode(7735);
             }
           }
           if (string.IsNullOrWhiteSpace(tcPannumber))
           {
-            str3 = str3 + StringTable.Decode(7776);
+            lcErrormessages += StringTable.Decode(7776);
           }
           else
           {
             Regex regex = new Regex(StringTable.Decode(7837));
             if (!regex.IsMatch(tcPannumber.Trim()))
             {
-              str3 = str3 + StringTable.Decode(7900);
+              lcErrormessages += StringTable.Decode(7900);
             }
           }
           if (string.IsNullOrWhiteSpace(tcBirthdate))
           {
-            str3 = str3 + StringTable.Decode(7943);
+            lcErrormessages += StringTable.Decode(7943);
           }
           if (!string.IsNullOrWhiteSpace(tcEmailFamily) && (tcEmailFamily.Trim() != StringTable.Decode(8004)) && (tcEmailFamily.Trim() != StringTable.Decode(8013)) && ((tcEmailFamily.Trim() != StringTable.Decode(8026)) && (tcEmailFamily.Trim() != StringTable.Decode(8063))))
           {
-            str3 = str3 + StringTable.Decode(8098);
+            lcErrormessages += StringTable.Decode(8098);
           }
           if (!string.IsNullOrWhiteSpace(tcMobileFamily) && (tcMobileFamily.Trim() != StringTable.Decode(8004)) && (tcMobileFamily.Trim() != StringTable.Decode(8013)) && ((tcMobileFamily.Trim() != StringTable.Decode(8026)) && (tcMobileFamily.Trim() != StringTable.Decode(8063))))
           {
-            str3 = str3 + StringTable.Decode(8145);
+            lcErrormessages += StringTable.Decode(8145);
           }
           if (!string.IsNullOrWhiteSpace(tcEmailFamily) && (tcEmailFamily.Trim() == StringTable.Decode(8194)) && string.IsNullOrWhiteSpace(tcEmailFamilypername))
           {
-            str3 = str3 + StringTable.Decode(8207);
+            lcErrormessages += StringTable.Decode(8207);
           }
           if (!string.IsNullOrWhiteSpace(tcMobileFamily) && (tcMobileFamily.Trim() == StringTable.Decode(8194)) && string.IsNullOrWhiteSpace(tcMobileFamilypername))
           {
-            str3 = str3 + StringTable.Decode(8284);
+            lcErrormessages += StringTable.Decode(8284);
           }
           if (!string.IsNullOrWhiteSpace(tcEconfirmation) && (tcEconfirmation != StringTable.Decode(8363)) && (tcEconfirmation != StringTable.Decode(8366)))
           {
-            str3 = str3 + StringTable.Decode(8369);
+            lcErrormessages += StringTable.Decode(8369);
           }
           if (!string.IsNullOrWhiteSpace(tcAuthforInterExch) && (tcAuthforInterExch != StringTable.Decode(8363)) && (tcAuthforInterExch != StringTable.Decode(8366)))
           {
-            str3 = str3 + StringTable.Decode(8426);
+            lcErrormessages += StringTable.Decode(8426);
           }
           if (!string.IsNullOrWhiteSpace(tcAuthforFundSecurities) && (tcAuthforFundSecurities != StringTable.Decode(8363)) && (tcAuthforFundSecurities != StringTable.Decode(8366)))
           {
-            str3 = str3 + StringTable.Decode(8483);
+            lcErrormessages += StringTable.Decode(8483);
           }
-          if (!string.IsNullOrWhiteSpace(str3))
+          if (!string.IsNullOrWhiteSpace(lcErrormessages))
           {
-            loLdcommon.gcErrormessage = StringTable.Decode(4323) + str3.TrimStart('~');
+            loLdcommon.gcErrormessage = StringTable.Decode(4323) + lcErrormessages.TrimStart('~');
             if (loLdcommon.gcConn.State == ConnectionState.Open)
             {
               loLdcommon.gcConn.Close();
@@ -112,43 +107,42 @@ namespace Ekyc
           loSqlcmd.Transaction = oracleTransaction;
           if (tnAngleselection == 2)
           {
-            Sqlstr0 = string.Empty;
-            Sqlstr0 = Sqlstr0 + StringTable.Decode(8580);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(8659)) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(8700);
-            Sqlstr0 = Sqlstr0 + StringTable.Decode(8759);
-            Sqlstr0 = Sqlstr0 + StringTable.Decode(8836);
-            Sqlstr0 = Sqlstr0 + StringTable.Decode(8883);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(8912)) + EscapeSqlLiteral(tcBirthdate) + StringTable.Decode(8993);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9030)) + EscapeSqlLiteral(tcPannumber) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9102)) + EscapeSqlLiteral(tcIsUSCitizen) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9167)) + EscapeSqlLiteral(tcIsKRAVerified) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9232)) + EscapeSqlLiteral(tcKraresponse) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9293)) + EscapeSqlLiteral(tcMobileFamily) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9356)) + EscapeSqlLiteral(tcEmailFamily) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9417)) + EscapeSqlLiteral(tcConsentforEsign) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9486)) + EscapeSqlLiteral(tcConsentline) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9545)) + EscapeSqlLiteral(tcMobileFamilypername) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9620)) + EscapeSqlLiteral(tcEmailFamilypername) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9693)) + EscapeSqlLiteral(tcCityofbirth) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9752)) + EscapeSqlLiteral(tcAuthforInterExch) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9819)) + EscapeSqlLiteral(tcEconfirmation) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(9882)) + EscapeSqlLiteral(tcAuthforFundSecurities) + StringTable.Decode(1114);
-            Sqlstr0 = Sqlstr0 + StringTable.Decode(9961);
-            Sqlstr0 = Sqlstr0 + StringTable.Decode(10016);
-            Sqlstr0 = Sqlstr0 + StringTable.Decode(10045);
-            Sqlstr0 = Sqlstr0 + StringTable.Decode(10313);
-            Sqlstr0 = Sqlstr0 + StringTable.Decode(10601);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(10630)) + EscapeSqlLiteral(tcBirthdate) + StringTable.Decode(10697) + EscapeSqlLiteral(tcPannumber) + StringTable.Decode(7438) + EscapeSqlLiteral(tcIsUSCitizen) + StringTable.Decode(7438) + EscapeSqlLiteral(tcIsKRAVerified) + StringTable.Decode(7447) + EscapeSqlLiteral(tcKraresponse) + StringTable.Decode(7447) + EscapeSqlLiteral(tcMobileFamily) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEmailFamily) + StringTable.Decode(7447) + EscapeSqlLiteral(tcConsentforEsign) + StringTable.Decode(9095);
-            Sqlstr0 = (Sqlstr0 + StringTable.Decode(10736)) + EscapeSqlLiteral(tcConsentline) + StringTable.Decode(7447) + EscapeSqlLiteral(tcMobileFamilypername) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEmailFamilypername) + StringTable.Decode(7447) + EscapeSqlLiteral(tcCityofbirth) + StringTable.Decode(7447) + EscapeSqlLiteral(tcAuthforInterExch) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEconfirmation) + StringTable.Decode(7447) + EscapeSqlLiteral(tcAuthforFundSecurities) + StringTable.Decode(10759);
+            lcSql = StringTable.Decode(8580);
+            lcSql += StringTable.Decode(8659) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(8700);
+            lcSql += StringTable.Decode(8759);
+            lcSql += StringTable.Decode(8836);
+            lcSql += StringTable.Decode(8883);
+            lcSql += StringTable.Decode(8912) + EscapeSqlLiteral(tcBirthdate) + StringTable.Decode(8993);
+            lcSql += StringTable.Decode(9030) + EscapeSqlLiteral(tcPannumber) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9102) + EscapeSqlLiteral(tcIsUSCitizen) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9167) + EscapeSqlLiteral(tcIsKRAVerified) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9232) + EscapeSqlLiteral(tcKraresponse) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9293) + EscapeSqlLiteral(tcMobileFamily) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9356) + EscapeSqlLiteral(tcEmailFamily) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9417) + EscapeSqlLiteral(tcConsentforEsign) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9486) + EscapeSqlLiteral(tcConsentline) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9545) + EscapeSqlLiteral(tcMobileFamilypername) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9620) + EscapeSqlLiteral(tcEmailFamilypername) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9693) + EscapeSqlLiteral(tcCityofbirth) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9752) + EscapeSqlLiteral(tcAuthforInterExch) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9819) + EscapeSqlLiteral(tcEconfirmation) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(9882) + EscapeSqlLiteral(tcAuthforFundSecurities) + StringTable.Decode(1114);
+            lcSql += StringTable.Decode(9961);
+            lcSql += StringTable.Decode(10016);
+            lcSql += StringTable.Decode(10045);
+            lcSql += StringTable.Decode(10313);
+            lcSql += StringTable.Decode(10601);
+            lcSql += StringTable.Decode(10630) + EscapeSqlLiteral(tcBirthdate) + StringTable.Decode(10697) + EscapeSqlLiteral(tcPannumber) + StringTable.Decode(7438) + EscapeSqlLiteral(tcIsUSCitizen) + StringTable.Decode(7438) + EscapeSqlLiteral(tcIsKRAVerified) + StringTable.Decode(7447) + EscapeSqlLiteral(tcKraresponse) + StringTable.Decode(7447) + EscapeSqlLiteral(tcMobileFamily) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEmailFamily) + StringTable.Decode(7447) + EscapeSqlLiteral(tcConsentforEsign) + StringTable.Decode(9095);
+            lcSql += StringTable.Decode(10736) + EscapeSqlLiteral(tcConsentline) + StringTable.Decode(7447) + EscapeSqlLiteral(tcMobileFamilypername) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEmailFamilypername) + StringTable.Decode(7447) + EscapeSqlLiteral(tcCityofbirth) + StringTable.Decode(7447) + EscapeSqlLiteral(tcAuthforInterExch) + StringTable.Decode(7447) + EscapeSqlLiteral(tcEconfirmation) + StringTable.Decode(7447) + EscapeSqlLiteral(tcAuthforFundSecurities) + StringTable.Decode(10759);
           }
-          loSqlcmd.CommandText = Sqlstr0;
+          loSqlcmd.CommandText = lcSql;
           loSqlcmd.CommandType = CommandType.Text;
           loSqlcmd.BindByName = true;
           loSqlcmd.ArrayBindCount = 0;
-          double Num2 = loSqlcmd.ExecuteNonQuery();
-          Sqlstr0 = (StringTable.Decode(10768) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(10954));
+          loSqlcmd.ExecuteNonQuery();
+          lcSql = StringTable.Decode(10768) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(10954);
           loSqlcmd.Parameters.Clear();
-          loSqlcmd.CommandText = Sqlstr0;
+          loSqlcmd.CommandText = lcSql;
           loSqlcmd.CommandType = CommandType.Text;
           loSqlcmd.BindByName = true;
           loSqlcmd.ArrayBindCount = 0;
@@ -160,13 +154,12 @@ namespace Ekyc
           }
           return StringTable.Decode(1697);
         }
-        catch (Exception exception1)
+        catch (Exception exception)
         {
-          Exception exception = exception1;
-          int num3 = 0;
+          int lnLine = 0;
           if (Regex.IsMatch(exception.StackTrace, StringTable.Decode(1704)) && (Regex.Match(exception.StackTrace, StringTable.Decode(1704)).Index > 0))
           {
-            num3 = Convert.ToInt32(Strings.Mid(exception.StackTrace, Strings.InStr(exception.StackTrace, StringTable.Decode(1715)) + 6));
+            lnLine = Convert.ToInt32(exception.StackTrace.Substring(exception.StackTrace.IndexOf(StringTable.Decode(1715)) + 6));
           }
           if (oracleTransaction != null)
           {
@@ -176,8 +169,8 @@ namespace Ekyc
           {
             loLdcommon.gcConn.Close();
           }
-          loLdcommon.gcErrormessage = StringTable.Decode(4323) + exception.Message + StringTable.Decode(7509) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(7530) + Conversions.ToString(num3);
-          loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, exception.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, Sqlstr0);
+          loLdcommon.gcErrormessage = StringTable.Decode(4323) + exception.Message + StringTable.Decode(7509) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(7530) + lnLine.ToString();
+          loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, exception.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
           return null;
         }
       }
