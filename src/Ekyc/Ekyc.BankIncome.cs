@@ -223,7 +223,7 @@ namespace Ekyc
                 cmd.CommandType = CommandType.Text;
                 cmd.BindByName = true;
                 cmd.ArrayBindCount = 0;
-                int gnExecuteNonQuery = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
 
                 //Bank Details update
                 lcError = string.Empty;
@@ -339,7 +339,7 @@ namespace Ekyc
                                 cmd.CommandType = CommandType.Text;
                                 cmd.BindByName = true;
                                 cmd.ArrayBindCount = 0;
-                                int gnExecuteNonQuery1 = cmd.ExecuteNonQuery();
+                                cmd.ExecuteNonQuery();
 
                             }
                         }
@@ -352,7 +352,7 @@ namespace Ekyc
                 cmd.CommandType = CommandType.Text;
                 cmd.BindByName = true;
                 cmd.ArrayBindCount = 0;
-                int gnExecuteNonQuery2 = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
 
                 lotrans.Commit();
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }

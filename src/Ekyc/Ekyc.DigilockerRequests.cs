@@ -223,7 +223,7 @@ namespace Ekyc
         public string getRegenerateToken(Ldcommon.ldclasslibrary loLdcommon, string tcIdentifier, string tcKycrequestID)
         {
             string result = string.Empty;
-            string dataPart2 = string.Empty;
+            string lcAccessToken = string.Empty;
 
             if (loLdcommon.gcConn.State != ConnectionState.Open)
             {
@@ -310,10 +310,10 @@ namespace Ekyc
 
                 if (loDatatableResponse.Rows.Count > 0)
                 {
-                    dataPart2 = Convert.ToString(loDatatableResponse.Rows[0]["access_token"]);
+                    lcAccessToken = Convert.ToString(loDatatableResponse.Rows[0]["access_token"]);
                 }
 
-                return dataPart2;
+                return lcAccessToken;
 
             }
             catch (Exception ex)

@@ -363,12 +363,12 @@ namespace Ekyc
                 stream.Close();
                 request.KeepAlive = true;
                 string result; using (var lpReader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8)) result = lpReader.ReadToEnd().ToString();
-                DataTable result1 = JsonStringToDataTable(result,false);
+                DataTable loDatatableResponse = JsonStringToDataTable(result,false);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
                     loLdcommon.gcConn.Close();
                     }
-                return result1;
+                return loDatatableResponse;
             }
             catch (Exception e)
                 {

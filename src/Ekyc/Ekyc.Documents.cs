@@ -116,7 +116,7 @@ namespace Ekyc
           loInsert.CommandType = CommandType.Text;
           loInsert.BindByName = true;
           loInsert.ArrayBindCount = 0;
-          int rows2 = loInsert.ExecuteNonQuery();
+          loInsert.ExecuteNonQuery();
         }
         lcSqlcmd = StringTable.Decode(33052);
         lcSqlcmd = lcSqlcmd + StringTable.Decode(25716) + tcFormcode.Replace("'", "''") + StringTable.Decode(33115);
@@ -221,7 +221,7 @@ namespace Ekyc
         {
           lcSqlcmd = "SELECT INITCAP(FIRST_NAME) AS FIRST_NAME FROM EKYC_DETAILS WHERE UPPER(TRIM(FORM_CODE))=UPPER(TRIM('" + tcFormcode.Replace("'", "''") + "'))";
           loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
-          int rows1 = loLdcommon.moDataadapter.Fill(loTemp);
+          loLdcommon.moDataadapter.Fill(loTemp);
           if (loTemp.Rows.Count == 0)
             lcMessage += "~Form code does not exists";
         }
@@ -246,7 +246,7 @@ namespace Ekyc
         loInsert.CommandType = CommandType.Text;
         loInsert.BindByName = true;
         loInsert.ArrayBindCount = 0;
-        int rows2 = loInsert.ExecuteNonQuery();
+        loInsert.ExecuteNonQuery();
         loTransaction.Commit();
         if (loLdcommon.gcConn.State == ConnectionState.Open)
           loLdcommon.gcConn.Close();
@@ -303,7 +303,7 @@ namespace Ekyc
         lcSqlcmd = lcSqlcmd + " SELECT TRIM(USER_CODE) AS USER_CODE FROM USER_DESC ";
         lcSqlcmd = lcSqlcmd + " WHERE UPPER(TRIM(USER_CODE))=UPPER(TRIM('" + tcUsername.Trim().ToUpper().Replace("'", "''") + "')) ";
         loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
-        int rows1 = loLdcommon.moDataadapter.Fill(loTemp);
+        loLdcommon.moDataadapter.Fill(loTemp);
         if (loTemp.Rows.Count == 0)
           lcMessage += "~Username does not exists";
         loTemp = new DataTable();
@@ -315,7 +315,7 @@ namespace Ekyc
         lcSqlcmd = lcSqlcmd + StringTable.Decode(35558);
         lcSqlcmd = lcSqlcmd + StringTable.Decode(35758);
         loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
-        int rows2 = loLdcommon.moDataadapter.Fill(loTemp);
+        loLdcommon.moDataadapter.Fill(loTemp);
         if (loTemp.Rows.Count == 0)
         {
           lcMessage += "~Application does not exists";
@@ -347,7 +347,7 @@ namespace Ekyc
         loInsert.CommandType = CommandType.Text;
         loInsert.BindByName = true;
         loInsert.ArrayBindCount = 0;
-        int rows2 = loInsert.ExecuteNonQuery();
+        loInsert.ExecuteNonQuery();
         loTransaction.Commit();
         if (loLdcommon.gcConn.State == ConnectionState.Open)
           loLdcommon.gcConn.Close();

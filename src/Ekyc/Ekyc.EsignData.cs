@@ -63,7 +63,7 @@ namespace Ekyc
                 loOra.SelectCommand.BindByName = true;
                 loOra.SelectCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loLdcommon.moDataadapter = loOra;
-                int oraResult = loLdcommon.moDataadapter.Fill(loDthead);
+                loLdcommon.moDataadapter.Fill(loDthead);
 
                 lcSql = "select client_code as clientcode ,FORMAT_TYPE AS FORMTYPE, format_type as FILEFORMAT,active_sheet_flag,active_sheet_document,suspense_code,cf_repeated_cancelledcheque(firm_code,client_code,trim(cf_getsegment_code(firm_code,client_code)),'1',:clientcode ,'0','0',clustercode) as repcanchk " ;
                 lcSql = lcSql + " from DBMltestEkyclog where client_code = :clientcode" ;
@@ -72,7 +72,7 @@ namespace Ekyc
                 loOra.SelectCommand.BindByName = true;
                 loOra.SelectCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loLdcommon.moDataadapter = loOra;
-                int oraResult1 = loLdcommon.moDataadapter.Fill(loDtdetail);
+                loLdcommon.moDataadapter.Fill(loDtdetail);
 
                 #endregion
 

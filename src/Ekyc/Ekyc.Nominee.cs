@@ -43,7 +43,7 @@ namespace Ekyc
                     lcSqlStatement = string.Empty;
                     lcSqlStatement = "Select Formtype,Nomineecount,Formstatus,Guarvalidation From Income Where Formcode = '" + EscapeSqlLiteral(tcFormcode) + "'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                    int ret = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     if (loDatatable.Rows.Count == 0)
                     { lcErrormsg = lcErrormsg + "~" + "Form Code not available in the system"; }
                 }
@@ -74,7 +74,7 @@ namespace Ekyc
                 lcSqlStatement += "Select Zipcode from Icpostalcodes Where upper(Trim(Country)) = upper(Trim('" + EscapeSqlLiteral((tcNomineecountry ?? "").PadRight(50, ' ').ToUpper()) + "'))";
                 lcSqlStatement += ") where rownum=1";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                int ret1 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid Country for Nominee"; }
                 loDatatable = new System.Data.DataTable();
                 lcSqlStatement = StringTable.Decode(87873);
@@ -82,7 +82,7 @@ namespace Ekyc
                 lcSqlStatement = lcSqlStatement + StringTable.Decode(88071) + EscapeSqlLiteral(tcNomineestate.Trim().ToUpper()) + StringTable.Decode(2207);
                 lcSqlStatement += StringTable.Decode(88172);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                int ret2 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid State for Nominee"; }
                 if ((tcNomineecountry ?? "").Trim().ToUpper() == "INDIA")
                 {
@@ -100,7 +100,7 @@ namespace Ekyc
                     lcSqlStatement = "Select 1 As Id from Icresidualcodes Where Upper(Trim(Residualcode)) = UPPER('" + EscapeSqlLiteral(tcNomineeresidualcode.Trim()) + "')";
                     lcSqlStatement = lcSqlStatement + " And Valid = '0'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                    int ret = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid residual code for Nominee"; }
                 }
                 if (!string.IsNullOrEmpty(tcNomineerelationship))
@@ -110,7 +110,7 @@ namespace Ekyc
                     lcSqlStatement = "Select 1 As Id from Icrelationshipcodespi Where Code = " + tnNomineerelationcode.ToString().Trim();
                     lcSqlStatement = lcSqlStatement + " And Valid = '0'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                    int ret = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid nominee individual  relationship code for Nominee"; }
                 }
                 if (!string.IsNullOrEmpty(tcNomineeuid))
@@ -132,7 +132,7 @@ namespace Ekyc
                 loSelectcommand.BindByName = true;
                 loSelectcommand.Parameters.Add(new OracleParameter("Zipcode", tcNomineepin));
                 loLdcommon.moDataadapter = new OracleDataAdapter(loSelectcommand);
-                int ret4 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid Pin Code for Nominee"; }
                 loDatatable = new System.Data.DataTable();
                 loDatatable = ValidateCdslPin(loLdcommon, tnAngleselection, tcNomineestate.ToUpper().Trim(), tcNomineecity.ToUpper().Trim(), tcNomineepin.ToString(), "India", "", false);
@@ -169,7 +169,7 @@ namespace Ekyc
                     lcSqlStatement += "Select Zipcode from Icpostalcodes Where upper(Trim(Country)) = upper(Trim('" + EscapeSqlLiteral(tcNmguardiancountry.PadRight(50, ' ').ToUpper()) + "'))";
                     lcSqlStatement += ") where rownum=1";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                    int ret5 = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid Country for Nominee Guardian"; }
                     loDatatable = new System.Data.DataTable();
                     lcSqlStatement = StringTable.Decode(87873);
@@ -177,7 +177,7 @@ namespace Ekyc
                     lcSqlStatement = lcSqlStatement + StringTable.Decode(88071) + EscapeSqlLiteral(tcNmguardianstate.Trim().ToUpper()) + StringTable.Decode(2207);
                     lcSqlStatement += StringTable.Decode(88172);
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                    int ret6 = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid State for Nominee Guardian"; }
                     if (tcNmguardiancountry.Trim().ToUpper() == "INDIA")
                     {
@@ -195,7 +195,7 @@ namespace Ekyc
                         lcSqlStatement = "Select 1 As Id from Icresidualcodes Where Upper(Trim(Residualcode)) = UPPER('" + EscapeSqlLiteral(tcNmguardianresidualcode.Trim()) + "')";
                         lcSqlStatement = lcSqlStatement + " And Valid = '0'";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                        int ret7 = loLdcommon.moDataadapter.Fill(loDatatable);
+                        loLdcommon.moDataadapter.Fill(loDatatable);
                         if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid residual code for Nominee Guardian"; }
                     }
                     if (!string.IsNullOrEmpty(tnNmguardianrelationcode.ToString()))
@@ -205,7 +205,7 @@ namespace Ekyc
                         lcSqlStatement = "Select 1 As Id from Icrelationshipcodespi Where Code = " + System.Convert.ToString(tnNmguardianrelationcode).Trim();
                         lcSqlStatement = lcSqlStatement + " And Valid = '0'";
                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                        int ret8 = loLdcommon.moDataadapter.Fill(loDatatable);
+                        loLdcommon.moDataadapter.Fill(loDatatable);
                         if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid nominee guardian individual  relationship code for Nominee"; }
                     }
                     if (!string.IsNullOrWhiteSpace(tnNmguardianuid))
@@ -226,7 +226,7 @@ namespace Ekyc
                     loSelectcommand.BindByName = true;
                     loSelectcommand.Parameters.Add(new OracleParameter("Zipcode", tcNmguardianpin));
                     loLdcommon.moDataadapter = new OracleDataAdapter(loSelectcommand);
-                    int ret9 = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid Pin Code for Nominee Guardian"; }
                     loDatatable = new System.Data.DataTable();
                     loDatatable = ValidateCdslPin(loLdcommon, tnAngleselection, tcNmguardianstate.ToUpper().Trim(), tcNmguardiancity.ToUpper().Trim(), tcNmguardianpin.ToString(), "India", "", false);

@@ -54,7 +54,7 @@ namespace Ekyc
 
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQL, loLdcommon.gcConn);
-                var result = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
                 if (loDataTable.Rows.Count > 0)
                 {
                     lcClientCode = Convert.ToString(loDataTable.Rows[0]["vaslibrarycode"]);
@@ -130,7 +130,7 @@ namespace Ekyc
                 httpRequest.Method = "POST";
                 httpRequest.ContentType = "application/x-www-form-urlencoded";
                 httpRequest.ContentLength = urlparam.Length;
-                var sss = httpRequest.ClientCertificates.Add(Cert);
+                httpRequest.ClientCertificates.Add(Cert);
 
                 System.Net.ServicePointManager.Expect100Continue = true;
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
@@ -162,7 +162,7 @@ namespace Ekyc
                         OracleCommand loCommand = new OracleCommand(lcSQL, loLdcommon.gcConn);
                         loCommand.Parameters.Add(new OracleParameter("p1", firstReturn));
                         loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                        var result2 = loLdcommon.moDataadapter.Fill(loDataTable);
+                        loLdcommon.moDataadapter.Fill(loDataTable);
                         if (loDataTable.Rows.Count > 0)
                         {
                             lcfirstData = Convert.ToString(loDataTable.Rows[0]["gccity"]);                           
@@ -197,7 +197,7 @@ namespace Ekyc
                     OracleCommand loCommand = new OracleCommand(lcSQL, loLdcommon.gcConn);
                     loCommand.Parameters.Add(new OracleParameter("p1", lcresponsedMessage));
                     loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                    var result2 = loLdcommon.moDataadapter.Fill(loDataTable);
+                    loLdcommon.moDataadapter.Fill(loDataTable);
                     String lcmsg = String.Empty;
                     if (loDataTable.Rows.Count > 0)
                     {
@@ -290,7 +290,7 @@ namespace Ekyc
                 String lcVasLibCode= string.Empty;
                 lcSQL = "SELECT agencymst.gclanid , nvl(agencymst.vaslibrarycode,'') as vaslibrarycode from agencymst";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQL, loLdcommon.gcConn);
-                var result = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
                 if (loDataTable.Rows.Count > 0)
                 {
                     lcLanid = Convert.ToString(loDataTable.Rows[0]["gclanid"]);

@@ -393,7 +393,7 @@ namespace Ekyc
                         loCommand.Parameters.Add("formcode", OracleDbType.Varchar2).Value = tcFormcode;
                         loCommand.Parameters.Add("identifier", OracleDbType.Varchar2).Value = tcIdentifier;
                         loCommand.Parameters.Add("linkcode", OracleDbType.Varchar2).Value = kycRefNo;
-                        int response1 = loCommand.ExecuteNonQuery();
+                        loCommand.ExecuteNonQuery();
 
                         loTrans.Commit();
                     }

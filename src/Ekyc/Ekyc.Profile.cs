@@ -337,7 +337,7 @@ namespace Ekyc
                 lcSql = lcSql + " where countrycode = :tccorrsaddcountry";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 AddProfileParameter(loLdcommon.moDataadapter.SelectCommand, "tccorrsaddcountry", tcCorrsaddcountry);
-                int lnRproww = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count == 0)
                 {
                     lcCondition = lcCondition + "~" + "Correspondence country is incorrect.";
@@ -358,7 +358,7 @@ namespace Ekyc
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                     AddProfileParameter(loLdcommon.moDataadapter.SelectCommand, "tccorrsaddstate", tcCorrsaddstate.Trim().ToUpper());
                     AddProfileParameter(loLdcommon.moDataadapter.SelectCommand, "tccorrsaddpin", tcCorrsaddpin.Trim());
-                    lnRproww = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     if (loDatatable.Rows.Count == 0)
                     {
                         lcCondition = lcCondition + "~" + "Correspondence pincode received is not apocable for the provided state'."
@@ -372,7 +372,7 @@ namespace Ekyc
                 lcSql = lcSql + " and classcd = :tccorraddressproof";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 AddProfileParameter(loLdcommon.moDataadapter.SelectCommand, "tccorraddressproof", tcCorraddressproof);
-                lnRproww = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count == 0)
                 {
                     lcCondition = lcCondition + "~" + "Correspondence address proof received is invalid.";
@@ -475,7 +475,7 @@ namespace Ekyc
                 lcSql = lcSql + " where countrycode = :tcpermaddcountry";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 AddProfileParameter(loLdcommon.moDataadapter.SelectCommand, "tcpermaddcountry", tcPermaddcountry);
-                lnRproww = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count == 0)
                 {
                     lcCondition = lcCondition + "~" + "Permanent country is incorrect.";
@@ -496,7 +496,7 @@ namespace Ekyc
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                     AddProfileParameter(loLdcommon.moDataadapter.SelectCommand, "tcpermaddstate", tcPermaddstate.Trim().ToUpper());
                     AddProfileParameter(loLdcommon.moDataadapter.SelectCommand, "tcpermaddpin", tcPermaddpin.Trim());
-                    lnRproww = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     if (loDatatable.Rows.Count == 0)
                     {
                         lcCondition = lcCondition + "~" + "Permanent pincode received is not apocable for the provided state'."
@@ -516,7 +516,7 @@ namespace Ekyc
                     lcSql = lcSql + " and classcd = :tcpfraddressproof";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                     AddProfileParameter(loLdcommon.moDataadapter.SelectCommand, "tcpfraddressproof", tcPfraddressproof);
-                    lnRproww = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     if (loDatatable.Rows.Count == 0)
                     {
                         lcCondition = lcCondition + "~" + "Invalid permanent address proof received.";

@@ -61,7 +61,7 @@ namespace Ekyc
                     lcQuery = StringTable.Decode(20438) + tcFormcode.Replace("'", "''") + StringTable.Decode(2207);
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
 
-                    int N = loLdcommon.moDataadapter.Fill(loDatatable);
+                    loLdcommon.moDataadapter.Fill(loDatatable);
                     
                     if(loDatatable.Rows.Count == 0)
                     {
@@ -155,7 +155,7 @@ namespace Ekyc
                 oraupdatecmd.CommandType = CommandType.Text;
                 oraupdatecmd.BindByName = true;
                 oraupdatecmd.ArrayBindCount = 0;
-                int result1 = oraupdatecmd.ExecuteNonQuery();
+                oraupdatecmd.ExecuteNonQuery();
 
                 oraTran.Commit();
                 
@@ -167,12 +167,12 @@ namespace Ekyc
             }
             catch (Exception ex)
             {
-                int PointunderCatch = 0;
+                int lnLine = 0;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, StringTable.Decode(1704)))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
-                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out PointunderCatch);
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out lnLine);
                     }
                 }
 
@@ -187,7 +187,7 @@ namespace Ekyc
                 }
 
                 loLdcommon.gcErrormessage = StringTable.Decode(4323) + ex.Message + StringTable.Decode(7509) + (MethodBase.GetCurrentMethod().Name)
-                   + StringTable.Decode(7530) + PointunderCatch.ToString();
+                   + StringTable.Decode(7530) + lnLine.ToString();
 
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcQuery);
 
