@@ -58,7 +58,7 @@ namespace Ekyc
                 }
                 else
                 {
-                    lcSqlstr = "select * from mngnj.njgenuserdtl where upper(ltrim(rtrim(FormCode)))='" + SqlText(tcFormcode) + "' and nvl(delflag,'F')='F'";
+                    lcSqlstr = "select * from mngnj.njgenuserdtl where upper(ltrim(rtrim(FormCode)))='" + EscapeSqlLiteral(tcFormcode) + "' and nvl(delflag,'F')='F'";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                     loLdcommon.moDataadapter.Fill(loTable);
                     if (loTable.Rows.Count == 0)
@@ -93,7 +93,7 @@ namespace Ekyc
                     lcSqlstr += " select 'Yes' as title,'Y' as code from dual";
                     lcSqlstr += " union all";
                     lcSqlstr += " select 'No' as title,'N' as code from dual";
-                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + SqlText(tcPepstatus) + "')";
+                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + EscapeSqlLiteral(tcPepstatus) + "')";
                     lcSqlstr += " order by upper(title)";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                     int lnFill = loLdcommon.moDataadapter.Fill(loTable);
@@ -120,7 +120,7 @@ namespace Ekyc
                     lcSqlstr += " select 'Graduate' as title,'F' as code from dual";
                     lcSqlstr += " union all";
                     lcSqlstr += " select 'Post-Graduate' as title,'G' as code from dual";
-                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + SqlText(tcEducation.ToString().Trim()) + "')";
+                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + EscapeSqlLiteral(tcEducation.ToString().Trim()) + "')";
                     lcSqlstr += " order by upper(title)";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                     int lnFill = loLdcommon.moDataadapter.Fill(loTable);
@@ -144,7 +144,7 @@ namespace Ekyc
                     lcSqlstr += " select '10-25 Lakh' as title,'4' as code from dual";
                     lcSqlstr += " union all";
                     lcSqlstr += " select 'Above 25 Lakh' as title,'5' as code from dual";
-                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + SqlText(tcAnnualincome) + "')";
+                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + EscapeSqlLiteral(tcAnnualincome) + "')";
                     lcSqlstr += " order by upper(title)";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                     int lnFill = loLdcommon.moDataadapter.Fill(loTable);
@@ -183,7 +183,7 @@ namespace Ekyc
                     lcSqlstr += " select 'Through Courier' as title,'C' as code from dual";
                     lcSqlstr += " union all";
                     lcSqlstr += " select 'Paper Format Submitted in person' as title,'P' as code from dual";
-                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + SqlText(tcDocsubmissioncode) + "')";
+                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + EscapeSqlLiteral(tcDocsubmissioncode) + "')";
                     lcSqlstr += " order by upper(title)";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                     int lnFill = loLdcommon.moDataadapter.Fill(loTable);
@@ -206,18 +206,18 @@ namespace Ekyc
                 {
                     lcSqlstr = "";
                     lcSqlstr += StringTable.Decode(23059);
-                    lcSqlstr = lcSqlstr + StringTable.Decode(23134) + SqlText(tcFormcode) + StringTable.Decode(8700);
+                    lcSqlstr = lcSqlstr + StringTable.Decode(23134) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(8700);
                     lcSqlstr += StringTable.Decode(17711);
                     lcSqlstr += StringTable.Decode(17784);
                     lcSqlstr += StringTable.Decode(23171);
-                    lcSqlstr = lcSqlstr + StringTable.Decode(23194) + SqlText(tcGstnumber) + StringTable.Decode(23243) + SqlText(tcAuthorizationtype) + StringTable.Decode(9095);
-                    lcSqlstr = lcSqlstr + StringTable.Decode(23294) + SqlText(tdAuthorizationdate) + StringTable.Decode(23375) + SqlText(tcPepstatus) + StringTable.Decode(23440) + SqlText(tcEducation) + StringTable.Decode(9095);
-                    lcSqlstr = lcSqlstr + StringTable.Decode(23475) + SqlText(tcAnnualincome) + StringTable.Decode(23530) + tnNetworth.ToString() + StringTable.Decode(23569) + SqlText(tdNetworthdate) + StringTable.Decode(8993);
-                    lcSqlstr = lcSqlstr + StringTable.Decode(23630) + SqlText(tcPermaddresstypeflag) + StringTable.Decode(23699) + SqlText(tcCorresaddresstypeflag) + StringTable.Decode(9095);
-                    lcSqlstr = lcSqlstr + StringTable.Decode(23758) + SqlText(tdDeclarationdate) + StringTable.Decode(23835) + SqlText(tcDeclarationplace) + StringTable.Decode(23914) + SqlText(tcDocipvcode) + StringTable.Decode(9095);
-                    lcSqlstr = lcSqlstr + StringTable.Decode(23951) + SqlText(tdDocipvdate) + StringTable.Decode(24018) + SqlText(tcNameofpersondoingipv) + StringTable.Decode(9095);
-                    lcSqlstr = lcSqlstr + StringTable.Decode(24105) + SqlText(tcIpvpersondesignation) + StringTable.Decode(24176) + SqlText(tcOrgpersonipv) + StringTable.Decode(24217) + SqlText(tcPriorexperienceflag) + StringTable.Decode(9095);
-                    lcSqlstr = lcSqlstr + StringTable.Decode(24272) + tnYearsincommodities.ToString() + StringTable.Decode(24345) + tnYearsinotherinvestment.ToString() + StringTable.Decode(24416) + SqlText(tcDocsubmissioncode) + StringTable.Decode(2207);
+                    lcSqlstr = lcSqlstr + StringTable.Decode(23194) + EscapeSqlLiteral(tcGstnumber) + StringTable.Decode(23243) + EscapeSqlLiteral(tcAuthorizationtype) + StringTable.Decode(9095);
+                    lcSqlstr = lcSqlstr + StringTable.Decode(23294) + EscapeSqlLiteral(tdAuthorizationdate) + StringTable.Decode(23375) + EscapeSqlLiteral(tcPepstatus) + StringTable.Decode(23440) + EscapeSqlLiteral(tcEducation) + StringTable.Decode(9095);
+                    lcSqlstr = lcSqlstr + StringTable.Decode(23475) + EscapeSqlLiteral(tcAnnualincome) + StringTable.Decode(23530) + tnNetworth.ToString() + StringTable.Decode(23569) + EscapeSqlLiteral(tdNetworthdate) + StringTable.Decode(8993);
+                    lcSqlstr = lcSqlstr + StringTable.Decode(23630) + EscapeSqlLiteral(tcPermaddresstypeflag) + StringTable.Decode(23699) + EscapeSqlLiteral(tcCorresaddresstypeflag) + StringTable.Decode(9095);
+                    lcSqlstr = lcSqlstr + StringTable.Decode(23758) + EscapeSqlLiteral(tdDeclarationdate) + StringTable.Decode(23835) + EscapeSqlLiteral(tcDeclarationplace) + StringTable.Decode(23914) + EscapeSqlLiteral(tcDocipvcode) + StringTable.Decode(9095);
+                    lcSqlstr = lcSqlstr + StringTable.Decode(23951) + EscapeSqlLiteral(tdDocipvdate) + StringTable.Decode(24018) + EscapeSqlLiteral(tcNameofpersondoingipv) + StringTable.Decode(9095);
+                    lcSqlstr = lcSqlstr + StringTable.Decode(24105) + EscapeSqlLiteral(tcIpvpersondesignation) + StringTable.Decode(24176) + EscapeSqlLiteral(tcOrgpersonipv) + StringTable.Decode(24217) + EscapeSqlLiteral(tcPriorexperienceflag) + StringTable.Decode(9095);
+                    lcSqlstr = lcSqlstr + StringTable.Decode(24272) + tnYearsincommodities.ToString() + StringTable.Decode(24345) + tnYearsinotherinvestment.ToString() + StringTable.Decode(24416) + EscapeSqlLiteral(tcDocsubmissioncode) + StringTable.Decode(2207);
                 }
                 cmd.CommandText = lcSqlstr;
                 cmd.CommandType = CommandType.Text;
@@ -266,7 +266,7 @@ namespace Ekyc
                                 loTable = new DataTable();
                                 lcSqlstr = StringTable.Decode(24554);
                                 lcSqlstr += StringTable.Decode(24824);
-                                lcSqlstr = lcSqlstr + StringTable.Decode(24879) + SqlText(lcAccountFacility) + StringTable.Decode(1114);
+                                lcSqlstr = lcSqlstr + StringTable.Decode(24879) + EscapeSqlLiteral(lcAccountFacility) + StringTable.Decode(1114);
                                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                                 loLdcommon.moDataadapter.Fill(loTable);
                                 if (loTable.Rows.Count == 0)
@@ -285,7 +285,7 @@ namespace Ekyc
                                 lcSqlstr = StringTable.Decode(25095);
                                 lcSqlstr += StringTable.Decode(25168);
                                 lcSqlstr += StringTable.Decode(25239);
-                                lcSqlstr = lcSqlstr + StringTable.Decode(25292) + SqlText(lcBranch) + StringTable.Decode(1114);
+                                lcSqlstr = lcSqlstr + StringTable.Decode(25292) + EscapeSqlLiteral(lcBranch) + StringTable.Decode(1114);
                                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                                 loLdcommon.moDataadapter.Fill(loTable);
                                 if (loTable.Rows.Count == 0)
@@ -319,20 +319,20 @@ namespace Ekyc
                                 if (tnAngleselection == 2)
                                 {
                                     lcSqlstr = StringTable.Decode(25645);
-                                    lcSqlstr = lcSqlstr + StringTable.Decode(25716) + SqlText(tcFormcode) + StringTable.Decode(25751) + SqlText(lcBranch) + StringTable.Decode(25784) + SqlText(lcAccountNumber) + StringTable.Decode(25817);
+                                    lcSqlstr = lcSqlstr + StringTable.Decode(25716) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(25751) + EscapeSqlLiteral(lcBranch) + StringTable.Decode(25784) + EscapeSqlLiteral(lcAccountNumber) + StringTable.Decode(25817);
                                     lcSqlstr += StringTable.Decode(25886);
                                     lcSqlstr += StringTable.Decode(17784);
                                     lcSqlstr += StringTable.Decode(25981);
-                                    lcSqlstr = lcSqlstr + StringTable.Decode(26018) + SqlText(lcBankIfsc) + StringTable.Decode(26174) + SqlText(lcAccountFacility) + StringTable.Decode(26209) + SqlText(lcBankName) + StringTable.Decode(26244) + SqlText(lcAccountCategory) + StringTable.Decode(26289) + SqlText(lcIsPrimaryAccount) + StringTable.Decode(26376) + SqlText(lcPhoneNumber) + StringTable.Decode(26429);
-                                    lcSqlstr = lcSqlstr + StringTable.Decode(26448) + SqlText(lcEmailAddress) + StringTable.Decode(26529) + SqlText(lcState) + StringTable.Decode(26636);
-                                    lcSqlstr = lcSqlstr + StringTable.Decode(26691) + SqlText(lcPinCode) + StringTable.Decode(26742) + SqlText(lcCity) + StringTable.Decode(26787) + SqlText(lcDistrictName) + StringTable.Decode(6950);
+                                    lcSqlstr = lcSqlstr + StringTable.Decode(26018) + EscapeSqlLiteral(lcBankIfsc) + StringTable.Decode(26174) + EscapeSqlLiteral(lcAccountFacility) + StringTable.Decode(26209) + EscapeSqlLiteral(lcBankName) + StringTable.Decode(26244) + EscapeSqlLiteral(lcAccountCategory) + StringTable.Decode(26289) + EscapeSqlLiteral(lcIsPrimaryAccount) + StringTable.Decode(26376) + EscapeSqlLiteral(lcPhoneNumber) + StringTable.Decode(26429);
+                                    lcSqlstr = lcSqlstr + StringTable.Decode(26448) + EscapeSqlLiteral(lcEmailAddress) + StringTable.Decode(26529) + EscapeSqlLiteral(lcState) + StringTable.Decode(26636);
+                                    lcSqlstr = lcSqlstr + StringTable.Decode(26691) + EscapeSqlLiteral(lcPinCode) + StringTable.Decode(26742) + EscapeSqlLiteral(lcCity) + StringTable.Decode(26787) + EscapeSqlLiteral(lcDistrictName) + StringTable.Decode(6950);
                                     lcSqlstr += StringTable.Decode(26820);
                                     lcSqlstr += StringTable.Decode(26871);
                                     lcSqlstr += StringTable.Decode(26904);
                                     lcSqlstr += StringTable.Decode(27166);
                                     lcSqlstr += StringTable.Decode(27376);
-                                    lcSqlstr = lcSqlstr + StringTable.Decode(27407) + SqlText(tcFormcode) + StringTable.Decode(7447) + SqlText(lcBranch) + StringTable.Decode(7447) + SqlText(lcBankIfsc) + StringTable.Decode(7447) + SqlText(lcIsPrimaryAccount) + StringTable.Decode(7447) + SqlText(lcAccountFacility) + StringTable.Decode(7447) + SqlText(lcBankName) + StringTable.Decode(27436) + SqlText(lcAccountCategory) + StringTable.Decode(27457) + SqlText(lcAccountNumber) + StringTable.Decode(27518) + SqlText(lcPhoneNumber) + StringTable.Decode(26429);
-                                    lcSqlstr = lcSqlstr + StringTable.Decode(27543) + SqlText(lcDistrictName) + StringTable.Decode(27570) + SqlText(lcEmailAddress) + StringTable.Decode(27595) + SqlText(lcState) + StringTable.Decode(27668) + SqlText(lcPinCode) + StringTable.Decode(7447) + SqlText(lcCity) + StringTable.Decode(27725);
+                                    lcSqlstr = lcSqlstr + StringTable.Decode(27407) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(7447) + EscapeSqlLiteral(lcBranch) + StringTable.Decode(7447) + EscapeSqlLiteral(lcBankIfsc) + StringTable.Decode(7447) + EscapeSqlLiteral(lcIsPrimaryAccount) + StringTable.Decode(7447) + EscapeSqlLiteral(lcAccountFacility) + StringTable.Decode(7447) + EscapeSqlLiteral(lcBankName) + StringTable.Decode(27436) + EscapeSqlLiteral(lcAccountCategory) + StringTable.Decode(27457) + EscapeSqlLiteral(lcAccountNumber) + StringTable.Decode(27518) + EscapeSqlLiteral(lcPhoneNumber) + StringTable.Decode(26429);
+                                    lcSqlstr = lcSqlstr + StringTable.Decode(27543) + EscapeSqlLiteral(lcDistrictName) + StringTable.Decode(27570) + EscapeSqlLiteral(lcEmailAddress) + StringTable.Decode(27595) + EscapeSqlLiteral(lcState) + StringTable.Decode(27668) + EscapeSqlLiteral(lcPinCode) + StringTable.Decode(7447) + EscapeSqlLiteral(lcCity) + StringTable.Decode(27725);
                                 }
                                 if (cmd.Parameters != null) { cmd.Parameters.Clear(); }
                                 cmd.CommandText = lcSqlstr;
@@ -346,7 +346,7 @@ namespace Ekyc
                     }
                 }
 
-                lcSqlstr = "update gpc03.login_user_dtl set chg_flag='Y',chg_description=concat(chg_description||',','PERSONAL,ADDRESS,BANK,INCOME,NOMINEE,KYC') where upper(ltrim(rtrim(FormCode)))='" + SqlText(tcFormcode) + "'";
+                lcSqlstr = "update gpc03.login_user_dtl set chg_flag='Y',chg_description=concat(chg_description||',','PERSONAL,ADDRESS,BANK,INCOME,NOMINEE,KYC') where upper(ltrim(rtrim(FormCode)))='" + EscapeSqlLiteral(tcFormcode) + "'";
                 if (cmd.Parameters != null) { cmd.Parameters.Clear(); }
                 cmd.CommandText = lcSqlstr;
                 cmd.CommandType = CommandType.Text;
@@ -380,11 +380,6 @@ namespace Ekyc
 
         }
         #endregion UpdateBankIncomeDetails
-
-        private static string SqlText(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
-        }
 
     }
 }

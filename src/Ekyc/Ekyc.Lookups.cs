@@ -11,11 +11,6 @@ namespace Ekyc
 {
     public partial class Ekyc
     {
-        private static string SqlQuote(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
-        }
-
         public bool getEsignstatus(ldclasslibrary loLdcommon, int tnAngleselection, int tnOption, string tcFormcode)
         {
             string lcSql = string.Empty;
@@ -43,7 +38,7 @@ namespace Ekyc
                 lcSql = lcSql + StringTable.Decode(3088);
                 lcSql = lcSql + StringTable.Decode(3228);
                 lcSql = lcSql + StringTable.Decode(3372);
-                lcSql = lcSql + StringTable.Decode(3499) + SqlQuote(tcFormcode.PadRight(10,' ')) + StringTable.Decode(1114);
+                lcSql = lcSql + StringTable.Decode(3499) + EscapeSqlLiteral(tcFormcode.PadRight(10,' ')) + StringTable.Decode(1114);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(ldt_Esigndetails);
                 if (ldt_Esigndetails.Rows.Count > 0)
@@ -103,7 +98,7 @@ namespace Ekyc
                      DataTable ldt_Clientdetails = new DataTable();
                     lcSql = StringTable.Decode(147146);
                     lcSql = lcSql + StringTable.Decode(147324) ;
-                    lcSql = lcSql + StringTable.Decode(147490) + SqlQuote(tcClientcode) + StringTable.Decode(1114);
+                    lcSql = lcSql + StringTable.Decode(147490) + EscapeSqlLiteral(tcClientcode) + StringTable.Decode(1114);
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                     loLdcommon.moDataadapter.Fill(ldt_Clientdetails);
                     if (ldt_Clientdetails.Rows.Count > 0)
@@ -121,7 +116,7 @@ namespace Ekyc
                         lcSql = StringTable.Decode(147588);
                         lcSql = lcSql + StringTable.Decode(147637);
                         lcSql = lcSql + StringTable.Decode(147742);
-                        lcSql = lcSql + StringTable.Decode(147845) + SqlQuote(tcState) + StringTable.Decode(147966) + SqlQuote(tcState) + StringTable.Decode(148063);
+                        lcSql = lcSql + StringTable.Decode(147845) + EscapeSqlLiteral(tcState) + StringTable.Decode(147966) + EscapeSqlLiteral(tcState) + StringTable.Decode(148063);
                         lcSql = lcSql + StringTable.Decode(148080);
                         lcSql = lcSql + StringTable.Decode(148111);
                         lcSql = lcSql + StringTable.Decode(148186);
@@ -134,16 +129,16 @@ namespace Ekyc
                         lcSql = lcSql + StringTable.Decode(148926);
                         lcSql = lcSql + StringTable.Decode(149076);
                         lcSql = lcSql + StringTable.Decode(149242);
-                        lcSql = lcSql + StringTable.Decode(149402) + SqlQuote(tcCity) + StringTable.Decode(149515);
-                        lcSql = lcSql + StringTable.Decode(149526) + SqlQuote(tcPincode) + StringTable.Decode(149603);
-                        lcSql = lcSql + StringTable.Decode(149612) + SqlQuote(tcState) + StringTable.Decode(147966) + SqlQuote(tcState) + StringTable.Decode(149733);
+                        lcSql = lcSql + StringTable.Decode(149402) + EscapeSqlLiteral(tcCity) + StringTable.Decode(149515);
+                        lcSql = lcSql + StringTable.Decode(149526) + EscapeSqlLiteral(tcPincode) + StringTable.Decode(149603);
+                        lcSql = lcSql + StringTable.Decode(149612) + EscapeSqlLiteral(tcState) + StringTable.Decode(147966) + EscapeSqlLiteral(tcState) + StringTable.Decode(149733);
                     }
                     else 
                     {
                         lcSql = StringTable.Decode(147588);
                         lcSql = lcSql + StringTable.Decode(147637);
                         lcSql = lcSql + StringTable.Decode(149746);
-                        lcSql = lcSql + StringTable.Decode(149853) + SqlQuote(tcState) + StringTable.Decode(147966) + SqlQuote(tcState) + StringTable.Decode(148063);
+                        lcSql = lcSql + StringTable.Decode(149853) + EscapeSqlLiteral(tcState) + StringTable.Decode(147966) + EscapeSqlLiteral(tcState) + StringTable.Decode(148063);
                         lcSql = lcSql + StringTable.Decode(148080);
                         lcSql = lcSql + StringTable.Decode(148111);
                         lcSql = lcSql + StringTable.Decode(148186);
@@ -156,9 +151,9 @@ namespace Ekyc
                         lcSql = lcSql + StringTable.Decode(150254);
                         lcSql = lcSql + StringTable.Decode(149076);
                         lcSql = lcSql + StringTable.Decode(149242);
-                        lcSql = lcSql + StringTable.Decode(149402) + SqlQuote(tcCity) + StringTable.Decode(149515);
-                        lcSql = lcSql + StringTable.Decode(149526) + SqlQuote(tcPincode) + StringTable.Decode(149603);
-                        lcSql = lcSql + StringTable.Decode(150408) + SqlQuote(tcState) + StringTable.Decode(147966) + SqlQuote(tcState) + StringTable.Decode(149733);                        
+                        lcSql = lcSql + StringTable.Decode(149402) + EscapeSqlLiteral(tcCity) + StringTable.Decode(149515);
+                        lcSql = lcSql + StringTable.Decode(149526) + EscapeSqlLiteral(tcPincode) + StringTable.Decode(149603);
+                        lcSql = lcSql + StringTable.Decode(150408) + EscapeSqlLiteral(tcState) + StringTable.Decode(147966) + EscapeSqlLiteral(tcState) + StringTable.Decode(149733);                        
                     }
 
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
@@ -282,7 +277,7 @@ namespace Ekyc
                 lcSql = lcSql + StringTable.Decode(150974);
                 lcSql = lcSql + StringTable.Decode(151053);
                 lcSql = lcSql + StringTable.Decode(151130);
-                lcSql = lcSql + StringTable.Decode(151217) + SqlQuote(lcFirmnumber) + StringTable.Decode(1114);
+                lcSql = lcSql + StringTable.Decode(151217) + EscapeSqlLiteral(lcFirmnumber) + StringTable.Decode(1114);
                 if (tcOption != string.Empty)
                 {
                     lcSql = lcSql + StringTable.Decode(151292);

@@ -338,10 +338,10 @@ namespace Ekyc
 
                 preBaseType = Convert.ToBase64String(Encoding.UTF8.GetBytes(dgClientID + ":" + dgApiKey));
                 reqBody = "{";
-                reqBody += "\"identifier\": \"" + JsonEscape(tcIdentifier) + "\",";
+                reqBody += "\"identifier\": \"" + EscapeJsonValue(tcIdentifier) + "\",";
                 reqBody += "\"context\": \"ekyc\",";
-                reqBody += "\"purpose\": \"" + JsonEscape(tcFormcode) + "\",";
-                reqBody += "\"redirect_url\": \"" + JsonEscape(dgBaseURL) + "\",";
+                reqBody += "\"purpose\": \"" + EscapeJsonValue(tcFormcode) + "\",";
+                reqBody += "\"redirect_url\": \"" + EscapeJsonValue(dgBaseURL) + "\",";
                 reqBody += "\"code_verifier\": \"\",";
                 reqBody += "\"state\": \"\",";
                 reqBody += "\"nonce\": \"\"";
@@ -444,27 +444,5 @@ namespace Ekyc
             }
         }
 
-        private static string JsonEscape(string value)
-        {
-            if (value == null)
-                return string.Empty;
-
-            StringBuilder sb = new StringBuilder(value.Length);
-            foreach (char c in value)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    default:
-                        if (c < 0x20)
-                            sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        else
-                            sb.Append(c);
-                        break;
-                }
-            }
-            return sb.ToString();
-        }
     }
 }

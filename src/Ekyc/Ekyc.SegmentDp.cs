@@ -47,7 +47,7 @@ namespace Ekyc
 	else
 	{
 	lcSql = StringTable.Decode(20438);
-	lcSql = lcSql + EscapeSqlValue(tcFormcode) + StringTable.Decode(2207);
+	lcSql = lcSql + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(2207);
 	loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
 	loLdcommon.moDataadapter.Fill(loDatatable);
 	if (loDatatable.Rows.Count == 0)
@@ -129,7 +129,7 @@ namespace Ekyc
 	lcSql = StringTable.Decode(28886);
 	lcSql += StringTable.Decode(29184);
 	lcSql += StringTable.Decode(29470);
-	lcSql = lcSql + StringTable.Decode(29565) + EscapeSqlValue(tcFormcode) + StringTable.Decode(1114);
+	lcSql = lcSql + StringTable.Decode(29565) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(1114);
 	loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
 	int lnRowCount = loLdcommon.moDataadapter.Fill(loDatatable);
 	if (loDatatable.Rows.Count > 0)
@@ -178,7 +178,7 @@ namespace Ekyc
 	lcSql += StringTable.Decode(30195);
 	lcSql += StringTable.Decode(30397);
 	lcSql += StringTable.Decode(30599);
-	lcSql = lcSql + StringTable.Decode(30662) + EscapeSqlValue(tcBrokerageScheme) + StringTable.Decode(2207);
+	lcSql = lcSql + StringTable.Decode(30662) + EscapeSqlLiteral(tcBrokerageScheme) + StringTable.Decode(2207);
 	lcSql += StringTable.Decode(30707);
 	loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
 	int lnRowCount = loLdcommon.moDataadapter.Fill(loDatatable);
@@ -221,17 +221,17 @@ namespace Ekyc
 	{
 	lcSql = "";
 	lcSql += StringTable.Decode(23059);
-	lcSql = lcSql + StringTable.Decode(23134) + EscapeSqlValue(tcFormcode) + StringTable.Decode(8700);
+	lcSql = lcSql + StringTable.Decode(23134) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(8700);
 	lcSql += StringTable.Decode(17711);
 	lcSql += StringTable.Decode(17784);
 	lcSql += StringTable.Decode(23171);
-	lcSql = lcSql + StringTable.Decode(31105) + EscapeSqlValue(tcIntroducercode) + StringTable.Decode(31164) + EscapeSqlValue(tcEquityFlag) + StringTable.Decode(9095);
-	lcSql = lcSql + StringTable.Decode(31201) + EscapeSqlValue(tcCommodityFlag) + StringTable.Decode(31258) + EscapeSqlValue(tcCurrencyFlag) + StringTable.Decode(9095);
-	lcSql = lcSql + StringTable.Decode(31299) + EscapeSqlValue(tcFutureoptionflag) + StringTable.Decode(31362) + EscapeSqlValue(tcMutualfundflag) + StringTable.Decode(9095);
-	lcSql = lcSql + StringTable.Decode(31407) + EscapeSqlValue(tcExistingdpflag) + StringTable.Decode(31466) + EscapeSqlValue(tcNewdpopenflag) + StringTable.Decode(9095);
-	lcSql = lcSql + StringTable.Decode(31509) + EscapeSqlValue(tcSelectdp) + StringTable.Decode(31556) + EscapeSqlValue(tcPoaflag) + StringTable.Decode(17967);
-	lcSql = lcSql + StringTable.Decode(31587) + EscapeSqlValue(tcBrokerageScheme) + StringTable.Decode(31648) + EscapeSqlValue(tcSegmentactivateflag) + StringTable.Decode(9095);
-	lcSql = lcSql + StringTable.Decode(31683) + EscapeSqlValue(tcNSCCLFlag) + StringTable.Decode(31732) + EscapeSqlValue(tcICCLFlag) + StringTable.Decode(1114);
+	lcSql = lcSql + StringTable.Decode(31105) + EscapeSqlLiteral(tcIntroducercode) + StringTable.Decode(31164) + EscapeSqlLiteral(tcEquityFlag) + StringTable.Decode(9095);
+	lcSql = lcSql + StringTable.Decode(31201) + EscapeSqlLiteral(tcCommodityFlag) + StringTable.Decode(31258) + EscapeSqlLiteral(tcCurrencyFlag) + StringTable.Decode(9095);
+	lcSql = lcSql + StringTable.Decode(31299) + EscapeSqlLiteral(tcFutureoptionflag) + StringTable.Decode(31362) + EscapeSqlLiteral(tcMutualfundflag) + StringTable.Decode(9095);
+	lcSql = lcSql + StringTable.Decode(31407) + EscapeSqlLiteral(tcExistingdpflag) + StringTable.Decode(31466) + EscapeSqlLiteral(tcNewdpopenflag) + StringTable.Decode(9095);
+	lcSql = lcSql + StringTable.Decode(31509) + EscapeSqlLiteral(tcSelectdp) + StringTable.Decode(31556) + EscapeSqlLiteral(tcPoaflag) + StringTable.Decode(17967);
+	lcSql = lcSql + StringTable.Decode(31587) + EscapeSqlLiteral(tcBrokerageScheme) + StringTable.Decode(31648) + EscapeSqlLiteral(tcSegmentactivateflag) + StringTable.Decode(9095);
+	lcSql = lcSql + StringTable.Decode(31683) + EscapeSqlLiteral(tcNSCCLFlag) + StringTable.Decode(31732) + EscapeSqlLiteral(tcICCLFlag) + StringTable.Decode(1114);
 	}
 	loCmd.CommandText = lcSql;
 	loCmd.CommandType = CommandType.Text;
@@ -303,16 +303,16 @@ namespace Ekyc
 	if (tnAngleselection == 2)
 	{
 	lcSql = StringTable.Decode(32041);
-	lcSql = lcSql + StringTable.Decode(25716) + EscapeSqlValue(tcFormcode) + StringTable.Decode(25751) + EscapeSqlValue(tcDPdetails1) + StringTable.Decode(32104) + EscapeSqlValue(tcDPdetails2) + StringTable.Decode(32129);
+	lcSql = lcSql + StringTable.Decode(25716) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(25751) + EscapeSqlLiteral(tcDPdetails1) + StringTable.Decode(32104) + EscapeSqlLiteral(tcDPdetails2) + StringTable.Decode(32129);
 	lcSql += StringTable.Decode(32186);
 	lcSql += StringTable.Decode(17784);
 	lcSql += StringTable.Decode(25981);
-	lcSql = lcSql + StringTable.Decode(32255) + EscapeSqlValue(tcDPdatavalidflg) + StringTable.Decode(32298);
+	lcSql = lcSql + StringTable.Decode(32255) + EscapeSqlLiteral(tcDPdatavalidflg) + StringTable.Decode(32298);
 	lcSql += StringTable.Decode(26820);
 	lcSql += StringTable.Decode(26871);
 	lcSql += StringTable.Decode(32375);
 	lcSql += StringTable.Decode(27376);
-	lcSql = lcSql + StringTable.Decode(27407) + EscapeSqlValue(tcFormcode) + StringTable.Decode(7447) + EscapeSqlValue(tcDPdetails1) + StringTable.Decode(7447) + EscapeSqlValue(tcDPdetails2) + StringTable.Decode(7447) + EscapeSqlValue(tcDPdatavalidflg) + StringTable.Decode(27725);
+	lcSql = lcSql + StringTable.Decode(27407) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(7447) + EscapeSqlLiteral(tcDPdetails1) + StringTable.Decode(7447) + EscapeSqlLiteral(tcDPdetails2) + StringTable.Decode(7447) + EscapeSqlLiteral(tcDPdatavalidflg) + StringTable.Decode(27725);
 	loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, "", loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
 	}
 	loCmd.Parameters.Clear();
@@ -325,7 +325,7 @@ namespace Ekyc
 	}
 	}
 	}
-	lcSql = StringTable.Decode(32478) + EscapeSqlValue(tcFormcode) + StringTable.Decode(32672);
+	lcSql = StringTable.Decode(32478) + EscapeSqlLiteral(tcFormcode) + StringTable.Decode(32672);
 	loCmd.Parameters.Clear();
 	loCmd.CommandText = lcSql;
 	loCmd.CommandType = CommandType.Text;
@@ -367,11 +367,6 @@ namespace Ekyc
 	loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loEx.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSql);
 	return null;
 	}
-	}
-
-	private static string EscapeSqlValue(string tcValue)
-	{
-	return tcValue == null ? null : tcValue.Replace("'", "''");
 	}
 
 	}
