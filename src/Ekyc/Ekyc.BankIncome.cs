@@ -120,7 +120,7 @@ namespace Ekyc
                     lcSqlstr += " select 'Graduate' as title,'F' as code from dual";
                     lcSqlstr += " union all";
                     lcSqlstr += " select 'Post-Graduate' as title,'G' as code from dual";
-                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + EscapeSqlLiteral(tcEducation.ToString().Trim()) + "')";
+                    lcSqlstr = lcSqlstr + ") where ltrim(rtrim(upper(code)))=upper('" + EscapeSqlLiteral(tcEducation.Trim()) + "')";
                     lcSqlstr += " order by upper(title)";
                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                     int lnFill = loLdcommon.moDataadapter.Fill(loTable);

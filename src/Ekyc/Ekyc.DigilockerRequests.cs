@@ -303,7 +303,7 @@ namespace Ekyc
                 request.KeepAlive = true;
 
                 HttpWebResponse resp = (HttpWebResponse)request.GetResponse();
-                string lcResponse; using (resp) lcResponse = new StreamReader(resp.GetResponseStream(), Encoding.UTF8).ReadToEnd().ToString();
+                string lcResponse; using (resp) lcResponse = new StreamReader(resp.GetResponseStream(), Encoding.UTF8).ReadToEnd();
 
                 DataTable loDatatableResponse = new DataTable();
                 loDatatableResponse = JsonStringToDataTable(lcResponse, false);
@@ -429,7 +429,7 @@ namespace Ekyc
                 request.ContentLength = 0;
 
                 HttpWebResponse resp = (HttpWebResponse)request.GetResponse();
-                string lcResponse; using (resp) lcResponse = new StreamReader(resp.GetResponseStream(), Encoding.UTF8).ReadToEnd().ToString();
+                string lcResponse; using (resp) lcResponse = new StreamReader(resp.GetResponseStream(), Encoding.UTF8).ReadToEnd();
 
                 return JsonStringToDataTable(lcResponse, true);
 

@@ -372,7 +372,7 @@ namespace Ekyc
                         requestStream.Write(postBytes, 0, postBytes.Length);
                         requestStream.Close();
                         request.KeepAlive = true;
-                        string responseStr; using (var lpReader = new System.IO.StreamReader(request.GetResponse().GetResponseStream(), System.Text.Encoding.UTF8)) responseStr = lpReader.ReadToEnd().ToString();
+                        string responseStr; using (var lpReader = new System.IO.StreamReader(request.GetResponse().GetResponseStream(), System.Text.Encoding.UTF8)) responseStr = lpReader.ReadToEnd();
                         detail=JsonStringToDataTable(responseStr, false);
                     }
                     catch (System.Net.WebException wex)
@@ -380,7 +380,7 @@ namespace Ekyc
                         lcRequestJsonstr = wex.Message + StringTable.Decode(29767) + wex.InnerException?.ToString();
                         if (wex.Response != null)
                         {
-                            string responseStr; using (var lpReader = new System.IO.StreamReader(wex.Response.GetResponseStream())) responseStr = lpReader.ReadToEnd().ToString();
+                            string responseStr; using (var lpReader = new System.IO.StreamReader(wex.Response.GetResponseStream())) responseStr = lpReader.ReadToEnd();
                             loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, StringTable.Decode(163088), "", "", "", StringTable.Decode(163139) + responseStr);
                             detail = JsonStringToDataTable(responseStr, false);
                             if (detail != null)

@@ -468,15 +468,15 @@ namespace Ekyc
                 }
                 else
                 {
-                    if (tcStatus.ToString().Trim() != "RAISED")
+                    if (tcStatus.Trim() != "RAISED")
                     {
-                        if (tcStatus.ToString().Trim() != "REQUEST")
+                        if (tcStatus.Trim() != "REQUEST")
                         {
-                            if (tcStatus.ToString().Trim() != "PENDNG")
+                            if (tcStatus.Trim() != "PENDNG")
                             {
-                                if (tcStatus.ToString().Trim() != "PENDIG")
+                                if (tcStatus.Trim() != "PENDIG")
                                 {
-                                    if (tcStatus.ToString().Trim() != "APPRVD")
+                                    if (tcStatus.Trim() != "APPRVD")
                                     {
                                         vcBackupTrans += "~Status is not valid";
                                     }

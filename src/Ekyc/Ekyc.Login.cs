@@ -254,7 +254,7 @@ namespace Ekyc
                         {
                             lccheckValid = lccheckValid + "Enter Mobileno.";
                         }
-                        if (!tcMobile.ToString().All(char.IsDigit))
+                        if (!tcMobile.All(char.IsDigit))
                         {
                             lccheckValid = lccheckValid + "Please enter Digits..";
                         }

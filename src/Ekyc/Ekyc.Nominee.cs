@@ -86,11 +86,11 @@ namespace Ekyc
                 if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid State for Nominee"; }
                 if ((tcNomineecountry ?? "").Trim().ToUpper() == "INDIA")
                 {
-                    if ((tcNomineepin.ToString().Length != 6) || (tcNomineepin.ToString().Replace("?", "").Length == 0))
+                    if ((tcNomineepin.Length != 6) || (tcNomineepin.Replace("?", "").Length == 0))
                     { lcErrormsg = lcErrormsg + "~" + "Pin code cant be invalid for India"; }
                 }
                 if (!string.IsNullOrEmpty(tcNomineephone))
-                { if (!tcNomineephone.ToString().All(char.IsDigit)) { lcErrormsg = lcErrormsg + "~" + "Invalid phone number for Nominee"; } }
+                { if (!tcNomineephone.All(char.IsDigit)) { lcErrormsg = lcErrormsg + "~" + "Invalid phone number for Nominee"; } }
                 if (!string.IsNullOrEmpty(tcNomineeemail)) { if (!IsValidEmail(tcNomineeemail)) { lcErrormsg = lcErrormsg + "~" + "Invalid email address for Nominee"; } }
                 if (tcMinor != "N" && tcMinor != "Y") { lcErrormsg = lcErrormsg + "~" + "Incorrect minor information for Nominee. Only Y/N allowed"; }
                 if (!string.IsNullOrEmpty(tcNomineeresidualcode))
@@ -115,7 +115,7 @@ namespace Ekyc
                 }
                 if (!string.IsNullOrEmpty(tcNomineeuid))
                 {
-                    if ((tcNomineeuid.ToString().Trim().Length != 12) || (!tcNomineeuid.ToString().All(char.IsDigit)))
+                    if ((tcNomineeuid.Trim().Length != 12) || (!tcNomineeuid.All(char.IsDigit)))
                     { lcErrormsg = lcErrormsg + "~" + "Invalid uid for Nominee"; }
                 }
                 if (!tnNomineesharepercent.ToString().All(char.IsDigit)) { lcErrormsg = lcErrormsg + "~" + "Invalid sharepercent for Nominee. Nominee sharepercent will be checked at the end"; }
@@ -181,11 +181,11 @@ namespace Ekyc
                     if (loDatatable.Rows.Count == 0) { lcErrormsg = lcErrormsg + "~" + "Invalid State for Nominee Guardian"; }
                     if (tcNmguardiancountry.Trim().ToUpper() == "INDIA")
                     {
-                        if ((tcNmguardianpin.ToString().Length != 6) || (tcNmguardianpin.ToString().Replace("?", "").Length == 0))
+                        if ((tcNmguardianpin.Length != 6) || (tcNmguardianpin.Replace("?", "").Length == 0))
                         { lcErrormsg = lcErrormsg + "~" + "Pin code cant be invalid for India"; }
                     }
                     if (!string.IsNullOrEmpty(tcNmguardianphone))
-                    { if (!tcNmguardianphone.ToString().All(char.IsDigit)) { lcErrormsg = lcErrormsg + "~" + "Invalid phone number for Nominee Guardian"; } }
+                    { if (!tcNmguardianphone.All(char.IsDigit)) { lcErrormsg = lcErrormsg + "~" + "Invalid phone number for Nominee Guardian"; } }
                     if (!string.IsNullOrEmpty(tcNmguardianemail))
                     { if (!IsValidEmail(tcNmguardianemail)) { lcErrormsg = lcErrormsg + "~" + "Invalid email address for Nominee Guardian"; } }
                     if (!string.IsNullOrEmpty(tcNmguardianresidualcode))

@@ -229,7 +229,7 @@ namespace Ekyc
                     using (var stream = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
                     {
                         // read the stream to the end into a string
-                        lcResponseresult = stream.ReadToEnd().ToString();
+                        lcResponseresult = stream.ReadToEnd();
                     }
                 }
 

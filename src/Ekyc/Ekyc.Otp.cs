@@ -374,12 +374,12 @@ namespace Ekyc
                                 if (!string.IsNullOrEmpty(tdEndrequestdate))
                                 {
                                     lcrun = lcrun + global::App.Crypto.StringTable.Decode(42350);
-                                    loParameters.Add(new OracleParameter("startdate", tdStartequestdate.ToString().Trim()));
+                                    loParameters.Add(new OracleParameter("startdate", tdStartequestdate.Trim()));
                                     lcrun = lcrun + global::App.Crypto.StringTable.Decode(42573);
-                                    loParameters.Add(new OracleParameter("enddate", tdEndrequestdate.ToString().Trim()));
+                                    loParameters.Add(new OracleParameter("enddate", tdEndrequestdate.Trim()));
                                 }
                             }
-                            if (tcpendingtoacopen.ToString().Trim() == global::App.Crypto.StringTable.Decode(8363))
+                            if (tcpendingtoacopen.Trim() == global::App.Crypto.StringTable.Decode(8363))
                             {
                                 lcrun += global::App.Crypto.StringTable.Decode(42763);
                                 lcrun += global::App.Crypto.StringTable.Decode(42866);
@@ -404,7 +404,7 @@ namespace Ekyc
                                 lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265);
                                 loParameters.Add(new OracleParameter("clientstatus", tcClientstatus));
                             }
-                            if (tcpendingtoacopen.ToString().Trim() == global::App.Crypto.StringTable.Decode(8363))
+                            if (tcpendingtoacopen.Trim() == global::App.Crypto.StringTable.Decode(8363))
                             {
                                 lcrun += global::App.Crypto.StringTable.Decode(42763);
                                 lcrun += global::App.Crypto.StringTable.Decode(42866);
@@ -429,7 +429,7 @@ namespace Ekyc
                                 lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265);
                                 loParameters.Add(new OracleParameter("clientstatus", tcClientstatus));
                             }
-                            if (tcpendingtoacopen.ToString().Trim() == global::App.Crypto.StringTable.Decode(8363))
+                            if (tcpendingtoacopen.Trim() == global::App.Crypto.StringTable.Decode(8363))
                             {
                                 lcrun += global::App.Crypto.StringTable.Decode(42763);
                                 lcrun += global::App.Crypto.StringTable.Decode(42866);

@@ -307,7 +307,7 @@ namespace Ekyc
                 loCommand.BindByName = true;
                 if (lcEducationcode != string.Empty)
                 {
-                    loCommand.Parameters.Add("lcEducationcode", lcEducationcode.ToString().Trim());
+                    loCommand.Parameters.Add("lcEducationcode", lcEducationcode.Trim());
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                 loLdcommon.moDataadapter.Fill(loDatatable1);

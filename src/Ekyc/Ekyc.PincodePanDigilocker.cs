@@ -365,7 +365,7 @@ namespace Ekyc
 
                 //Receive request response
                 StreamReader reader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8);
-                string response; using (reader) response = reader.ReadToEnd().ToString();
+                string response; using (reader) response = reader.ReadToEnd();
 
                 DataTable tblKycResponse = JsonStringToDataTable(response, false);
                 if (tblKycResponse.Rows.Count > 0)

@@ -228,7 +228,7 @@ namespace Ekyc
                 }
                 if (!string.IsNullOrWhiteSpace(tcResphoneno))
                 {
-                    if (!tcResphoneno.ToString().All(char.IsDigit))
+                    if (!tcResphoneno.All(char.IsDigit))
                     {
                         lcCondition = lcCondition + "~" + "Residential phone number is received in incorrect format.";
                     }
@@ -345,7 +345,7 @@ namespace Ekyc
 
                 if ((tcCorrsaddcountry ?? "").Trim().ToUpper() == "IN")
                 {
-                    if ((tcCorrsaddpin.ToString().Length != 6) || (tcCorrsaddpin.ToString().Replace("0", "").Length == 0))
+                    if ((tcCorrsaddpin.Length != 6) || (tcCorrsaddpin.Replace("0", "").Length == 0))
                     {
                         lcCondition = lcCondition + "~" + "Correspondence pincode received is in incorrect format.";
                     }
@@ -483,7 +483,7 @@ namespace Ekyc
 
                 if ((tcPermaddcountry ?? "").Trim().ToUpper() == "IN")
                 {
-                    if ((tcPermaddpin.ToString().Length != 6) || (tcPermaddpin.ToString().Replace("0", "").Length == 0))
+                    if ((tcPermaddpin.Length != 6) || (tcPermaddpin.Replace("0", "").Length == 0))
                     {
                         lcCondition = lcCondition + "~" + "Permanent pincode received is in incorrect format.";
                     }

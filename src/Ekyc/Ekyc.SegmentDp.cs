@@ -258,7 +258,7 @@ namespace Ekyc
 	tcDPdetails2 = Convert.ToString(lcDPdetail[1]);
 	tcDPdatavalidflg = Convert.ToString(lcDPdetail[2]);
 	}
-	if (tcDPdetails1.ToString().Trim().Length != 8)
+	if (tcDPdetails1.Trim().Length != 8)
 	{
 	lcErrormsg = lcErrormsg + StringTable.Decode(31763);
 	}
@@ -271,7 +271,7 @@ namespace Ekyc
 	lcErrormsg = lcErrormsg + StringTable.Decode(31830);
 	}
 	}
-	if (tcDPdetails2.ToString().Trim().Length != 8)
+	if (tcDPdetails2.Trim().Length != 8)
 	{
 	lcErrormsg = lcErrormsg + StringTable.Decode(31901);
 	}
