@@ -6,7 +6,7 @@ using Xunit;
 namespace Ekyc.Tests
 {
     /// <summary>Saving the sections of an application: nominees and guardians, the profile, documents.</summary>
-    public class SaveSectionTwoTests
+    public class SaveNomineeProfileDocumentTests
     {
         private readonly string form = Db.Unique(8);
 

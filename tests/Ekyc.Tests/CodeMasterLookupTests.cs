@@ -5,7 +5,7 @@ using Xunit;
 namespace Ekyc.Tests
 {
     /// <summary>Master look-ups of src/Ekyc/Ekyc.PersonalMasters.cs, Ekyc.NsdlPennyDrop.cs, Ekyc.EkycData.cs, Ekyc.Login.cs and Ekyc.FamilyContacts.cs.</summary>
-    public class MasterLookupTwoTests
+    public class CodeMasterLookupTests
     {
         private readonly string u = Db.Unique(6);
 
