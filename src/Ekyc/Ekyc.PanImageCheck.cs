@@ -32,7 +32,7 @@ namespace Ekyc
                 }
 
                 loDataTable = new System.Data.DataTable();
-                String lcClientCode = String.Empty;
+                String lcVasLibCode = String.Empty;
                 String lcSerialnumber = String.Empty;
                 String lcUserid = String.Empty;
                 String lcPassword = String.Empty;
@@ -57,7 +57,7 @@ namespace Ekyc
                 loLdcommon.moDataadapter.Fill(loDataTable);
                 if (loDataTable.Rows.Count > 0)
                 {
-                    lcClientCode = Convert.ToString(loDataTable.Rows[0]["vaslibrarycode"]);
+                    lcVasLibCode = Convert.ToString(loDataTable.Rows[0]["vaslibrarycode"]);
                     lcSerialnumber = Convert.ToString(loDataTable.Rows[0]["gccaadnumber"]);
                     lcUserid = Convert.ToString(loDataTable.Rows[0]["gclanid"]);
                     lcPassword = Decrypt(Convert.ToString(loDataTable.Rows[0]["esignpassword"]), "ekyccertificate");
@@ -67,7 +67,7 @@ namespace Ekyc
                 AppDomain gcCurrentDirectory = System.AppDomain.CurrentDomain;
                 String BaseDirectory = gcCurrentDirectory.BaseDirectory.ToString();
 
-                String gcVasLibraryCode = lcClientCode;
+                String gcVasLibraryCode = lcVasLibCode;
                 String gcUserId = lcUserid;
                 String gcPanNumber = tcPannumber.Trim();
                 String gcXmlString = "";
@@ -309,32 +309,32 @@ namespace Ekyc
                 String FileRepository1 = tcFilepath + "\\" + tcImageFile1;
                 String FileRepository2 = tcFilepath + "\\" + tcImageFile2;
                 System.IO.FileInfo loFile1 = new System.IO.FileInfo(FileRepository1);
-                double ln1 = loFile1.Length / 1024;
+                double lnFile1size = loFile1.Length / 1024;
                 System.IO.FileInfo loFile2 = new System.IO.FileInfo(FileRepository2);
-                double ln2 = loFile2.Length / 1024;
-                if (ln1 < 10)
+                double lnFile2size = loFile2.Length / 1024;
+                if (lnFile1size < 10)
                 {
                     lcString += "Image Dimension must be 10 KB You Have Uplaoded the Firm Image File of Size less than 10 KB .~";
                 }
 
-                if (ln2 < 10)
+                if (lnFile2size < 10)
                 {
                     lcString += "Image Dimension must be 10 KB You Have Uplaoded the Individual Image File of Size less than 10 KB .~";
                 }
 
-                System.Drawing.Image i1 = System.Drawing.Image.FromFile(FileRepository1);
-                System.Drawing.Image i2 = System.Drawing.Image.FromFile(FileRepository2);
-                if (i1.Height < 200 || i1.Width < 200)
+                System.Drawing.Image loImage1 = System.Drawing.Image.FromFile(FileRepository1);
+                System.Drawing.Image loImage2 = System.Drawing.Image.FromFile(FileRepository2);
+                if (loImage1.Height < 200 || loImage1.Width < 200)
                 {
                     lcString += "Image Resolution must be 200px X 200px .~";
                 }
 
-                if (i2.Height < 200 || i2.Width < 200)
+                if (loImage2.Height < 200 || loImage2.Width < 200)
                 {
                     lcString += "Image Resolution must be 200px X 200px .~";
                 }
-                i1.Dispose();
-                i2.Dispose();
+                loImage1.Dispose();
+                loImage2.Dispose();
 
                 if (!string.IsNullOrWhiteSpace(lcString))
                 {
