@@ -186,9 +186,7 @@ namespace Ekyc
                    return null;
                    }
                 lcDigioburl = lcDigioburl + "/client/v3/kyc/request/" + tcKycrequestrefid;
-                string data = string.Empty;
                 lcToken = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(lcAuthkey + ":" + lcDigiosalt));
-                byte[] bbb = System.Text.Encoding.UTF8.GetBytes(data);
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(lcDigioburl);

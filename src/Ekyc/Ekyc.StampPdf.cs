@@ -13,7 +13,7 @@ namespace Ekyc
     {
         public string getStampPDFDownload(Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection, string tcClientcode, string tcDocumentID, long tnEkycDocumentno, string tcFilepath, bool tbCalledfromccm = false)
         {
-            string oldcString = string.Empty;
+            string lcSql = string.Empty;
             if (loLdcommon.gcConn.State != ConnectionState.Open)
             {
                 loLdcommon.gcErrormessage = StringTable.Decode(1);
@@ -39,12 +39,12 @@ namespace Ekyc
                 byte[] bytes = null;
                 string RESTUrl = string.Empty;
                 #region
-                oldcString = StringTable.Decode(151615);
-                oldcString += StringTable.Decode(151694);
-                oldcString += StringTable.Decode(154007);
-                oldcString += StringTable.Decode(151937);
+                lcSql = StringTable.Decode(151615);
+                lcSql += StringTable.Decode(151694);
+                lcSql += StringTable.Decode(154007);
+                lcSql += StringTable.Decode(151937);
                 #endregion
-                loLdcommon.moDataadapter = new OracleDataAdapter(oldcString, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(moBarcodeinfo);
                 if (loLdcommon.gcErrormessage.Substring(0, 2) == StringTable.Decode(12803))
                 {
@@ -106,8 +106,8 @@ namespace Ekyc
                 string gcFirmnumber = loLdcommon.gcFirmnumber;
                 if (gcFirmnumber == string.Empty)
                 {
-                    oldcString = StringTable.Decode(71632);
-                    loLdcommon.moDataadapter = new OracleDataAdapter(oldcString, loLdcommon.gcConn);
+                    lcSql = StringTable.Decode(71632);
+                    loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                     loLdcommon.moDataadapter.Fill(dtTaskKey);
                     if (dtTaskKey.Rows.Count > 0)
                     {
@@ -120,21 +120,21 @@ namespace Ekyc
                 OracleCommand cmd = loLdcommon.gcConn.CreateCommand();
                 cmd.Transaction = oTrans;
                 const int iModule_Type = 99;
-                oldcString = StringTable.Decode(154191);
-                oldcString = oldcString + StringTable.Decode(154262) + StringTable.Decode(154295) + StringTable.Decode(154334) + tnEkycDocumentno.ToString() + StringTable.Decode(154369) + iModule_Type.ToString() + StringTable.Decode(154410) + StringTable.Decode(154505);
-                oldcString += StringTable.Decode(154576);
-                oldcString += StringTable.Decode(154886);
-                oldcString += StringTable.Decode(154931);
-                oldcString += StringTable.Decode(154968);
-                oldcString += StringTable.Decode(26820);
-                oldcString += StringTable.Decode(155093);
-                oldcString += StringTable.Decode(155120);
-                oldcString += StringTable.Decode(155316);
-                oldcString += StringTable.Decode(155341);
+                lcSql = StringTable.Decode(154191);
+                lcSql = lcSql + StringTable.Decode(154262) + StringTable.Decode(154295) + StringTable.Decode(154334) + tnEkycDocumentno.ToString() + StringTable.Decode(154369) + iModule_Type.ToString() + StringTable.Decode(154410) + StringTable.Decode(154505);
+                lcSql += StringTable.Decode(154576);
+                lcSql += StringTable.Decode(154886);
+                lcSql += StringTable.Decode(154931);
+                lcSql += StringTable.Decode(154968);
+                lcSql += StringTable.Decode(26820);
+                lcSql += StringTable.Decode(155093);
+                lcSql += StringTable.Decode(155120);
+                lcSql += StringTable.Decode(155316);
+                lcSql += StringTable.Decode(155341);
                 #endregion
 
                 cmd.CommandType = CommandType.Text;
-                cmd.CommandText = oldcString;
+                cmd.CommandText = lcSql;
                 cmd.BindByName = true;
                 cmd.ArrayBindCount = 0; //For script execution
                 cmd.Parameters.Clear();
@@ -145,27 +145,27 @@ namespace Ekyc
                 AddSqlParameter(cmd, "filename", filename);
                 cmd.ExecuteNonQuery();
 
-                oldcString = StringTable.Decode(153028);
-                oldcString = oldcString + StringTable.Decode(155565) + tnEkycDocumentno.ToString() + StringTable.Decode(155596) + StringTable.Decode(155637);
-                oldcString = oldcString + StringTable.Decode(155684);
-                oldcString = oldcString + StringTable.Decode(155777) + StringTable.Decode(155842) + StringTable.Decode(155905);
-                oldcString += StringTable.Decode(156043);
-                oldcString += StringTable.Decode(153292);
-                oldcString += StringTable.Decode(17784);
-                oldcString += StringTable.Decode(25981);
-                oldcString += StringTable.Decode(156082);
-                oldcString += StringTable.Decode(26820);
-                oldcString += StringTable.Decode(33870);
-                oldcString += StringTable.Decode(156472);
-                oldcString += StringTable.Decode(27376);
-                oldcString += StringTable.Decode(156784);
+                lcSql = StringTable.Decode(153028);
+                lcSql = lcSql + StringTable.Decode(155565) + tnEkycDocumentno.ToString() + StringTable.Decode(155596) + StringTable.Decode(155637);
+                lcSql = lcSql + StringTable.Decode(155684);
+                lcSql = lcSql + StringTable.Decode(155777) + StringTable.Decode(155842) + StringTable.Decode(155905);
+                lcSql += StringTable.Decode(156043);
+                lcSql += StringTable.Decode(153292);
+                lcSql += StringTable.Decode(17784);
+                lcSql += StringTable.Decode(25981);
+                lcSql += StringTable.Decode(156082);
+                lcSql += StringTable.Decode(26820);
+                lcSql += StringTable.Decode(33870);
+                lcSql += StringTable.Decode(156472);
+                lcSql += StringTable.Decode(27376);
+                lcSql += StringTable.Decode(156784);
                 cmd.Parameters.Clear();
                 AddSqlParameter(cmd, "clientcode", tcClientcode);
                 AddSqlParameter(cmd, "documentid", tcDocumentID);
                 AddSqlParameter(cmd, "datapath", sDataPath);
                 AddSqlParameter(cmd, "sourcefolder", sSourceFolder);
                 AddSqlParameter(cmd, "filename", sFilename);
-                cmd.CommandText = oldcString;
+                cmd.CommandText = lcSql;
                 cmd.CommandType = CommandType.Text;
                 cmd.BindByName = true;
                 cmd.ArrayBindCount = 0; //For script execution
@@ -186,7 +186,7 @@ namespace Ekyc
                         int.TryParse(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out linenumber);
                 }
                 loLdcommon.gcErrormessage = StringTable.Decode(1728) + ex.Message + Environment.NewLine + StringTable.Decode(1775) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + linenumber.ToString();
-                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, oldcString);
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
                 return null;
@@ -214,29 +214,29 @@ namespace Ekyc
 
 
 
-            string oldcString = string.Empty;
+            string lcSql = string.Empty;
             try
             {
                 #region
                 if (tnAngleselection == 1)
                 {
-                    oldcString = StringTable.Decode(157036);
-                    oldcString = oldcString + StringTable.Decode(157170);
-                    oldcString = oldcString + StringTable.Decode(157231) + StringTable.Decode(157294);
+                    lcSql = StringTable.Decode(157036);
+                    lcSql = lcSql + StringTable.Decode(157170);
+                    lcSql = lcSql + StringTable.Decode(157231) + StringTable.Decode(157294);
                 }
                 else
                 {
-                    oldcString = StringTable.Decode(157376);
-                    oldcString = oldcString + StringTable.Decode(157646);
-                    oldcString = oldcString + StringTable.Decode(157725);
-                    oldcString += StringTable.Decode(157806);
-                    oldcString += StringTable.Decode(157950);
-                    oldcString = oldcString + StringTable.Decode(158126) + StringTable.Decode(158213);
+                    lcSql = StringTable.Decode(157376);
+                    lcSql = lcSql + StringTable.Decode(157646);
+                    lcSql = lcSql + StringTable.Decode(157725);
+                    lcSql += StringTable.Decode(157806);
+                    lcSql += StringTable.Decode(157950);
+                    lcSql = lcSql + StringTable.Decode(158126) + StringTable.Decode(158213);
                 }
                 #endregion
 
 
-                loLdcommon.moDataadapter = new OracleDataAdapter(oldcString, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "clientcode", tnAngleselection == 1 ? tcClientcode : tcClientcode.PadRight(10, ' '));
                 AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "firmnumber", loLdcommon.gcFirmnumber);
                 AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "dpcode", tcDpcode);
@@ -273,7 +273,7 @@ namespace Ekyc
                 loLdcommon.gcErrormessage = StringTable.Decode(1728) + ex.Message + Environment.NewLine + StringTable.Decode(1775) + MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + linenumber.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
-                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, oldcString);
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
                 return null;
             }
         }
