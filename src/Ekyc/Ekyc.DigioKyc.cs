@@ -92,7 +92,7 @@ namespace Ekyc
                 request.Accept = "application/json";
                 request.KeepAlive = true;
                 using (Stream body = request.GetRequestStream()) { body.Write(data, 0, data.Length); }
-                string result; using (var lpReader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8)) result = lpReader.ReadToEnd();
+                string result; using (var lpReader = new StreamReader(request.GetResponse().GetResponseStream(), Encoding.UTF8)) result = lpReader.ReadToEnd();
                 return JsonStringToDataTable(result, true);
                 }
             catch (Exception e)
@@ -360,7 +360,7 @@ namespace Ekyc
                 stream.Write(data, 0, data.Length);
                 stream.Close();
                 request.KeepAlive = true;
-                string result; using (var lpReader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8)) result = lpReader.ReadToEnd();
+                string result; using (var lpReader = new StreamReader(request.GetResponse().GetResponseStream(), Encoding.UTF8)) result = lpReader.ReadToEnd();
                 DataTable loDatatableResponse = JsonStringToDataTable(result,false);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {

@@ -149,7 +149,7 @@ namespace Ekyc
                 stream.Write(data, 0, data.Length);
                 stream.Close();
                 request.KeepAlive = true;
-                string lcResult; using (var lpReader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8)) lcResult = lpReader.ReadToEnd();
+                string lcResult; using (var lpReader = new StreamReader(request.GetResponse().GetResponseStream(), Encoding.UTF8)) lcResult = lpReader.ReadToEnd();
                 DataTable dtPostresult = JsonStringToDataTable(lcResult, false);
                 if (dtPostresult.Rows.Count > 0)
                 {

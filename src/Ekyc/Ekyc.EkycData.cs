@@ -23,7 +23,7 @@ namespace Ekyc
                 return null;
             }
             DataTable dt = new DataTable();
-            string lcEkcy = "N";
+            string lcEkyc = "N";
             string lcQuery = "select * from (select optioncode, attributevalue from settings where settingheading like '%EKYC%' and upper(status) ='ACTIVE' order by 1 desc) where rownum = 1";
             try
             {
@@ -31,7 +31,7 @@ namespace Ekyc
             loLdcommon.moDataadapter.Fill(dt);
             if (dt.Rows.Count > 0)
             {
-                lcEkcy = Convert.ToString(dt.Rows[0]["attributevalue"]);
+                lcEkyc = Convert.ToString(dt.Rows[0]["attributevalue"]);
             }
 
 
@@ -60,7 +60,7 @@ namespace Ekyc
                     J1 += "(select to_char(pc.logdt,'dd-Mon-yyyy hh/mi/ss') from performclosing pc where pc.clientcode = u.clientcode and pc.firmnumber = u.firmnumber and pc.mode like '65__%' order by pc.logdt desc fetch first 1 rows only) closingdate,u.utisrhplifestatus, ";
                     J1 += "i.clilotinvestamt,i.clientsincome,i.nomincount,i.clidpcount,i.clinationalisation,i.clinationality,i.politicallyexposed,i.pepcountry,i.taxresident,i.fincome,i.foccupation, ";
                     
-                    if (lcEkcy == "Y")
+                    if (lcEkyc == "Y")
                     {
                         J1 += "u.foresientsignurl documenturl,u.foresientphotourl documentphotourl, ";
                     }

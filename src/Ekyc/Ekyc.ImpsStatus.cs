@@ -198,7 +198,7 @@ namespace Ekyc
                 }
                 lpRequest.KeepAlive = true;
                 
-                String lcResponse; using (var lpReader = new System.IO.StreamReader(((HttpWebResponse)lpRequest.GetResponse()).GetResponseStream(), Encoding.UTF8)) lcResponse = lpReader.ReadToEnd();
+                String lcResponse; using (var lpReader = new System.IO.StreamReader(lpRequest.GetResponse().GetResponseStream(), Encoding.UTF8)) lcResponse = lpReader.ReadToEnd();
                 System.Data.DataTable loDtApiresponse = JsonStringToDataTable(lcResponse, false);
                 if (loLdcommon.gcConn.State == ConnectionState.Open) //To close connection after process completion
                 {

@@ -137,7 +137,7 @@ namespace Ekyc
                 System.Net.ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAnyServerCertificate);
                 using (var sw = httpRequest.GetRequestStream()) { sw.Write(postBytes, 0, postBytes.Length); }
                 
-                String response; using (var lpReader = new System.IO.StreamReader(((System.Net.HttpWebResponse)httpRequest.GetResponse()).GetResponseStream())) response = lpReader.ReadToEnd();
+                String response; using (var lpReader = new System.IO.StreamReader(httpRequest.GetResponse().GetResponseStream())) response = lpReader.ReadToEnd();
 
                  String[] lcSplitresponse = Microsoft.VisualBasic.Strings.Split(response, "|", -1, Microsoft.VisualBasic.CompareMethod.Binary);
 

@@ -364,7 +364,7 @@ namespace Ekyc
                 request.KeepAlive = true;
 
                 //Receive request response
-                StreamReader reader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8);
+                StreamReader reader = new StreamReader(request.GetResponse().GetResponseStream(), Encoding.UTF8);
                 string response; using (reader) response = reader.ReadToEnd();
 
                 DataTable tblKycResponse = JsonStringToDataTable(response, false);

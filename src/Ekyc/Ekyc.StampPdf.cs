@@ -76,7 +76,7 @@ namespace Ekyc
                 RESTWeb.Method = StringTable.Decode(105241);
                 RESTWeb.Accept = StringTable.Decode(81435);
                 RESTWeb.KeepAlive = true;
-                string RESTWebResponse; using (var lpReader = new StreamReader(((HttpWebResponse)RESTWeb.GetResponse()).GetResponseStream(), System.Text.Encoding.UTF8)) RESTWebResponse = lpReader.ReadToEnd();
+                string RESTWebResponse; using (var lpReader = new StreamReader(RESTWeb.GetResponse().GetResponseStream(), System.Text.Encoding.UTF8)) RESTWebResponse = lpReader.ReadToEnd();
                 DataTable JSONdt = JsonStringToDataTable(RESTWebResponse, false);
                 string tsProvidertype = string.Empty;
                 #endregion
