@@ -10,6 +10,7 @@ using System.Data.OleDb;
 using Oracle.ManagedDataAccess.Client;
 using System.Reflection;
 using Microsoft.VisualBasic;
+using App.Crypto;
 
 namespace Ekyc
 {
@@ -21,14 +22,14 @@ namespace Ekyc
             OracleTransaction poTrans = null;
             if (loLdcommon.gcConn.State != ConnectionState.Open)
             {
-                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1);
+                loLdcommon.gcErrormessage = StringTable.Decode(1);
                 return null;
             }
             if (Environment.Is64BitOperatingSystem)
             {
                 if (Environment.Is64BitProcess == false)
                 {
-                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(205);
+                    loLdcommon.gcErrormessage = StringTable.Decode(205);
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
                         loLdcommon.gcConn.Close();
@@ -41,18 +42,18 @@ namespace Ekyc
                 string lcErrorMessages = string.Empty;
                 if (string.IsNullOrWhiteSpace(tcFormcode))
                 {
-                    lcErrorMessages += global::App.Crypto.StringTable.Decode(7553);
+                    lcErrorMessages += StringTable.Decode(7553);
                 }
                 if (lbClearotp == false)
                 {
                     if (string.IsNullOrWhiteSpace(tcSendotp.ToString()))
                     {
-                        lcErrorMessages += global::App.Crypto.StringTable.Decode(36016);
+                        lcErrorMessages += StringTable.Decode(36016);
                     }
                 }
                 if (!string.IsNullOrWhiteSpace(lcErrorMessages))
                 {
-                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(4323) +
+                    loLdcommon.gcErrormessage = StringTable.Decode(4323) +
                         lcErrorMessages.TrimStart('~');
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
@@ -67,23 +68,23 @@ namespace Ekyc
                 {
                     if (lbClearotp == true)
                     {
-                        lcrun = global::App.Crypto.StringTable.Decode(36063);
-                        lcrun += global::App.Crypto.StringTable.Decode(36158);
-                        lcrun += global::App.Crypto.StringTable.Decode(36213);
-                        lcrun += global::App.Crypto.StringTable.Decode(36264);
-                        lcrun += global::App.Crypto.StringTable.Decode(36321);
-                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36521);
+                        lcrun = StringTable.Decode(36063);
+                        lcrun += StringTable.Decode(36158);
+                        lcrun += StringTable.Decode(36213);
+                        lcrun += StringTable.Decode(36264);
+                        lcrun += StringTable.Decode(36321);
+                        lcrun = lcrun + StringTable.Decode(36521);
                     }
                     else
                     {
-                        lcrun = global::App.Crypto.StringTable.Decode(36562) + tcSendotp.ToString() +
-                            global::App.Crypto.StringTable.Decode(36649);
-                        lcrun += global::App.Crypto.StringTable.Decode(36654);
-                        lcrun += global::App.Crypto.StringTable.Decode(36213);
-                        lcrun += global::App.Crypto.StringTable.Decode(36264);
-                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36715) + tcSendEmailotp.ToString() +
-                            global::App.Crypto.StringTable.Decode(36754);
-                        lcrun = lcrun + global::App.Crypto.StringTable.Decode(36521);
+                        lcrun = StringTable.Decode(36562) + tcSendotp.ToString() +
+                            StringTable.Decode(36649);
+                        lcrun += StringTable.Decode(36654);
+                        lcrun += StringTable.Decode(36213);
+                        lcrun += StringTable.Decode(36264);
+                        lcrun = lcrun + StringTable.Decode(36715) + tcSendEmailotp.ToString() +
+                            StringTable.Decode(36754);
+                        lcrun = lcrun + StringTable.Decode(36521);
                     }
                     AddSqlParameter(loCmd, "formcode", tcFormcode.PadRight(10, ' '));
                 }
@@ -97,23 +98,23 @@ namespace Ekyc
                 {
                     loLdcommon.gcConn.Close();
                 }
-                return global::App.Crypto.StringTable.Decode(1697);
+                return StringTable.Decode(1697);
             }
             catch (Exception loError)
             {
                 Int32 lnLine = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)))
+                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, StringTable.Decode(1704)))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(
-                        loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)).Index > 0)
+                        loError.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
                         int.TryParse(loError.StackTrace.Substring(
-                            loError.StackTrace.LastIndexOf(global::App.Crypto.StringTable.Decode(1715)) + 6), out lnLine);
+                            loError.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out lnLine);
                     }
                 }
-                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1728) + loError.Message +
-                    Environment.NewLine + global::App.Crypto.StringTable.Decode(1775) +
-                    System.Reflection.MethodBase.GetCurrentMethod().Name + global::App.Crypto.StringTable.Decode(36914) + lnLine.ToString();
+                loLdcommon.gcErrormessage = StringTable.Decode(1728) + loError.Message +
+                    Environment.NewLine + StringTable.Decode(1775) +
+                    System.Reflection.MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + lnLine.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
@@ -137,14 +138,14 @@ namespace Ekyc
             OracleTransaction poTrans = null;
             if (loLdcommon.gcConn.State != ConnectionState.Open)
             {
-                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1);
+                loLdcommon.gcErrormessage = StringTable.Decode(1);
                 return null;
             }
             if (Environment.Is64BitOperatingSystem)
             {
                 if (Environment.Is64BitProcess == false)
                 {
-                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(205);
+                    loLdcommon.gcErrormessage = StringTable.Decode(205);
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
                         loLdcommon.gcConn.Close();
@@ -160,47 +161,47 @@ namespace Ekyc
                 string ststime = string.Empty;
                 if (string.IsNullOrWhiteSpace(tcFormcode))
                 {
-                    lcErrorMessages += global::App.Crypto.StringTable.Decode(7553);
+                    lcErrorMessages += StringTable.Decode(7553);
                 }
                 if (string.IsNullOrWhiteSpace(tcConfirmotp.ToString()))
                 {
-                    lcErrorMessages += global::App.Crypto.StringTable.Decode(36929);
+                    lcErrorMessages += StringTable.Decode(36929);
                 }
                 if (string.IsNullOrWhiteSpace(tcConfirmEmailotp.ToString()))
                 {
-                    lcErrorMessages += global::App.Crypto.StringTable.Decode(36992);
+                    lcErrorMessages += StringTable.Decode(36992);
                 }
                 if (!string.IsNullOrWhiteSpace(lcErrorMessages))
                 {
-                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(4323) + lcErrorMessages.TrimStart('~');
+                    loLdcommon.gcErrormessage = StringTable.Decode(4323) + lcErrorMessages.TrimStart('~');
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
                         loLdcommon.gcConn.Close();
                     }
                     return null;
                 }
-                lcrun = global::App.Crypto.StringTable.Decode(37067);
+                lcrun = StringTable.Decode(37067);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcrun, loLdcommon.gcConn);
                 AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "formcode", tcFormcode.PadRight(10, ' '));
                 loLdcommon.moDataadapter.Fill(loDtotptime);
                 if (loDtotptime.Rows.Count > 0)
                 {
-                    if (Convert.ToString(loDtotptime.Rows[0][global::App.Crypto.StringTable.Decode(37297)]).Trim() != Convert.ToString(tcConfirmotp).Trim())
+                    if (Convert.ToString(loDtotptime.Rows[0][StringTable.Decode(37297)]).Trim() != Convert.ToString(tcConfirmotp).Trim())
                     {
-                        lcErrorMessages += global::App.Crypto.StringTable.Decode(37314);
+                        lcErrorMessages += StringTable.Decode(37314);
                     }
-                    if (Convert.ToString(tcConfirmEmailotp).Trim() != Convert.ToString(loDtotptime.Rows[0][global::App.Crypto.StringTable.Decode(37359)]).Trim())
+                    if (Convert.ToString(tcConfirmEmailotp).Trim() != Convert.ToString(loDtotptime.Rows[0][StringTable.Decode(37359)]).Trim())
                     {
-                        lcErrorMessages += global::App.Crypto.StringTable.Decode(37386);
+                        lcErrorMessages += StringTable.Decode(37386);
                     }
                 }
                 else
                 {
-                    lcErrorMessages += global::App.Crypto.StringTable.Decode(37314) + global::App.Crypto.StringTable.Decode(37386);
+                    lcErrorMessages += StringTable.Decode(37314) + StringTable.Decode(37386);
                 }
                 if (!string.IsNullOrWhiteSpace(lcErrorMessages))
                 {
-                    loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(4323) +
+                    loLdcommon.gcErrormessage = StringTable.Decode(4323) +
                         lcErrorMessages.TrimStart('~');
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
@@ -213,8 +214,8 @@ namespace Ekyc
                 loCmd.Transaction = poTrans;
                 if (tnAngleselection == 2)
                 {
-                    lcrun = global::App.Crypto.StringTable.Decode(37429) + tcConfirmotp.ToString() + global::App.Crypto.StringTable.Decode(37524);
-                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(37579) + tcConfirmEmailotp.ToString() + global::App.Crypto.StringTable.Decode(37636);
+                    lcrun = StringTable.Decode(37429) + tcConfirmotp.ToString() + StringTable.Decode(37524);
+                    lcrun = lcrun + StringTable.Decode(37579) + tcConfirmEmailotp.ToString() + StringTable.Decode(37636);
                     AddSqlParameter(loCmd, "formcode", tcFormcode.PadRight(10, ' '));
                     loCmd.CommandText = lcrun;
                     loCmd.CommandType = CommandType.Text;
@@ -227,23 +228,23 @@ namespace Ekyc
                 {
                     loLdcommon.gcConn.Close();
                 }
-                return global::App.Crypto.StringTable.Decode(1697);
+                return StringTable.Decode(1697);
             }
             catch (Exception loError)
             {
                 Int32 lnLine = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)))
+                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, StringTable.Decode(1704)))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(
-                        loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)).Index > 0)
+                        loError.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
                         int.TryParse(loError.StackTrace.Substring(
-                            loError.StackTrace.LastIndexOf(global::App.Crypto.StringTable.Decode(1715)) + 6), out lnLine);
+                            loError.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out lnLine);
                     }
                 }
-                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1728) + loError.Message +
-                    Environment.NewLine + global::App.Crypto.StringTable.Decode(1775) +
-                    System.Reflection.MethodBase.GetCurrentMethod().Name + global::App.Crypto.StringTable.Decode(36914) + lnLine.ToString();
+                loLdcommon.gcErrormessage = StringTable.Decode(1728) + loError.Message +
+                    Environment.NewLine + StringTable.Decode(1775) +
+                    System.Reflection.MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + lnLine.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
@@ -266,7 +267,7 @@ namespace Ekyc
             string lcSplChar = string.Empty;
             if (string.IsNullOrEmpty(lcPattern))
             {
-                lcSplChar = global::App.Crypto.StringTable.Decode(37743);
+                lcSplChar = StringTable.Decode(37743);
             }
             else
             {
@@ -305,7 +306,7 @@ namespace Ekyc
             List<OracleParameter> loParameters = new List<OracleParameter>();
             if (loLdcommon.gcConn.State != ConnectionState.Open)
             {
-                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1);
+                loLdcommon.gcErrormessage = StringTable.Decode(1);
                 return null;
             }
             try
@@ -315,136 +316,136 @@ namespace Ekyc
                     switch(tnoption)
                     {
                         case 1:
-                            lcrun = global::App.Crypto.StringTable.Decode(37782);
-                            lcrun += global::App.Crypto.StringTable.Decode(37861);
-                            lcrun += global::App.Crypto.StringTable.Decode(37944);
-                            lcrun += global::App.Crypto.StringTable.Decode(38031);
-                            lcrun += global::App.Crypto.StringTable.Decode(38108);
-                            lcrun += global::App.Crypto.StringTable.Decode(38187);
-                            lcrun += global::App.Crypto.StringTable.Decode(38268);
-                            lcrun += global::App.Crypto.StringTable.Decode(38349);
-                            lcrun += global::App.Crypto.StringTable.Decode(38541);
-                            lcrun += global::App.Crypto.StringTable.Decode(38745);
-                            lcrun += global::App.Crypto.StringTable.Decode(38965);
-                            lcrun += global::App.Crypto.StringTable.Decode(39201);
-                            lcrun += global::App.Crypto.StringTable.Decode(39421);
-                            lcrun += global::App.Crypto.StringTable.Decode(39645);
-                            lcrun += global::App.Crypto.StringTable.Decode(39865);
-                            lcrun += global::App.Crypto.StringTable.Decode(39952);
-                            lcrun += global::App.Crypto.StringTable.Decode(40039);
-                            lcrun += global::App.Crypto.StringTable.Decode(40098);
-                            lcrun += global::App.Crypto.StringTable.Decode(40151);
-                            lcrun += global::App.Crypto.StringTable.Decode(40230);
-                            lcrun += global::App.Crypto.StringTable.Decode(40331);
-                            lcrun += global::App.Crypto.StringTable.Decode(40469);
-                            lcrun += global::App.Crypto.StringTable.Decode(40677);
-                            lcrun += global::App.Crypto.StringTable.Decode(40813);
-                            lcrun += global::App.Crypto.StringTable.Decode(40918);
-                            lcrun += global::App.Crypto.StringTable.Decode(41025);
-                            lcrun += global::App.Crypto.StringTable.Decode(40813);
-                            lcrun += global::App.Crypto.StringTable.Decode(41163);
-                            lcrun += global::App.Crypto.StringTable.Decode(41335);
-                            lcrun += global::App.Crypto.StringTable.Decode(41418);
-                            lcrun += global::App.Crypto.StringTable.Decode(41523);
-                            lcrun += global::App.Crypto.StringTable.Decode(41646);
-                            lcrun += global::App.Crypto.StringTable.Decode(41769);
-                            lcrun += global::App.Crypto.StringTable.Decode(41913);
+                            lcrun = StringTable.Decode(37782);
+                            lcrun += StringTable.Decode(37861);
+                            lcrun += StringTable.Decode(37944);
+                            lcrun += StringTable.Decode(38031);
+                            lcrun += StringTable.Decode(38108);
+                            lcrun += StringTable.Decode(38187);
+                            lcrun += StringTable.Decode(38268);
+                            lcrun += StringTable.Decode(38349);
+                            lcrun += StringTable.Decode(38541);
+                            lcrun += StringTable.Decode(38745);
+                            lcrun += StringTable.Decode(38965);
+                            lcrun += StringTable.Decode(39201);
+                            lcrun += StringTable.Decode(39421);
+                            lcrun += StringTable.Decode(39645);
+                            lcrun += StringTable.Decode(39865);
+                            lcrun += StringTable.Decode(39952);
+                            lcrun += StringTable.Decode(40039);
+                            lcrun += StringTable.Decode(40098);
+                            lcrun += StringTable.Decode(40151);
+                            lcrun += StringTable.Decode(40230);
+                            lcrun += StringTable.Decode(40331);
+                            lcrun += StringTable.Decode(40469);
+                            lcrun += StringTable.Decode(40677);
+                            lcrun += StringTable.Decode(40813);
+                            lcrun += StringTable.Decode(40918);
+                            lcrun += StringTable.Decode(41025);
+                            lcrun += StringTable.Decode(40813);
+                            lcrun += StringTable.Decode(41163);
+                            lcrun += StringTable.Decode(41335);
+                            lcrun += StringTable.Decode(41418);
+                            lcrun += StringTable.Decode(41523);
+                            lcrun += StringTable.Decode(41646);
+                            lcrun += StringTable.Decode(41769);
+                            lcrun += StringTable.Decode(41913);
                             if (!string.IsNullOrEmpty(tcFormcode))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42020);
+                                lcrun = lcrun + StringTable.Decode(42020);
                                 loParameters.Add(new OracleParameter("formcode", tcFormcode.PadRight(10, ' ')));
                             }
                             if (!string.IsNullOrEmpty(tcUserid))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095);
+                                lcrun = lcrun + StringTable.Decode(42095);
                                 loParameters.Add(new OracleParameter("userid", tcUserid));
                             }
                             if (!string.IsNullOrEmpty(tcCurrentstage))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42178);
+                                lcrun = lcrun + StringTable.Decode(42178);
                                 loParameters.Add(new OracleParameter("currentstage", tcCurrentstage));
                             }
                             if (!string.IsNullOrEmpty(tcClientstatus))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42259);
+                                lcrun = lcrun + StringTable.Decode(42259);
                                 loParameters.Add(new OracleParameter("clientstatus", tcClientstatus));
                             }
                             if (!string.IsNullOrEmpty(tdStartequestdate))
                             {
                                 if (!string.IsNullOrEmpty(tdEndrequestdate))
                                 {
-                                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(42350);
+                                    lcrun = lcrun + StringTable.Decode(42350);
                                     loParameters.Add(new OracleParameter("startdate", tdStartequestdate.Trim()));
-                                    lcrun = lcrun + global::App.Crypto.StringTable.Decode(42573);
+                                    lcrun = lcrun + StringTable.Decode(42573);
                                     loParameters.Add(new OracleParameter("enddate", tdEndrequestdate.Trim()));
                                 }
                             }
-                            if (tcpendingtoacopen.Trim() == global::App.Crypto.StringTable.Decode(8363))
+                            if (tcpendingtoacopen.Trim() == StringTable.Decode(8363))
                             {
-                                lcrun += global::App.Crypto.StringTable.Decode(42763);
-                                lcrun += global::App.Crypto.StringTable.Decode(42866);
+                                lcrun += StringTable.Decode(42763);
+                                lcrun += StringTable.Decode(42866);
                             }
                             if (!string.IsNullOrEmpty(tcFirmnumber))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985);
+                                lcrun = lcrun + StringTable.Decode(42985);
                                 loParameters.Add(new OracleParameter("firmnumber", tcFirmnumber));
                             }
                             break;
                         case 2:
-                            lcrun = global::App.Crypto.StringTable.Decode(43064);
-                            lcrun += global::App.Crypto.StringTable.Decode(43129);
-                            lcrun += global::App.Crypto.StringTable.Decode(43186);
+                            lcrun = StringTable.Decode(43064);
+                            lcrun += StringTable.Decode(43129);
+                            lcrun += StringTable.Decode(43186);
                             if (!string.IsNullOrEmpty(tcUserid))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095);
+                                lcrun = lcrun + StringTable.Decode(42095);
                                 loParameters.Add(new OracleParameter("userid", tcUserid));
                             }
                             if (!string.IsNullOrEmpty(tcClientstatus))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265);
+                                lcrun = lcrun + StringTable.Decode(43265);
                                 loParameters.Add(new OracleParameter("clientstatus", tcClientstatus));
                             }
-                            if (tcpendingtoacopen.Trim() == global::App.Crypto.StringTable.Decode(8363))
+                            if (tcpendingtoacopen.Trim() == StringTable.Decode(8363))
                             {
-                                lcrun += global::App.Crypto.StringTable.Decode(42763);
-                                lcrun += global::App.Crypto.StringTable.Decode(42866);
+                                lcrun += StringTable.Decode(42763);
+                                lcrun += StringTable.Decode(42866);
                             }
                             if (!string.IsNullOrEmpty(tcFirmnumber))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985);
+                                lcrun = lcrun + StringTable.Decode(42985);
                                 loParameters.Add(new OracleParameter("firmnumber", tcFirmnumber));
                             }
                             break;
                         case 3:
-                            lcrun = global::App.Crypto.StringTable.Decode(43348);
-                            lcrun += global::App.Crypto.StringTable.Decode(43129);
-                            lcrun += global::App.Crypto.StringTable.Decode(43186);
+                            lcrun = StringTable.Decode(43348);
+                            lcrun += StringTable.Decode(43129);
+                            lcrun += StringTable.Decode(43186);
                             if (!string.IsNullOrEmpty(tcUserid))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42095);
+                                lcrun = lcrun + StringTable.Decode(42095);
                                 loParameters.Add(new OracleParameter("userid", tcUserid));
                             }
                             if (!string.IsNullOrEmpty(tcClientstatus))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(43265);
+                                lcrun = lcrun + StringTable.Decode(43265);
                                 loParameters.Add(new OracleParameter("clientstatus", tcClientstatus));
                             }
-                            if (tcpendingtoacopen.Trim() == global::App.Crypto.StringTable.Decode(8363))
+                            if (tcpendingtoacopen.Trim() == StringTable.Decode(8363))
                             {
-                                lcrun += global::App.Crypto.StringTable.Decode(42763);
-                                lcrun += global::App.Crypto.StringTable.Decode(42866);
+                                lcrun += StringTable.Decode(42763);
+                                lcrun += StringTable.Decode(42866);
                             }
                             if (!string.IsNullOrEmpty(tcFirmnumber))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42985);
+                                lcrun = lcrun + StringTable.Decode(42985);
                                 loParameters.Add(new OracleParameter("firmnumber", tcFirmnumber));
                             }
                             if (!string.IsNullOrEmpty(tcCurrentstage))
                             {
-                                lcrun = lcrun + global::App.Crypto.StringTable.Decode(42178);
+                                lcrun = lcrun + StringTable.Decode(42178);
                                 loParameters.Add(new OracleParameter("currentstage", tcCurrentstage));
                             }
-                            lcrun += global::App.Crypto.StringTable.Decode(43546);
+                            lcrun += StringTable.Decode(43546);
                             break;                
                         default:
                             break;
@@ -463,18 +464,18 @@ namespace Ekyc
             catch (Exception loError)
             {
                 Int32 lnLine = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)))
+                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, StringTable.Decode(1704)))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(
-                        loError.StackTrace, global::App.Crypto.StringTable.Decode(1704)).Index > 0)
+                        loError.StackTrace, StringTable.Decode(1704)).Index > 0)
                     {
                         int.TryParse(loError.StackTrace.Substring(
-                            loError.StackTrace.LastIndexOf(global::App.Crypto.StringTable.Decode(1715)) + 6), out lnLine);
+                            loError.StackTrace.LastIndexOf(StringTable.Decode(1715)) + 6), out lnLine);
                     }
                 }
-                loLdcommon.gcErrormessage = global::App.Crypto.StringTable.Decode(1728) + loError.Message +
-                    Environment.NewLine + global::App.Crypto.StringTable.Decode(1775) +
-                    System.Reflection.MethodBase.GetCurrentMethod().Name + global::App.Crypto.StringTable.Decode(36914) + lnLine.ToString();
+                loLdcommon.gcErrormessage = StringTable.Decode(1728) + loError.Message +
+                    Environment.NewLine + StringTable.Decode(1775) +
+                    System.Reflection.MethodBase.GetCurrentMethod().Name + StringTable.Decode(36914) + lnLine.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
