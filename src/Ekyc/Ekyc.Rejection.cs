@@ -86,22 +86,22 @@ namespace Ekyc
                 var lnPoint = 0;
                 string lcRej = string.Empty;
                 string lcRejtxt = string.Empty;
-                string[] lcRejectiondetArr1 = null;
-                string[] lcRejectiondetArr2 = null;
+                string[] lcRejectionpoints = null;
+                string[] lcRejectionfields = null;
 
-                lcRejectiondetArr1 = tcRejectiondet.Split('|');
-                if (lcRejectiondetArr1.Length != 0)
+                lcRejectionpoints = tcRejectiondet.Split('|');
+                if (lcRejectionpoints.Length != 0)
                 {
-                    for (int lnpoi = 0; lnpoi <= lcRejectiondetArr1.Length - 1; lnpoi++)
+                    for (int lnIndex = 0; lnIndex <= lcRejectionpoints.Length - 1; lnIndex++)
                     {
-                        if (string.IsNullOrWhiteSpace(lcRejectiondetArr1[lnpoi]) == false)
+                        if (string.IsNullOrWhiteSpace(lcRejectionpoints[lnIndex]) == false)
                         {
-                            lcRejectiondetArr2 = lcRejectiondetArr1[lnpoi].Split('~');
-                            if (lcRejectiondetArr2.Length != 0)
+                            lcRejectionfields = lcRejectionpoints[lnIndex].Split('~');
+                            if (lcRejectionfields.Length != 0)
                             {
-                                lnPoint = Convert.ToInt32(lcRejectiondetArr2[0]);
-                                lcRej = Convert.ToString(lcRejectiondetArr2[1]);
-                                lcRejtxt = Convert.ToString(lcRejectiondetArr2[2]);
+                                lnPoint = Convert.ToInt32(lcRejectionfields[0]);
+                                lcRej = Convert.ToString(lcRejectionfields[1]);
+                                lcRejtxt = Convert.ToString(lcRejectionfields[2]);
                             }
 
                             if (lcRej != StringTable.Decode(8363))
