@@ -34,7 +34,7 @@ namespace Ekyc
 
             try
             {
-                DataTable moBarcodeinfo = new DataTable();
+                DataTable loWalletinfo = new DataTable();
                 string tccsignerreqid = string.Empty;
                 byte[] bytes = null;
                 string RESTUrl = string.Empty;
@@ -45,13 +45,13 @@ namespace Ekyc
                 lcSql += StringTable.Decode(151937);
                 #endregion
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.Fill(moBarcodeinfo);
+                loLdcommon.moDataadapter.Fill(loWalletinfo);
                 if (loLdcommon.gcErrormessage.Substring(0, 2) == StringTable.Decode(12803))
                 {
-                    if (moBarcodeinfo.Rows.Count > 0)
+                    if (loWalletinfo.Rows.Count > 0)
                     {
-                        RESTUrl = Convert.ToString(moBarcodeinfo.Rows[0][StringTable.Decode(151988)]);
-                        tccsignerreqid = Convert.ToString(moBarcodeinfo.Rows[0][StringTable.Decode(152013)]);
+                        RESTUrl = Convert.ToString(loWalletinfo.Rows[0][StringTable.Decode(151988)]);
+                        tccsignerreqid = Convert.ToString(loWalletinfo.Rows[0][StringTable.Decode(152013)]);
                     }
                     else
                     {
@@ -241,12 +241,12 @@ namespace Ekyc
                 AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "firmnumber", loLdcommon.gcFirmnumber);
                 AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "dpcode", tcDpcode);
                 AddSqlParameter(loLdcommon.moDataadapter.SelectCommand, "dpid", tcDpid);
-                DataTable dtBarcodeinfo = new DataTable();
-                loLdcommon.moDataadapter.Fill(dtBarcodeinfo);
+                DataTable dtDuplicateDp = new DataTable();
+                loLdcommon.moDataadapter.Fill(dtDuplicateDp);
                 string tcResult = string.Empty;
-                if (dtBarcodeinfo.Rows.Count > 0)
+                if (dtDuplicateDp.Rows.Count > 0)
                 {
-                    tcResult = StringTable.Decode(158306) + tcDpid + StringTable.Decode(158323) + tcDpcode + StringTable.Decode(158340) + Convert.ToString(dtBarcodeinfo.Rows[0][StringTable.Decode(158403)]);
+                    tcResult = StringTable.Decode(158306) + tcDpid + StringTable.Decode(158323) + tcDpcode + StringTable.Decode(158340) + Convert.ToString(dtDuplicateDp.Rows[0][StringTable.Decode(158403)]);
                 }
                 else
                 {
