@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -20,7 +21,15 @@ namespace Ekyc.Tests
         public SmartCardTests()
         {
             Environment.SetEnvironmentVariable("EKYC_TOKEN_PIN", "4321");
-            var withKey = new X509Certificate2(Certificates.Pkcs12("ekyc-token", "p"), "p", X509KeyStorageFlags.Exportable);
+            // Mono's store loses a private key with a part that starts with a zero byte, so such a key is made again
+            X509Certificate2 withKey;
+            RSAParameters parameters;
+            do
+            {
+                withKey = new X509Certificate2(Certificates.Pkcs12("ekyc-token", "p"), "p", X509KeyStorageFlags.Exportable);
+                parameters = ((RSA)withKey.PrivateKey).ExportParameters(true);
+            }
+            while (new[] { parameters.D, parameters.P, parameters.Q, parameters.DP, parameters.DQ, parameters.InverseQ }.Any(part => part[0] == 0));
 
             // Mono keeps a store certificate's key in a container named by the hash of its to-be-signed part
             byte[] raw = withKey.RawData;
@@ -32,7 +41,7 @@ namespace Ekyc.Tests
             Array.Copy(raw, start, tbs, 0, tbs.Length);
             string container = BitConverter.ToString(SHA256.Create().ComputeHash(tbs)).Replace("-", "");
             key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container });
-            key.ImportParameters(((RSA)withKey.PrivateKey).ExportParameters(true));
+            key.ImportParameters(parameters);
             key.PersistKeyInCsp = true;   // saves the key just imported
 
             certificate = new X509Certificate2(raw);
