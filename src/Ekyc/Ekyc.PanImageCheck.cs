@@ -72,7 +72,7 @@ namespace Ekyc
                 String gcPanNumber = tcPannumber.Trim();
                 String gcXmlString = "";
                 String gcAgentType = lcAgentType;
-                Byte[] gcXmlString1 = Encoding.ASCII.GetBytes(gcUserId + "|" + gcPanNumber);
+                Byte[] gcXmlBytes = Encoding.ASCII.GetBytes(gcUserId + "|" + gcPanNumber);
                 System.Security.Cryptography.X509Certificates.X509Certificate2 Cert = new System.Security.Cryptography.X509Certificates.X509Certificate2();
                 if (lcUseDigitalSignature == "YES")
                 {
@@ -92,15 +92,15 @@ namespace Ekyc
                     }
                     Cert = certListByserial[0];
                     global::Ekyc.MyCertificatePin.X509Certificate2Extension.SetPinForPrivateKey(Cert, lcPassword);
-                System.Security.Cryptography.Pkcs.SignedCms signedCms1 = new System.Security.Cryptography.Pkcs.SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(gcXmlString1), true);
-                System.Security.Cryptography.Pkcs.CmsSigner cmsSigner1 = new System.Security.Cryptography.Pkcs.CmsSigner(System.Security.Cryptography.Pkcs.SubjectIdentifierType.IssuerAndSerialNumber, Cert);
+                System.Security.Cryptography.Pkcs.SignedCms signedCms = new System.Security.Cryptography.Pkcs.SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(gcXmlBytes), true);
+                System.Security.Cryptography.Pkcs.CmsSigner cmsSigner = new System.Security.Cryptography.Pkcs.CmsSigner(System.Security.Cryptography.Pkcs.SubjectIdentifierType.IssuerAndSerialNumber, Cert);
                 if (lcUseDigitalSignature == "YES")
                 {
-                    cmsSigner1.IncludeOption = System.Security.Cryptography.X509Certificates.X509IncludeOption.EndCertOnly;
+                    cmsSigner.IncludeOption = System.Security.Cryptography.X509Certificates.X509IncludeOption.EndCertOnly;
                 }
-                signedCms1.ComputeSignature(cmsSigner1, false);
-                gcXmlString1 = signedCms1.Encode();
-                gcXmlString = System.Convert.ToBase64String(gcXmlString1);
+                signedCms.ComputeSignature(cmsSigner, false);
+                gcXmlBytes = signedCms.Encode();
+                gcXmlString = System.Convert.ToBase64String(gcXmlBytes);
                 }
                 else
                 {
@@ -108,15 +108,15 @@ namespace Ekyc
                     if (!System.IO.File.Exists(lcFileName))
                     { loLdcommon.gcErrormessage = "This Binary Folder doesn't contains vaslibrary certificate so digital Signature cannon't  performed :" + BaseDirectory; return null; }
                     Cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(lcFileName, lcPassword);
-                    System.Security.Cryptography.Pkcs.SignedCms signedCms1 = new System.Security.Cryptography.Pkcs.SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(gcXmlString1), true);
-                    System.Security.Cryptography.Pkcs.CmsSigner cmsSigner1 = new System.Security.Cryptography.Pkcs.CmsSigner(System.Security.Cryptography.Pkcs.SubjectIdentifierType.IssuerAndSerialNumber, Cert);
+                    System.Security.Cryptography.Pkcs.SignedCms signedCms = new System.Security.Cryptography.Pkcs.SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(gcXmlBytes), true);
+                    System.Security.Cryptography.Pkcs.CmsSigner cmsSigner = new System.Security.Cryptography.Pkcs.CmsSigner(System.Security.Cryptography.Pkcs.SubjectIdentifierType.IssuerAndSerialNumber, Cert);
                     if (lcUseDigitalSignature == "YES")
                     {
-                        cmsSigner1.IncludeOption = System.Security.Cryptography.X509Certificates.X509IncludeOption.EndCertOnly;
+                        cmsSigner.IncludeOption = System.Security.Cryptography.X509Certificates.X509IncludeOption.EndCertOnly;
                     }
-                    signedCms1.ComputeSignature(cmsSigner1, false);
-                    gcXmlString1 = signedCms1.Encode();
-                    gcXmlString = System.Convert.ToBase64String(gcXmlString1);
+                    signedCms.ComputeSignature(cmsSigner, false);
+                    gcXmlBytes = signedCms.Encode();
+                    gcXmlString = System.Convert.ToBase64String(gcXmlBytes);
                 }
                 System.Net.ServicePointManager.Expect100Continue = true;
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
